@@ -1,0 +1,8 @@
+namespace Dash.Common.Localization
+{
+    public enum TemperatureScale
+    {
+        Celsius,
+        Fahrenheit,
+    }
+}

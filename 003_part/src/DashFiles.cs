@@ -1,0 +1,6 @@
+namespace Dash.Files
+{
+    public class DashFiles
+    {
+    }
+}

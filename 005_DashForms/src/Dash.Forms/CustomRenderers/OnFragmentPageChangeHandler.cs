@@ -1,0 +1,4 @@
+namespace Dash.Forms.CustomRenderers
+{
+	public delegate void OnFragmentPageChangeHandler(int indexView);
+}

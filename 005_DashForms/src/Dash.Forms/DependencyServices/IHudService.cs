@@ -1,0 +1,9 @@
+namespace Dash.Forms.DependencyServices
+{
+	public interface IHudService
+	{
+		void ShowHud(string progressText);
+
+		void HideHud();
+	}
+}

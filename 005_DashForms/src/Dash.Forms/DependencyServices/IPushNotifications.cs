@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+// ReSharper disable once CheckNamespace
+namespace Dash.Forms.DependencyServices
+{
+	public interface IPushNotifications
+	{
+		Task ExtractTokenAndRegister();
+		bool GetAlertsEnabled();
+	}
+}

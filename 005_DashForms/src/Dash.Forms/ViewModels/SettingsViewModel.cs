@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Input;
+using Dash.Common.Localization;
+using Dash.Forms.Helpers;
+using Dash.Util.Helpers;
+using Xamarin.Forms;
+using RLResources = Dash.Common.Localization.Resources.LocalizedStrings;
+using Command = Xamarin.Forms.Command;
+using TabbedPage = Xamarin.Forms.TabbedPage;
+
+namespace Dash.Forms.ViewModels
+{
+    public class SettingsViewModel : BaseViewModel
+    {
+        private readonly INavigation _navigation;
+        private readonly IEnumerable<CultureInfo> _supportedCultures;
+        private readonly IList<SupportedLocalization> _supportedLocalizations;
+        private readonly ICommand _setLocalizationCommand;
+
+        public SupportedLocalization CurrentLocalization { get; }
+            
+        public ICommand OpenEmailNotificationsCommand { get; }
+
+        public ICommand OpenPushNotificationsCommand { get; }
+
+        public ICommand OpenCalendarSubscriptionsCommand { get; }
+            
+        public ICommand OpenLanguageSelectionPageCommand { get; }
+
+        public SettingsViewModel(INavigation navigation)
+        {
+            _navigation = navigation;
+            _setLocalizationCommand = new Command(ExecuteSetLocalization);
+            OpenEmailNotificationsCommand = new Command(ExecuteOpenEmailNotifications);
+            OpenPushNotificationsCommand = new Command(ExecuteOpenPushNotifications);
+            OpenCalendarSubscriptionsCommand = new Command(ExecuteOpenCalendarSubscriptions);
+            OpenLanguageSelectionPageCommand = new Command(ExecuteOpenLanguageSelectionPage);
+
+            _supportedCultures = Localizer.Instance.GetSupportedCultures();
+            _supportedLocalizations = _supportedCultures.Select(culture => new SupportedLocalization(culture)).ToList();
+            _supportedLocalizations.Insert(0, SupportedLocalization.SystemDefault);
+
+            CurrentLocalization = Settings.PreferredLocalizationLcid == 0
+                ? SupportedLocalization.SystemDefault
+                : _supportedLocalizations.FirstOrDefault(l => l.LCID == Localizer.Instance.CachedCulture.LCID)
+                  ?? SupportedLocalization.SystemDefault;
+        }
+
+        private async void ExecuteOpenLanguageSelectionPage()
+        {
+            var languagesPage =
+                new Views.PickerPage<SupportedLocalization>(RLResources.LanguageAndCulture, 4,
+                    _supportedLocalizations,
+                            "{0}",
+                    new[] { nameof(SupportedLocalization.DisplayName) },
+                            _setLocalizationCommand);
+
+            await Navigator.PushPageAsync(_navigation, languagesPage);
+        }
+
+        private async void ExecuteOpenEmailNotifications() =>
+            await Navigator.PushPageAsync(_navigation,
+                new Views.EmailNotificationsPage(RLResources.EmailNotifications, 4));
+
+        private async void ExecuteOpenPushNotifications() =>
+            await Navigator.PushPageAsync(_navigation,
+                new Views.NotificationsPage(RLResources.PushNotifications, 4));
+
+        private async void ExecuteOpenCalendarSubscriptions() =>
+            await Navigator.PushPageAsync(_navigation,
+                new Views.CalendarSubscriptionPage(RLResources.SharedCalendars, 4));
+
+        private void ExecuteSetLocalization(object parameter)
+        {
+            var localization = parameter as SupportedLocalization;
+            if (localization == null)
+            {
+                return;
+            }
+
+            Settings.PreferredLocalizationLcid = localization.LCID;
+            CultureInfo culture = _supportedCultures.FirstOrDefault(c => c.LCID == localization.LCID) ??
+                                  Localizer.Instance.GetPhoneCulture();
+            Localizer.Instance.SetCulture(culture);
+            RefreshAppUI();
+        }
+
+        private static void RefreshAppUI()
+        {
+            if (Device.RuntimePlatform == "Android")
+            {
+                var page = new Views.Navigation.MainPage(0);
+                var navPage = new NavigationPage(page);
+                Application.Current.MainPage = navPage;
+                return;
+            }
+
+            App.TabbedPage = new Views.Navigation.IosTabbedPage();
+            ((TabbedPage) App.TabbedPage).CurrentPage = ((TabbedPage) App.TabbedPage).Children[0];
+            Application.Current.MainPage = (Xamarin.Forms.Page) App.TabbedPage;
+        }
+    }
+}

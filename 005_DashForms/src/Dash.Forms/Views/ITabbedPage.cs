@@ -1,0 +1,7 @@
+namespace Dash.Forms.Views
+{
+	public interface ITabbedPage
+	{
+		int SelectedIndex { get; }
+	}
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Dash.Forms.CustomRenderers
+{
+    public sealed class DashEditor : Editor
+    {
+    }
+}

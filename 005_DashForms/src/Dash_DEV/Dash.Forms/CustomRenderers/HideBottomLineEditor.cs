@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Dash.Forms.CustomRenderers
+{
+	public class HideBottomLineEditor : Editor
+	{
+		public HideBottomLineEditor()
+		{
+		}
+	}
+}

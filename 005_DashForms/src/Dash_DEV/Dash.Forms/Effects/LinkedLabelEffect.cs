@@ -1,0 +1,9 @@
+namespace Dash.Forms.Effects
+{
+    public class LinkedLabelEffect : ObservableRoutingEffect
+    {
+        public LinkedLabelEffect() : base("Dash.Effects.LinkedLabelEffect")
+        {
+        }
+    }
+}

@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Dash.Common.Localization.Resources;
+using Dash.Data.Mapping;
+using Dash.Data.Models.GoogleMaps;
+using Dash.Forms.Models;
+using Dash.Forms.Views;
+using Dash.Forms.Views.Controls;
+using Dash.Util;
+using Dash.Util.Helpers;
+using Dash.Util.Values;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+
+namespace Dash.Forms.Helpers
+{
+    public static class Mapping
+    {
+        private const double RADIUS_OF_EARTH_IN_METERS = 6371.0E3;
+
+        private const double GEOLOCATION_DEFAULT_TIMEOUT_IN_MS = 10000.0;
+
+        private const double LAT_LONG_TOLERANCE = 0.01;
+
+        public static async Task<MapPage> MapNearbyPlaces(string title, string placeType, CustomPin.Type pinType = CustomPin.Type.Unknown, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            MapPage result = null;
+            if (await ObtainLocationPermissionStatusAsync() != Xamarin.Essentials.PermissionStatus.Granted)
+            {
+                await AlertAdapter.DisplayAlertAsync(Strings.LocationServicesUnavailable, "MapNearbyPlaces");
+            }
+            else
+            {
+                GeolocationResult geolocationResult = await GeolocateCurrentPosition(cancellationToken);
+                if (geolocationResult.Status == GeolocationResultStatus.Success)
+                {
+                    result = await MapNearbyPlaces(geolocationResult.Position, title, placeType, pinType);
+                }
+                else
+                {
+                    await AlertAdapter.DisplayAlertAsync(Strings.LocationServicesUnavailable, "MapNearbyPlaces");
+                }
+            }
+            return result;
+        }
+
+        public static async Task<MapPage> MapNearbyPlaces(Position position, string title, string placeType, CustomPin.Type pinType = CustomPin.Type.Unknown)
+        {
+            CustomPin.Type tmp = pinType;
+            Place origin = new Place(position, LocalizedStrings.StartLocation, CustomPin.Type.Origin, clickable: false);
+            IEnumerable<GooglePlace> responses = await GoogleMapsApi.Instance.NearbyPlacesSearch(position.Latitude, position.Longitude, placeType);
+            Place[] places = ((responses != null) ? (from r in responses
+                                                     select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, tmp)).ToArray() : null) ?? new Place[0];
+            return new MapPage(title, origin, places);
+        }
+
+        public static async Task<MapPage> MapPlacesAlongRoute(Position origin, string destinationTitle, string destinationAddress, string title, string placeType, CustomPin.Type pinType = CustomPin.Type.Unknown)
+        {
+            CustomPin.Type tmp = pinType;
+            GoogleDirectionsResponse googleDirectionsResponse = await GoogleMapsApi.Instance.Directions(origin.ToCommaSeparatedString(), WebUtility.UrlEncode(destinationAddress));
+            GoogleRoute googleRoute = googleDirectionsResponse?.routes.FirstOrDefault();
+            GoogleRoute route = googleRoute;
+            GoogleRoute.Leg leg = route?.legs.FirstOrDefault();
+            if (leg != null)
+            {
+                List<GooglePlace> googlePlaces = new List<GooglePlace>();
+                Position position = new Position(leg.end_location.lat, leg.end_location.lng);
+                int num = leg.distance.value / 3;
+                GoogleRoute.Step[] steps = leg.steps;
+                foreach (GoogleRoute.Step step in steps)
+                {
+                    int num2 = step.distance.value;
+                    int num3 = (int)Math.Round((double)num2 / (double)num / 2.0);
+                    double lat = step.start_location.lat;
+                    double lng = step.start_location.lng;
+                    double lat2 = step.end_location.lat;
+                    double lng2 = step.end_location.lng;
+                    double bearing = CalculateBearing(lat, lng, lat2, lng2);
+                    Position position2 = new Position(step.start_location.lat, step.start_location.lng);
+                    for (int j = 0; j < num3; j++)
+                    {
+                        double num5 = ((num2 > num) ? ((double)num) : num2);
+                        (double, double) tuple = CalculatePoint(position2.Latitude, position2.Longitude, num5, bearing);
+                        double item = tuple.Item1;
+                        double item2 = tuple.Item2;
+                        position2 = new Position(item, item2);
+                        GooglePlace[] array = (await GoogleMapsApi.Instance.NearbyPlacesSearch(position2.Latitude, position2.Longitude, "gas_station", (double)num / 2.0)).ToArray();
+                        if (array.Length != 0)
+                        {
+                            googlePlaces.AddRange(array);
+                        }
+                    }
+                }
+                Place place = new Place(origin, LocalizedStrings.StartLocation, CustomPin.Type.Origin);
+                Place place2 = new Place(position, destinationAddress, destinationTitle, CustomPin.Type.Destination);
+                List<Position> list = new List<Position>();
+                string[] values = (from s in route.legs.SelectMany((GoogleRoute.Leg l) => l.steps)
+                                   select s.polyline.points).ToArray();
+                foreach (string polyline in values)
+                {
+                    list.AddRange(DecodeGooglePolyline(polyline));
+                }
+                Place[] places = (from r in googlePlaces.Distinct(new GooglePlaceComparer())
+                                  select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, tmp)).ToArray();
+                return new MapPage(LocalizedStrings.FindFuel, place, place2, list, places);
+            }
+            return await MapNearbyPlaces(origin, title, placeType, tmp);
+        }
+
+        public static async Task<PermissionStatus> ObtainLocationPermissionStatusAsync()
+        {
+            return await PermissionsAdapter.ObtainPermissionStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>(default(CancellationToken));
+        }
+
+        public static string ToCommaSeparatedString(this Position position)
+        {
+            return $"{position.Latitude.ToInvariantCultureString()},{position.Longitude.ToInvariantCultureString()}";
+        }
+
+        public static Task<GeolocationResult> GeolocateCurrentPosition(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return GeolocateCurrentPosition(TimeSpan.FromMilliseconds(10000.0), cancellationToken);
+        }
+
+        private static async Task<GeolocationResult> GeolocateCurrentPosition(TimeSpan timeout, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            GeolocationResult? result = null;
+            try
+            {
+                PermissionStatus permissionStatus = await PermissionsAdapter.CheckPermissionStatusAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>(cancellationToken);
+                if (!cancellationToken.IsCancellationRequested && permissionStatus == Xamarin.Essentials.PermissionStatus.Granted)
+                {
+                    Xamarin.Essentials.Location location = await Geolocation.GetLastKnownLocationAsync();
+                    if (location != null)
+                    {
+                        return new GeolocationResult(GeolocationResultStatus.Success, new Position(location.Latitude, location.Longitude));
+                    }
+                    Xamarin.Essentials.Location location2 = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Default, timeout), cancellationToken);
+                    if (location2 != null)
+                    {
+                        return new GeolocationResult(GeolocationResultStatus.Success, new Position(location2.Latitude, location2.Longitude));
+                    }
+                }
+            }
+            catch (TaskCanceledException ex)
+            {
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    ExceptionHandler.Instance.SendInBackground(ex);
+                }
+            }
+            catch (FeatureNotSupportedException)
+            {
+                result = new GeolocationResult(GeolocationResultStatus.Unavailable);
+                await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.UnavailableFormat, LocalizedStrings.LocationServices));
+            }
+            catch (FeatureNotEnabledException)
+            {
+                result = new GeolocationResult(GeolocationResultStatus.Unavailable);
+                await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.UnavailableFormat, LocalizedStrings.LocationServices));
+            }
+            catch (Exception exception3)
+            {
+                if (!DependencyService.Get<Dash.Util.Interfaces.IDevice>().IsSimulator)
+                {
+                    ExceptionHandler.Instance.SendInBackground(exception3);
+                }
+            }
+            return result ?? new GeolocationResult(GeolocationResultStatus.Failed);
+        }
+
+        public static async Task<GeolocationResult> GeocodeAddressAsync(string addressName, string addrLine1, string addrLine2)
+        {
+            try
+            {
+                string text;
+                for (int i = 0; i < 5; i++)
+                {
+                    switch (i)
+                    {
+                        case 0:
+                            text = addressName + ", " + addrLine1 + ", " + addrLine2;
+                            break;
+                        case 1:
+                            text = addrLine1 + ", " + addrLine2;
+                            break;
+                        case 2:
+                            text = addressName + ", " + addrLine1;
+                            break;
+                        case 3:
+                            text = addressName + ", " + addrLine2;
+                            break;
+                        default:
+                            text = addrLine1;
+                            break;
+                    }
+                    GoogleMapsResponse googleMapsResponse = await GoogleMapsApi.Instance.GeocodeAddress(text);
+                    GoogleLocation googleLocation = googleMapsResponse?.results?.Any() == true ? googleMapsResponse.results.First().geometry?.location : null;
+                    if (googleLocation != null && Math.Abs(googleLocation.lat) > 0.01 && Math.Abs(googleLocation.lng) > 0.01)
+                    {
+                        return new GeolocationResult(GeolocationResultStatus.Success, new Position(googleLocation.lat, googleLocation.lng));
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return new GeolocationResult(GeolocationResultStatus.Failed);
+            }
+            return new GeolocationResult(GeolocationResultStatus.Failed);
+        }
+
+        public static double DistanceBetweenPoints(Position position1, Position position2)
+        {
+            return DistanceBetweenPoints(position1.Latitude, position1.Longitude, position2.Latitude, position2.Longitude);
+        }
+
+        private static (double, double) CalculatePoint(double lat1, double lon1, double distance, double bearing)
+        {
+            bearing = ConvertToRadians(bearing);
+            double num = ConvertToRadians(lat1);
+            double num2 = ConvertToRadians(lon1);
+            double num3 = Math.Asin(Math.Sin(num) * Math.Cos(distance / 6371000.0) + Math.Cos(num) * Math.Sin(distance / 6371000.0) * Math.Cos(bearing));
+            double num4 = num2 + Math.Atan2(Math.Sin(bearing) * Math.Sin(distance / 6371000.0) * Math.Cos(num), Math.Cos(distance / 6371000.0) - Math.Sin(num) * Math.Sin(num3));
+            return (ConvertToDegrees(num3), ConvertToDegrees(num4));
+        }
+
+        private static double DistanceBetweenPoints(double lat1, double lon1, double lat2, double lon2)
+        {
+            double num = ConvertToRadians(lon2 - lon1);
+            double num2 = ConvertToRadians(lat1);
+            double num3 = ConvertToRadians(lat2);
+            return Math.Acos(Math.Sin(num2) * Math.Sin(num3) + Math.Cos(num2) * Math.Cos(num3) * Math.Cos(num)) * 6371000.0;
+        }
+
+        private static double CalculateBearing(double lat1, double lon1, double lat2, double lon2)
+        {
+            lat1 = ConvertToRadians(lat1);
+            lat2 = ConvertToRadians(lat2);
+            lon1 = ConvertToRadians(lon1);
+            lon2 = ConvertToRadians(lon2);
+            double y = Math.Sin(lon2 - lon1) * Math.Cos(lat2);
+            double y2 = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1);
+            double radians = Math.Atan2(y, y2);
+            return ConvertToDegrees(radians);
+        }
+
+        private static Position GetMidpoint(double lat1, double lon1, double lat2, double lon2)
+        {
+            double num = ConvertToRadians(lon2 - lon1);
+            double num2 = ConvertToRadians(lat1);
+            double num3 = ConvertToRadians(lat2);
+            double num4 = ConvertToRadians(lon1);
+            double num5 = Math.Cos(num3) * Math.Cos(num);
+            double num6 = Math.Cos(num3) * Math.Sin(num);
+            double num7 = Math.Atan2(Math.Sin(num2) + Math.Sin(num3), Math.Sqrt((Math.Cos(num2) + num5) * (Math.Cos(num2) + num5) + num6 * num6));
+            double num8 = num4 + Math.Atan2(num6, Math.Cos(num2) + num5);
+            return new Position(ConvertToDegrees(num7), ConvertToDegrees(num8));
+        }
+
+        public static Position GetMidpoint(Position position1, Position position2)
+        {
+            return GetMidpoint(position1.Latitude, position1.Longitude, position2.Latitude, position2.Longitude);
+        }
+
+        private static double ConvertToRadians(double degrees)
+        {
+            return Math.PI * degrees / 180.0;
+        }
+
+        private static double ConvertToDegrees(double radians)
+        {
+            return radians * (360.0 / (Math.PI * 2.0));
+        }
+
+        private static IEnumerable<Position> DecodeGooglePolyline(string polyline)
+        {
+            if (string.IsNullOrEmpty(polyline))
+            {
+                throw new ArgumentNullException("polyline");
+            }
+            char[] polylineChars = polyline.ToCharArray();
+            int index = 0;
+            int currentLat = 0;
+            int currentLng = 0;
+            while (index < polylineChars.Length)
+            {
+                int num2 = 0;
+                int num3 = 0;
+                int num4;
+                do
+                {
+                    num4 = polylineChars[index++] - 63;
+                    num2 |= (num4 & 0x1F) << num3;
+                    num3 += 5;
+                }
+                while (num4 >= 32 && index < polylineChars.Length);
+                if (index >= polylineChars.Length)
+                {
+                    break;
+                }
+                currentLat += ((num2 & 1) == 1) ? (~(num2 >> 1)) : (num2 >> 1);
+                num2 = 0;
+                num3 = 0;
+                do
+                {
+                    num4 = polylineChars[index++] - 63;
+                    num2 |= (num4 & 0x1F) << num3;
+                    num3 += 5;
+                }
+                while (num4 >= 32 && index < polylineChars.Length);
+                if (index >= polylineChars.Length && num4 >= 32)
+                {
+                    break;
+                }
+                currentLng += ((num2 & 1) == 1) ? (~(num2 >> 1)) : (num2 >> 1);
+                yield return new Position(Convert.ToDouble(currentLat) / 100000.0, Convert.ToDouble(currentLng) / 100000.0);
+            }
+        }
+
+        public struct GeolocationResult
+        {
+            public Position Position { get; }
+
+            public GeolocationResultStatus Status { get; }
+
+            public GeolocationResult(GeolocationResultStatus status, Position position = default(Position))
+            {
+                Status = status;
+                Position = position;
+            }
+        }
+
+        public enum GeolocationResultStatus
+        {
+            Failed = 0,
+            Success = 1,
+            Unavailable = 2
+        }
+    }
+}

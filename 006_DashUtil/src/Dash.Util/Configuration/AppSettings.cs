@@ -1,0 +1,64 @@
+using Newtonsoft.Json;
+
+namespace Dash.Util.Configuration
+{
+    public sealed class AppSettings : IAppSettings
+    {
+        public IPackageSettings Package { get; }
+        public IUrlsSettings Urls { get; }
+        public IFileStorageSettings FileStorage { get; }
+
+        [JsonConstructor]
+        internal AppSettings(PackageSettings package, UrlsSettings urls, FileStorageSettings fileStorage)
+        {
+            Package = package;
+            Urls = urls;
+            FileStorage = fileStorage;
+        }
+
+        internal class PackageSettings : IPackageSettings
+        {
+            public string Distribution { get; }
+
+            [JsonConstructor]
+            public PackageSettings(string distribution)
+            {
+                Distribution = distribution;
+            }
+        }
+
+        internal class UrlsSettings : IUrlsSettings
+        {
+            public string ServerBaseUrl { get; }
+            public string PrivacyPolicy { get; }
+            public string TwitterFeed { get; }
+            public string ChatServer { get; }
+
+            [JsonConstructor]
+            public UrlsSettings(
+                string serverBaseUrl, 
+                string privacyPolicy, 
+                string twitterFeed, 
+                string chatServer)
+            {
+                ServerBaseUrl = serverBaseUrl;
+                PrivacyPolicy = privacyPolicy;
+                TwitterFeed = twitterFeed;
+                ChatServer = chatServer;
+            }
+        }
+
+        public sealed class FileStorageSettings : IFileStorageSettings
+        {
+            public string FolderName { get; }
+            public string CalendarFileName { get; }
+
+            [JsonConstructor]
+            public FileStorageSettings(string folderName, string calendarFileName)
+            {
+                FolderName = folderName;
+                CalendarFileName = calendarFileName;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dash.Util.Configuration
+{
+    public interface IApiKeys
+    {
+        string Raygun { get; }
+        string Google { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dash.Util.Configuration
+{
+    public interface IPackageSettings
+    {
+        string Distribution { get; }
+    }
+}

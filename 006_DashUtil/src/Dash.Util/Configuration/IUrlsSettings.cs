@@ -1,0 +1,10 @@
+namespace Dash.Util.Configuration
+{
+    public interface IUrlsSettings
+    {
+        string ServerBaseUrl { get; }
+        string PrivacyPolicy { get; }
+        string TwitterFeed { get; }
+        string ChatServer { get; }
+    }
+}

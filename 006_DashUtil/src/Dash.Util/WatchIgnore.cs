@@ -1,0 +1,11 @@
+using System;
+
+namespace Dash.Util
+{
+    public class WatchIgnore : Attribute
+    {
+        public WatchIgnore()
+        {
+        }
+    }
+}

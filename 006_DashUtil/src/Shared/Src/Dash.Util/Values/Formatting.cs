@@ -1,0 +1,8 @@
+namespace Dash.Util.Values
+{
+    public static class Formatting
+    {
+        public const string TimeHr = "hr";
+        public const string TimeMin = "min";
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Dash.Data
+{
+    [Serializable]
+    public class ExpectedCancellationException : OperationCanceledException
+    {
+        public ExpectedCancellationException(OperationCanceledException innerException)
+            : base(innerException.Message, innerException, innerException.CancellationToken)
+        {
+        }
+    }
+}

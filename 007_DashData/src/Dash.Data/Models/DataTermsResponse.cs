@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Dash.Data.Models
+{
+    public class DataTermsResponse
+    {
+        [JsonProperty("uri")]
+        public string Uri { get; set; }
+    }
+}
