@@ -682,10 +682,10 @@ namespace Dash.Forms
                 {
                     switch (UriHelper.DetermineSchemaType(uri))
                     {
-                        case UriHelper.SchemaType.Http:
+                        case UriHelper.SchemaType.Web:
                             task = OpenNativeWebViewUrl(navigation, url, null, title);
                             break;
-                        case UriHelper.SchemaType.App:
+                        case UriHelper.SchemaType.DashMobile:
                             task = App.HandleAppLinkRequest(navigation, uri.Authority + uri.AbsolutePath.TrimEnd('/'), uri.Query);
                             break;
                         default:

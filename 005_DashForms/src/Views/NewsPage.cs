@@ -4,7 +4,6 @@ using Dash.Data.Models;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
 using Dash.Forms.Helpers;
-using Dash.Forms.ViewModels.Interfaces;
 using Dash.Forms.Views.Cells;
 using Dash.Forms.Views.Templates;
 using Dash.Util;

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Dash.Common.Localization.Resources;
 using Dash.Data.Models;
 using Dash.Data.Models.Dto;
-using Dash.Data.Models.Enum;
 using Dash.Data.Models.Interfaces;
 using Dash.Data.Models.Post;
 using Dash.Files;
@@ -118,7 +117,7 @@ namespace Dash.Data
             return officeLocationsLocal;
         }
 
-        public async Task<LocationResponse> GetPreferredHotelsAsync(CancellationToken token, DataSourceOptions requestType)
+        public async Task<LocationResponse> GetPreferredHotelsAsync(CancellationToken token, DataSourceOptions requestType = DataSourceOptions.Default)
         {
             LocationResponse preferredHotelsLocal = null;
             try
@@ -732,7 +731,7 @@ namespace Dash.Data
             return LocalizedStrings.SuccessfullySharedTrip;
         }
 
-        public async Task<InfoToolsResponse> GetTools(CancellationToken token, string type = "Tool", DataSourceOptions options = DataSourceOptions.Default)
+        public async Task<InfoToolsResponse> GetTools(CancellationToken token = default, string type = "Tool", DataSourceOptions options = DataSourceOptions.Default)
         {
             try
             {
@@ -773,7 +772,7 @@ namespace Dash.Data
             return null;
         }
 
-        public async Task<BaseTool[]> GetDefaultToolsAsync(CancellationToken cancellationToken)
+        public async Task<BaseTool[]> GetDefaultToolsAsync(CancellationToken cancellationToken = default)
         {
             var result = await GetTools(cancellationToken, "Default");
 

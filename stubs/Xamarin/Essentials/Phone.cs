@@ -51,6 +51,27 @@ namespace Phone
             return count;
         }
 
+        // The main thread's SynchronizationContext: awaits made on the main thread come back through the queue.
+        public static SynchronizationContext Context { get; } = new QueueContext();
+
+        sealed class QueueContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => MainQueue.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (IsMainThread) d(state);
+                else
+                {
+                    using (var done = new ManualResetEventSlim())
+                    {
+                        MainQueue.Post(() => { try { d(state); } finally { done.Set(); } });
+                        done.Wait();
+                    }
+                }
+            }
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
         // Waits up to the timeout for one action and runs it.
         public static bool RunOne(TimeSpan timeout)
         {
@@ -89,5 +110,10 @@ namespace Phone
         // Where the phone is, for Geolocation.
         public static double Latitude { get; set; } = 40.7128;
         public static double Longitude { get; set; } = -74.0060;
+
+        // The installed app's version and build (AppInfo, VersionTracking), and the Android release (DeviceInfo).
+        public static string AppVersion { get; set; } = "4.0.0";
+        public static string AppBuild { get; set; } = "400";
+        public static string OsVersion { get; set; } = "13";
     }
 }

@@ -282,6 +282,24 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Dash Mobile needs access to your calendar to add your trips to it. Please allow calendar access in your device settings..
+        /// </summary>
+        public static string CalendarPermissionDeniedMessage {
+            get {
+                return ResourceManager.GetString("CalendarPermissionDeniedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Calendar access denied.
+        /// </summary>
+        public static string CalendarPermissionDeniedTitle {
+            get {
+                return ResourceManager.GetString("CalendarPermissionDeniedTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Calendar subscription.
         /// </summary>
         public static string CalendarSubscription {

@@ -146,7 +146,7 @@ namespace Dash.Forms
         /// <param name="fileName">Name of file to be saved with extension.</param>
         /// <param name="fileBytes">Byte contents of file to be saved.</param>
         /// <param name="overwrite">True if want to overwrite existing file, false otherwise.</param>
-        public FileOperation WriteFile(string fileName, byte[] fileBytes, bool overwrite)
+        public FileOperation WriteFile(string fileName, byte[] fileBytes, bool overwrite = true)
         {
             FileOperation fileOperation = new FileOperation(FileOperation.Type.Write, fileName);
             try

@@ -75,7 +75,7 @@ namespace Dash.Forms.Helpers
             foreach (var phoneNumber in phoneNumbers)
             {
                 var timeZoneInfo = GetTimezoneInfo(phoneNumber.Timezone);
-                var utcNow = DateTime.UtcNow.Trim();
+                var utcNow = DateTime.UtcNow.Trim(TimeSpan.TicksPerMinute);
                 var localizedNow = TimeZoneInfo.ConvertTimeFromUtc(utcNow, timeZoneInfo);
                 if (!activePhoneNumbers.Any(p => p.SameAs(phoneNumber)) && phoneNumber.IsActive(localizedNow))
                 {

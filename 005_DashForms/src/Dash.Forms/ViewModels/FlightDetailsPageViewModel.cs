@@ -12,7 +12,6 @@ using Dash.Forms.Helpers;
 using Dash.Forms.Views;
 using Dash.Util;
 using Dash.Util.Helpers;
-using Errors = Dash.Util.Values.Errors;
 using Strings = Dash.Util.Values.Strings;
 
 namespace Dash.Forms.ViewModels

@@ -17,7 +17,6 @@ using Dash.Forms.Views.Controls;
 using Dash.Util;
 using Dash.Util.Helpers;
 using Dash.Util.Values;
-using Config = Dash.Data.Configuration;
 
 namespace Dash.Forms.ViewModels
 {

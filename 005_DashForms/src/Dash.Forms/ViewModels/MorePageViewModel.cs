@@ -3,7 +3,6 @@ using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
 using Dash.Forms.Helpers;
 using Dash.Forms.Models;
-using Dash.Forms.Services;
 using Dash.Forms.Views;
 using Dash.Util;
 using Dash.Util.Interfaces;
@@ -178,7 +177,7 @@ namespace Dash.Forms.ViewModels
             if (isTravelAdvisorChatAvailable && _chatPageLink.BindingContext == null)
             {
                 _chatPageLink.BindingContext = ChatPage.Instance.ViewModel;
-                _chatPageLink.SetBinding(PageLink.BadgeProperty, $"{nameof(ChatViewModel.UnreadMessages)}");
+                _chatPageLink.SetBinding(PageLink.BadgeProperty, $"{nameof(ChatPageViewModel.UnreadMessages)}");
             }
 
             MessagingCenter.Subscribe<string>(this, "OnDataRefresh", UpdateUserData);

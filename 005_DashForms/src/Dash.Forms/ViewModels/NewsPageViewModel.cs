@@ -104,7 +104,7 @@ namespace Dash.Forms.ViewModels
                 }
                 else if (!string.IsNullOrWhiteSpace(newsItem.Content))
                 {
-                    var newsDetailPage = new NewsItemPage(newsItem, ReportScreen.NewsDetail);
+                    var newsDetailPage = new NewsItemPage(newsItem, Navigator.TabIndex.News);
                     await Navigator.PushPageAsync(_navigation, newsDetailPage);
                 }
             }

@@ -42,7 +42,7 @@ namespace Dash.Forms.ViewModels
                     _navigation,
                     new TripDetailPage(
                         LocalizedStrings.TripDetails,
-                        ReportScreen.CompletedReports,
+                        Navigator.TabIndex.AllTrips,
                         tripDetails));
             }
         }

@@ -1,12 +1,7 @@
-using Dash.Chat.Client.Services.Moderation;
-using Dash.Common.Validators;
 using Dash.Data;
-using Dash.Data.Helpers;
 using Dash.Data.Models;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
-using Dash.Forms.Clients;
-using Dash.Forms.Shared;
 using Dash.Forms.Views;
 using Dash.Util;
 using System;

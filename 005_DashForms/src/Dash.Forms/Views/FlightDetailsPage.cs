@@ -8,7 +8,6 @@ using Dash.Forms.DependencyServices;
 using Dash.Forms.ViewModels;
 using Dash.Forms.Views.Controls;
 using Dash.Forms.Views.Templates;
-using Dash.Util.ExtensionMethods;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using System.Threading.Tasks;

@@ -5,6 +5,7 @@ using Dash.Forms.Views.Cells;
 using Dash.Util;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
+using SoundItemViewModel = Dash.Data.Models.Dto.Phrase;
 
 namespace Dash.Forms.Views
 {

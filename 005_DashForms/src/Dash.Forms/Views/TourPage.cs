@@ -3,7 +3,6 @@ using Dash.Common.Localization.Resources;
 using Dash.Forms.Helpers;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using Dash.Forms.Application;
 using Dash.Forms.ViewModels;
 using DashUtil = Dash.Util;
 

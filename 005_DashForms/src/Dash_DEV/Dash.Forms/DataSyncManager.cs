@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Dash.Chat.Models;
 using Dash.Common.Localization.Resources;
 using Dash.Data;
 using Dash.Data.Models.Dto;
@@ -58,7 +57,7 @@ namespace Dash.Forms
 	        }
         }
 
-        public static async Task UpdateUser(CancellationToken token, DataSourceOptions options)
+        public static async Task UpdateUser(CancellationToken token, DataSourceOptions options = default)
         {
             try
             {
@@ -279,7 +278,7 @@ namespace Dash.Forms
             MessagingCenter.Send("Updated", "OnDataRefresh");
         }
 
-        public static async Task GetTripsUpdatedAsync(CancellationToken syncDataTask, DataSourceOptions options)
+        public static async Task GetTripsUpdatedAsync(CancellationToken syncDataTask, DataSourceOptions options = default)
         {
             if (syncDataTask.IsCancellationRequested)
             {
@@ -339,7 +338,7 @@ namespace Dash.Forms
             DataCache.Instance.User = user;
         }
         
-        public static async Task GetClientAsync(CancellationToken syncDataTask, DataSourceOptions options)
+        public static async Task GetClientAsync(CancellationToken syncDataTask = default, DataSourceOptions options = default)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetClientAsync");
 
@@ -403,7 +402,7 @@ namespace Dash.Forms
             DataCache.Instance.Invoices = invoicesResult;
         }
 
-        public static async Task GetOfficeLocationsAsync(CancellationToken token, DataSourceOptions options)
+        public static async Task GetOfficeLocationsAsync(CancellationToken token = default, DataSourceOptions options = default)
         {
             if (token.IsCancellationRequested)
                 return;

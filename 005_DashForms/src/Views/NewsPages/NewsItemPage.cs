@@ -8,6 +8,7 @@ using Dash.Forms.Views.Controls;
 using Dash.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using NewsAttachment = Dash.Data.Models.Dto.AttachmentModel;
 
 namespace Dash.Forms.Views
 {

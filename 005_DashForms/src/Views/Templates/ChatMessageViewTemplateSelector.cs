@@ -117,9 +117,9 @@ namespace Dash.Forms.Views.Templates
             {
                 switch (message.Source)
                 {
-                    case ChatMessageSource.Me:
+                    case ChatMessageSource.Outgoing:
                         return _outgoingMessageViewTemplate;
-                    case ChatMessageSource.Host:
+                    case ChatMessageSource.Incoming:
                         return _incomingMessageViewTemplate;
                     default:
                         return _eventMessageViewTemplate;

@@ -1,5 +1,6 @@
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
+using Dash.Data.Models.Enums;
 using Dash.Forms.Views.Cells.TripConnectionsCells;
 using Xamarin.Forms;
 
@@ -46,17 +47,17 @@ namespace Dash.Forms.Views.Templates
 
             if (segment != null)
             {
-                if (segment.CellType == Segment.TripCellTypes.NormalCell)
+                if (segment.CellType == (int)CellTypeEnum.Small)
                 {
                     return _smallPlainTemplate;
                 }
 
-                if (segment.CellType == Segment.TripCellTypes.Airport)
+                if (segment.CellType == (int)CellTypeEnum.Big)
                 {
                     return _bigPlainTemplate;
                 }
 
-                if (segment.CellType == Segment.TripCellTypes.TripAlert)
+                if (segment.CellType == (int)CellTypeEnum.FlightWithAlert)
                 {
                     return _tripAlertTemplate;
                 }

@@ -33,18 +33,21 @@ namespace Dash.Util.Configuration
             public string PrivacyPolicy { get; }
             public string TwitterFeed { get; }
             public string ChatServer { get; }
+            public string GoogleMaps { get; }
 
             [JsonConstructor]
             public UrlsSettings(
                 string serverBaseUrl, 
                 string privacyPolicy, 
                 string twitterFeed, 
-                string chatServer)
+                string chatServer,
+                string googleMaps = null)
             {
                 ServerBaseUrl = serverBaseUrl;
                 PrivacyPolicy = privacyPolicy;
                 TwitterFeed = twitterFeed;
                 ChatServer = chatServer;
+                GoogleMaps = googleMaps;
             }
         }
 

@@ -6,5 +6,6 @@ namespace Dash.Util.Configuration
         string PrivacyPolicy { get; }
         string TwitterFeed { get; }
         string ChatServer { get; }
+        string GoogleMaps { get; }
     }
 }

@@ -15,7 +15,7 @@ namespace Dash.Data.Models
         [SuppressMessage("ReSharper", "ExplicitCallerInfoArgument")]
         public string LocalizedTitle => Localizer.Instance.Translate(Name);
 
-        public Launchable(string name, string appUrl,string appId, string url, string javascript)
+        public Launchable(string name, string appUrl,string appId, string url, string javascript = null)
         {
             Name = name;
             AppUrl = appUrl;

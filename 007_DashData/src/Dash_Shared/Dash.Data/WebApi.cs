@@ -377,7 +377,7 @@ namespace Dash.Data
             return new DataResponse(false, String.Empty);
         }
 
-        public async Task<DataResponse> ForgotPasswordAsync(string email, CancellationToken cancellationToken)
+        public async Task<DataResponse> ForgotPasswordAsync(string email, CancellationToken cancellationToken = default)
         {
             var message = string.Empty;
 

@@ -8,7 +8,6 @@ using Dash.Common.Localization.Resources;
 using Dash.Data;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
-using Dash.Extensions.Collections;
 using Dash.Forms.Helpers;
 using Dash.Forms.Views;
 using Dash.Util;
@@ -72,7 +71,7 @@ namespace Dash.Forms.ViewModels
 
         async void ExecuteAddMembershipNumber()
         {
-            await Navigator.PushPageAsync(_navigation,new MembershipNumberAddPage(this, LocalizedStrings.MembershipNumber, KeyboardFlags.Suggestions));
+            await Navigator.PushPageAsync(_navigation,new MembershipNumberAddPage(this, LocalizedStrings.MembershipNumber, Navigator.TabIndex.More));
         }
 
         #endregion
@@ -113,7 +112,7 @@ namespace Dash.Forms.ViewModels
             return fetched;
         }
 
-        internal async Task DeleteMembershipNumberAsync(IMembershipNumber membershipNumber, CancellationToken cancellationToken)
+        internal async Task DeleteMembershipNumberAsync(IMembershipNumber membershipNumber, CancellationToken cancellationToken = default)
         {
             try
             {

@@ -181,7 +181,7 @@ namespace Dash.Forms.Views.Controls
 
 				if (officeLocations.Length > 0)
 				{
-					await Navigator.PushPageAsync(Navigation, new LocationsPage(LocalizedStrings.CompanyLocations, LocationListPageMode.ClientLocations, officeLocations));
+					await Navigator.PushPageAsync(Navigation, new LocationsPage(LocalizedStrings.CompanyLocations, Navigator.TabIndex.More, officeLocations));
 				}
 			}
 			catch (Exception exception)

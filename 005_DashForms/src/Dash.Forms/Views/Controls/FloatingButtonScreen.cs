@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Dash.Util;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using LocalizedStrings = Dash.Common.Localization.Resources.LocalizedStrings;
@@ -26,9 +27,9 @@ namespace Dash.Forms.Views.Controls
 
         public FloatingButtonScreen(
             INavigation navigation,
-            Data.Models.Dto.BaseTool[] toolsToShow,
-            object objectParameter,
-            int pageReference)
+            Data.Models.Dto.BaseTool[] toolsToShow = null,
+            object objectParameter = null,
+            int pageReference = Navigator.TabIndex.MyTrip)
         {
             _navigation = navigation;
 
@@ -43,7 +44,7 @@ namespace Dash.Forms.Views.Controls
         public void RefreshActionButtons(
             Data.Models.Dto.BaseTool[] toolsToShow,
             object objectParameter,
-            int pageReference)
+            int pageReference = Navigator.TabIndex.MyTrip)
         {
             Children.Clear();
             _contextualServices.Clear();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using Dash.Data.Mapping;
-using Dash.Data.Mapping.Models.Responses;
 using Dash.Data.Models.GoogleMaps;
 using Dash.Util;
 using Xamarin.Forms.Maps;

@@ -1,6 +1,5 @@
 using System;
 using Dash.Data.Models.Dto;
-using Dash.Forms.Controllers;
 using Dash.Forms.CustomRenderers;
 using Dash.Forms.Helpers;
 using Dash.Forms.ValueConverters;

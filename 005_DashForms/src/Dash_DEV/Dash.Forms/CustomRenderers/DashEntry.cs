@@ -56,7 +56,7 @@ namespace Dash.Forms.CustomRenderers
             propertyName: "ActiveLineColor",
             returnType: typeof(Color),
             declaringType: typeof(DashEntry),
-            defaultValue: Styles.CtmBlue,
+            defaultValue: Styles.PriledorBlue,
             defaultBindingMode: BindingMode.OneWay);
 
         public Color ActiveLineColor

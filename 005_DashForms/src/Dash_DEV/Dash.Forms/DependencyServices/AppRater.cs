@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Dash.Common.Localization.Resources;
 using Dash.Data;
 using Dash.Data.Models.Dto;
-using Dash.Data.Models.Dto.Requests;
 using Dash.Forms.Helpers;
 using Dash.Util;
 using Dash.Util.Interfaces;

@@ -1,10 +1,8 @@
 using Dash.Common.Localization.Resources;
 using Dash.Data;
-using Dash.Data.Exceptions;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
 using Dash.Forms.Helpers;
-using Dash.Forms.Mapping;
 using Dash.Forms.Views;
 using Dash.Util;
 using System;
@@ -448,7 +446,7 @@ namespace Dash.Forms.ViewModels
         /// Navigates to the details page
         /// </summary>
         /// <param name="item">Tap event parameter.</param>
-        public async void NavigateToDetailPageAsync(object item)
+        public async Task NavigateToDetailPageAsync(object item)
         {
             switch (item)
             {

@@ -180,17 +180,17 @@ namespace Dash.Forms.ViewModels
 
         private async void OpenITools(ITools[] tools, string name)
         {
-            await Navigator.PushPageAsync(_navigation, new InfoToolsPage(name, DataStoreType.Bundled, tools.ToArray()));
+            await Navigator.PushPageAsync(_navigation, new InfoToolsPage(name, Navigator.TabIndex.More, tools.ToArray()));
         }
 
         private async void OpenLanguagePhrasesPage(ITools tool)
         {
-            await Navigator.PushPageAsync(_navigation, new LanguagePhrasesPage(tool.LocalizedTitle, DataStoreType.Bundled));
+            await Navigator.PushPageAsync(_navigation, new LanguagePhrasesPage(tool.LocalizedTitle, Navigator.TabIndex.More));
         }
 
         private async void OpenCultureNotesPage(ITools tool)
         {
-            await Navigator.PushPageAsync(_navigation, new CultureNotesPage(tool.LocalizedTitle, DataStoreType.Bundled));
+            await Navigator.PushPageAsync(_navigation, new CultureNotesPage(tool.LocalizedTitle, Navigator.TabIndex.More));
         }
 
         private async Task OpenTripPrep() { 

@@ -233,7 +233,7 @@ namespace Dash.Forms.Views
                     var tools = await DataLayer.Instance.GetDefaultToolsAsync();
                     _contextActionsView.RefreshActionButtons(tools,
                                                                     null,
-                                                                    Analytics.ToolLocation.Profile);
+                                                                    Navigator.TabIndex.AllTrips);
                 });
             }
         }
@@ -250,10 +250,10 @@ namespace Dash.Forms.Views
             {
                 BindingContext = _allTripsViewModel.TripsList
             };
-            cell.DetailLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.FullTripDto.Description));
-            cell.TitleLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.FullTripDto.Title));
-            cell.DateLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.FullTripDto.FormattedDate));
-            cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(Data.Models.Dto.FullTripDto.Icon));
+            cell.DetailLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.Trip.Description));
+            cell.TitleLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.Trip.Title));
+            cell.DateLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.Trip.FormattedDate));
+            cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(Data.Models.Dto.Trip.Icon));
             return cell;
         }
 

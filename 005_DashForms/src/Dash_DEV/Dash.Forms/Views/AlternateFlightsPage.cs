@@ -2,7 +2,6 @@ namespace Dash.Forms.Views
 {
     using System;
 
-    using Dash.Chat.Client.Controllers.Auth;
     using Dash.Common.Localization.Resources;
     using Dash.Data.Models.Interfaces;
     using Dash.Forms.Helpers;
@@ -329,8 +328,8 @@ namespace Dash.Forms.Views
             cell.ViewDetail.EndTimeLbl.SetBinding(Label.TextProperty, "EndTimeFormatted");
             cell.ViewDetail.StartTimeLbl.SetBinding(Label.TextProperty, "StartTimeFormatted");
             cell.ViewDetail.FlightDurationLbl.SetBinding(Label.TextProperty, "TravelTime");
-            cell.ViewDetail.FlightDetailLbl.SetBinding(Label.TextProperty, nameof(AlternateFlightCell.AlternateFlightCellItem.AirlineSeatsDescription));
-            cell.ViewDetail.FlightStopsLbl.SetBinding(Label.TextProperty, nameof(AlternateFlightCell.AlternateFlightCellItem.FlightConnectionTitle));
+            cell.ViewDetail.FlightDetailLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.FlightCollection.AirlineSeatsDescription));
+            cell.ViewDetail.FlightStopsLbl.SetBinding(Label.TextProperty, nameof(Data.Models.Dto.FlightCollection.FlightConnectionTitle));
             
             return cell;
         }

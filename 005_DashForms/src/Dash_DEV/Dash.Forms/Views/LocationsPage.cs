@@ -8,6 +8,7 @@ using Dash.Util;
 using System;
 using Xamarin.Forms;
 using ListView = Xamarin.Forms.ListView;
+using LocationViewModel = Dash.Data.Models.Dto.BaseLocation;
 
 namespace Dash.Forms.Views
 {

@@ -4,7 +4,7 @@ using Dash.Forms.ViewModels;
 using Dash.Forms.Views.Cells;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using Triplookup = Dash.Data.TripLookup.Trip;
+using Triplookup = Dash.Data.Models.Dto.Trip;
 
 namespace Dash.Forms.Views
 {

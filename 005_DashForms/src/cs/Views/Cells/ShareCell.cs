@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Dash.Common.Controls;
 using Dash.Common.Localization.Resources;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;

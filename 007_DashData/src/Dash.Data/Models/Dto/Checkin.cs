@@ -1,3 +1,4 @@
+using Dash.Common.Localization.Resources;
 using Dash.Data.Models.Interfaces;
 using Dash.Util;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using Dash.Forms.Helpers;
 using Dash.Forms.Views;
-using Dash.Forms.Views.Interfaces;
 using FFImageLoading.Forms;
 using System;
 using Xamarin.Forms;

@@ -4,6 +4,8 @@ using Dash.Forms.ValueConverters;
 using FFImageLoading.Forms;
 using System;
 using Xamarin.Forms;
+using static Xamarin.Forms.VisualElement;
+using static Xamarin.Forms.View;
 using static Dash.Common.Localization.Resources.LocalizedStrings;
 
 namespace Dash.Forms.Views.Cells.TripConnectionsCells

@@ -137,7 +137,7 @@ namespace Dash.Forms.ViewModels
             }
         }
 
-        public static async Task MapFuelLocations(INavigation navigation, ISegment carRentalSegment)
+        public static async Task MapFuelLocations(INavigation navigation, ISegment carRentalSegment = null)
         {
             try
             {
@@ -170,7 +170,7 @@ namespace Dash.Forms.ViewModels
                     }
                     else
                     {
-                        if (location.Status == Mapping.GeolocationResultStatus.Failure)
+                        if (location.Status == Mapping.GeolocationResultStatus.Failed)
                         {
                             await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.UnableToLocateFormat, LocalizedStrings.CurrentLocation));
                         }

@@ -11,6 +11,7 @@ using Dash.Forms.Helpers;
 using Dash.Forms.Views;
 using Dash.Util;
 using Xamarin.Forms;
+using Resources = Dash.Common.Localization.Resources;
 
 namespace Dash.Forms.ViewModels
 {

@@ -10,6 +10,7 @@ using Dash.Forms.Helpers;
 using Dash.Util;
 using Dash.Util.Helpers;
 using Xamarin.Forms;
+using Resources = Dash.Common.Localization.Resources;
 
 namespace Dash.Forms.ViewModels
 {

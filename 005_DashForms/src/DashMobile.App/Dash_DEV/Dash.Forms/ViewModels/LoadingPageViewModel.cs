@@ -55,7 +55,7 @@ namespace Dash.Forms.ViewModels
             var clientHasExpired = DataCache.HasExpired(cacheExpiration, DataCache.Instance?.Client?.LastUpdate ?? DateTime.MinValue);
             var dataSourceOptions = clientHasExpired ? DataSourceOptions.Remote : DataSourceOptions.Any;
 
-            await DataSyncManager.GetClientAsync(dataSourceOptions: dataSourceOptions);
+            await DataSyncManager.GetClientAsync(options: dataSourceOptions);
 
             var client = DataCache.Instance?.Client;
             SetWelcomeMessage(client);

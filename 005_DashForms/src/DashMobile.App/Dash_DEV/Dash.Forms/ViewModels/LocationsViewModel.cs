@@ -111,7 +111,7 @@ namespace Dash.Forms.ViewModels
                 {
                     await DisplayLocationOnMapWithNearbyPreferredHotels(location, geolocationResult.Position);
                 }
-                else if (geolocationResult.Status == GeolocationResultStatus.NotFound)
+                else if (geolocationResult.Status == GeolocationResultStatus.Failed)
                 {
                     await AlertAdapter.DisplayAlertAsync(Common.Localization.Resources.LocalizedStrings.UnknownLocation);
                 }

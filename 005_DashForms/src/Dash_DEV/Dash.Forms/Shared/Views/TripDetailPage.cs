@@ -104,7 +104,7 @@ namespace Dash.Forms.Views
 
 
             _floatingActionBtn = FabControlFactory.Instance.BuildFloatingActionButton(absoluteLay,
-                                                               new FloatingButtonScreen(Navigation, trip.Tools, trip)
+                                                               new FloatingButtonScreen(Navigation, trip.Tools, trip, selectedIndex)
                                                                {
                                                                    IsVisible = false,
                                                                    LoadSegmentCts = _tripDetailVm.LoadSegmentCts,

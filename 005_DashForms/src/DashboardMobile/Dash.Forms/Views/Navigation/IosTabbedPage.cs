@@ -2,6 +2,7 @@ using System.Linq;
 using Dash.Common.Localization.Resources;
 using Dash.Forms.CustomRenderers;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Page = Xamarin.Forms.Page;
 

@@ -93,7 +93,7 @@ namespace Dash.Forms.Views
             _actionCommand?.Execute(null);
         }
 
-        protected void ConfigureNavigationBarText(string text, ICommand command)
+        protected void ConfigureNavigationBarText(string text = null, ICommand command = null)
         {
             NavigationBar.Icon.IsVisible = false;
             var hasTitle = !string.IsNullOrWhiteSpace(text);

@@ -39,9 +39,9 @@ namespace Dash.Forms.Views.Templates
                 BindingContext = _viewModel.AlertsList,
             };
 
-            cell.SetBinding(AlertCell.UrlProperty, nameof(_viewModel.AlertsList.Data), converter: _urlConverter);
-            cell.SetBinding(AlertCell.PhoneNumberProperty, nameof(_viewModel.AlertsList.Data), converter: _phoneConverter);
-            cell.SetBinding(AlertCell.AlertTypeProperty, nameof(_viewModel.AlertsList.Type));
+            cell.SetBinding(AlertCell.UrlProperty, nameof(Alert.Data), converter: _urlConverter);
+            cell.SetBinding(AlertCell.PhoneNumberProperty, nameof(Alert.Data), converter: _phoneConverter);
+            cell.SetBinding(AlertCell.AlertTypeProperty, nameof(Alert.Type));
 
             cell.UrlButton.BindingContext = cell;
             cell.PhoneNumberButton.BindingContext = cell;

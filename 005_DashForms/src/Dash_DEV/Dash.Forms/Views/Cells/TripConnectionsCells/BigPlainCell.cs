@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using Xamarin.Forms;
 using Resources=Dash.Common.Localization.Resources;
+using TripConnectionsView = Dash.Data.Models.Dto.TripSegment;
 
 namespace Dash.Forms.Views.Cells.TripConnectionsCells
 {

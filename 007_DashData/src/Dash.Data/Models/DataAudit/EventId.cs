@@ -1,0 +1,9 @@
+namespace Dash.Data.Models.DataAudit
+{
+    public enum EventId
+    {
+        ClientAppLaunched,
+        PPRegister,
+        SaveMembershipNumber
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dash.Data.Models.Dto
+{
+    public interface IVendor
+    {
+        string Code { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dash.Data.Models.Interfaces
+{
+    public interface IFlight
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dash.Data.Models.Interfaces
+{
+    public interface ITools : ILaunchable
+    {
+        string Icon { get; }
+        ITools[] Tools { get; }
+    }
+}

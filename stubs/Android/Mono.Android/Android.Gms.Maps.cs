@@ -1,0 +1,277 @@
+// Stand-in for Xamarin.GooglePlayServices.Maps (not served here): a map that keeps the markers, polylines and
+// settings the app gives it and draws nothing. The map is handed to its callback on the main thread, as Google's
+// MapView does. Markers, polylines and the info-window tap are open to the host, which plays the user.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Phone;
+
+namespace Android.Gms.Maps
+{
+    public interface IOnMapReadyCallback
+    {
+        void OnMapReady(GoogleMap googleMap);
+    }
+
+    public sealed class UiSettings : Java.Lang.Object
+    {
+        public bool ZoomControlsEnabled { get; set; }
+
+        public bool ScrollGesturesEnabled { get; set; } = true;
+    }
+
+    public sealed class GoogleMap : Java.Lang.Object
+    {
+        readonly List<Model.Marker> markers = new List<Model.Marker>();
+        readonly List<Model.Polyline> polylines = new List<Model.Polyline>();
+        IInfoWindowAdapter adapter;
+
+        internal GoogleMap()
+        {
+        }
+
+        public interface IInfoWindowAdapter
+        {
+            View GetInfoContents(Model.Marker marker);
+
+            View GetInfoWindow(Model.Marker marker);
+        }
+
+        public sealed class InfoWindowClickEventArgs : EventArgs
+        {
+            public InfoWindowClickEventArgs(Model.Marker marker)
+            {
+                Marker = marker;
+            }
+
+            public Model.Marker Marker { get; }
+        }
+
+        public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
+
+        public UiSettings UiSettings { get; } = new UiSettings();
+
+        public bool MyLocationEnabled { get; set; }
+
+        public IReadOnlyList<Model.Marker> Markers => markers.ToArray();
+
+        public IReadOnlyList<Model.Polyline> Polylines => polylines.ToArray();
+
+        public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => this.adapter = adapter;
+
+        public void Clear()
+        {
+            markers.Clear();
+            polylines.Clear();
+        }
+
+        public Model.Marker AddMarker(Model.MarkerOptions options)
+        {
+            var marker = new Model.Marker(this, options);
+            markers.Add(marker);
+            return marker;
+        }
+
+        public Model.Polyline AddPolyline(Model.PolylineOptions options)
+        {
+            var polyline = new Model.Polyline(options);
+            polylines.Add(polyline);
+            return polyline;
+        }
+
+        // The info window a tap on the marker opens: the adapter's view (window first, then contents).
+        internal View InfoWindowOf(Model.Marker marker) => adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
+
+        // The user taps the open info window of a marker.
+        public void PerformInfoWindowClick(Model.Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
+
+        internal void Remove(Model.Marker marker) => markers.Remove(marker);
+    }
+
+    public class MapView : FrameLayout
+    {
+        GoogleMap map;
+
+        public MapView(Context context)
+            : base(context)
+        {
+        }
+
+        public void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        public void OnResume()
+        {
+        }
+
+        public void GetMapAsync(IOnMapReadyCallback callback)
+        {
+            map ??= new GoogleMap();
+            var ready = map;
+            MainQueue.Post(() => callback.OnMapReady(ready));
+        }
+    }
+}
+
+namespace Android.Gms.Maps.Model
+{
+    public sealed class LatLng : Java.Lang.Object
+    {
+        public LatLng(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+
+        public override string ToString() => $"lat/lng: ({Latitude},{Longitude})";
+    }
+
+    public sealed class BitmapDescriptor : Java.Lang.Object
+    {
+        internal BitmapDescriptor(string description)
+        {
+            Description = description;
+        }
+
+        internal string Description { get; }
+
+        public override string ToString() => Description;
+    }
+
+    public static class BitmapDescriptorFactory
+    {
+        public const float HueRed = 0f;
+        public const float HueOrange = 30f;
+        public const float HueYellow = 60f;
+        public const float HueGreen = 120f;
+        public const float HueAzure = 210f;
+        public const float HueBlue = 240f;
+
+        // Google throws later for an id that names no image; here it throws at once.
+        public static BitmapDescriptor FromResource(int resourceId)
+        {
+            var bitmap = Android.Graphics.Bitmap.FromResource(resourceId);
+            if (bitmap == null)
+                throw new ArgumentException("Failed to decode image. The provided image must be a Bitmap.");
+            return new BitmapDescriptor(bitmap.Name);
+        }
+
+        public static BitmapDescriptor DefaultMarker() => DefaultMarker(HueRed);
+
+        public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor("marker hue " + hue);
+    }
+
+    public sealed class MarkerOptions : Java.Lang.Object
+    {
+        public LatLng Position { get; private set; }
+
+        public string Title { get; private set; }
+
+        public string Snippet { get; private set; }
+
+        public BitmapDescriptor Icon { get; private set; }
+
+        public MarkerOptions SetPosition(LatLng position)
+        {
+            Position = position;
+            return this;
+        }
+
+        public MarkerOptions SetTitle(string title)
+        {
+            Title = title;
+            return this;
+        }
+
+        public MarkerOptions SetSnippet(string snippet)
+        {
+            Snippet = snippet;
+            return this;
+        }
+
+        public MarkerOptions SetIcon(BitmapDescriptor icon)
+        {
+            Icon = icon;
+            return this;
+        }
+    }
+
+    public sealed class Marker : Java.Lang.Object
+    {
+        readonly GoogleMap map;
+
+        internal Marker(GoogleMap map, MarkerOptions options)
+        {
+            this.map = map;
+            Id = "m" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Position = options.Position;
+            Title = options.Title;
+            Snippet = options.Snippet;
+            Icon = options.Icon;
+        }
+
+        public string Id { get; }
+
+        public LatLng Position { get; set; }
+
+        public string Title { get; set; }
+
+        public string Snippet { get; set; }
+
+        public BitmapDescriptor Icon { get; }
+
+        // The view the map's adapter made for this marker's info window, once shown.
+        public View InfoWindow { get; private set; }
+
+        public bool IsInfoWindowShown => InfoWindow != null;
+
+        public void ShowInfoWindow() => InfoWindow = map.InfoWindowOf(this);
+
+        public void HideInfoWindow() => InfoWindow = null;
+
+        public void Remove() => map.Remove(this);
+    }
+
+    public sealed class PolylineOptions : Java.Lang.Object
+    {
+        readonly List<LatLng> points = new List<LatLng>();
+
+        public IList<LatLng> Points => points.ToArray();
+
+        public int Color { get; private set; } = unchecked((int)0xff000000);
+
+        public PolylineOptions InvokeColor(int color)
+        {
+            Color = color;
+            return this;
+        }
+
+        public PolylineOptions Add(params LatLng[] points)
+        {
+            this.points.AddRange(points);
+            return this;
+        }
+    }
+
+    public sealed class Polyline : Java.Lang.Object
+    {
+        internal Polyline(PolylineOptions options)
+        {
+            Points = options.Points;
+            Color = options.Color;
+        }
+
+        public IList<LatLng> Points { get; }
+
+        public int Color { get; }
+    }
+}

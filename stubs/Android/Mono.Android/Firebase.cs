@@ -1,0 +1,86 @@
+// Stand-in for Xamarin.Firebase.Messaging and Xamarin.Firebase.Analytics (not served here). Messages are
+// delivered by the host calling the service's OnMessageReceived/OnNewToken; analytics go to an in-memory log
+// here and never leave the phone.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace Firebase.Messaging
+{
+    public class FirebaseMessagingService : Service
+    {
+        public virtual void OnNewToken(string token)
+        {
+        }
+
+        public virtual void OnMessageReceived(RemoteMessage message)
+        {
+        }
+    }
+
+    // A data message; its data is the bundle's string values.
+    public sealed class RemoteMessage : Java.Lang.Object
+    {
+        public RemoteMessage(Bundle bundle)
+        {
+            Data = bundle == null
+                ? new Dictionary<string, string>()
+                : bundle.KeySet().Where(k => bundle.Get(k) is string).ToDictionary(k => k, k => bundle.GetString(k));
+        }
+
+        public IDictionary<string, string> Data { get; }
+    }
+}
+
+namespace Firebase.Analytics
+{
+    public sealed class FirebaseAnalytics : Java.Lang.Object
+    {
+        static readonly FirebaseAnalytics instance = new FirebaseAnalytics();
+        static readonly List<string> log = new List<string>();
+
+        FirebaseAnalytics()
+        {
+        }
+
+        public static class Event
+        {
+            public const string ScreenView = "screen_view";
+        }
+
+        public static class Param
+        {
+            public const string ScreenName = "screen_name";
+            public const string ScreenClass = "screen_class";
+        }
+
+        public static FirebaseAnalytics GetInstance(Context context) => instance;
+
+        // What was logged, one line per call, oldest first.
+        public static IReadOnlyList<string> Log
+        {
+            get { lock (log) return log.ToArray(); }
+        }
+
+        static void Add(string line)
+        {
+            lock (log)
+                log.Add(line);
+        }
+
+        // Firebase drops events whose names are not 1–40 letters, digits or underscores starting with a letter.
+        public void LogEvent(string name, Bundle parameters)
+        {
+            if (string.IsNullOrEmpty(name) || name.Length > 40 || !char.IsLetter(name[0]) || !name.All(c => char.IsLetterOrDigit(c) || c == '_'))
+                return;
+            Add($"event {name} {parameters?.ToString() ?? "Bundle[{}]"}");
+        }
+
+        public void SetUserProperty(string name, string value) => Add($"user property {name}={value ?? "(cleared)"}");
+
+        public void SetUserId(string id) => Add($"user id {id ?? "(cleared)"}");
+    }
+}

@@ -1,0 +1,188 @@
+// Stand-in for Xamarin.Forms.Layout, Layout<T>, StackLayout, ContentView, Frame and ScrollView: containers whose
+// children are parented live (and so get the BindingContext). Nothing is measured.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Forms
+{
+    public abstract class Layout : View
+    {
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
+        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
+
+        internal Layout()
+        {
+        }
+
+        public Thickness Padding
+        {
+            get => (Thickness)GetValue(PaddingProperty);
+            set => SetValue(PaddingProperty, value);
+        }
+
+        public bool IsClippedToBounds
+        {
+            get => (bool)GetValue(IsClippedToBoundsProperty);
+            set => SetValue(IsClippedToBoundsProperty, value);
+        }
+
+        public event EventHandler LayoutChanged;
+
+        // Asks the platform to lay the children out again.
+        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    public abstract class Layout<T> : Layout where T : View
+    {
+        readonly ElementCollection<T> children;
+
+        internal Layout()
+        {
+            children = new ElementCollection<T>(this);
+        }
+
+        internal Layout(Func<Layout<T>, ElementCollection<T>> createChildren)
+        {
+            children = createChildren(this);
+        }
+
+        public IList<T> Children => children;
+
+        internal override IEnumerable<Element> ScreenChildren => children.Cast<Element>();
+    }
+
+    public class StackLayout : Layout<View>
+    {
+        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(StackOrientation), typeof(StackLayout), StackOrientation.Vertical);
+        public static readonly BindableProperty SpacingProperty = BindableProperty.Create(nameof(Spacing), typeof(double), typeof(StackLayout), 6d);
+
+        public StackLayout()
+        {
+        }
+
+        public StackOrientation Orientation
+        {
+            get => (StackOrientation)GetValue(OrientationProperty);
+            set => SetValue(OrientationProperty, value);
+        }
+
+        public double Spacing
+        {
+            get => (double)GetValue(SpacingProperty);
+            set => SetValue(SpacingProperty, value);
+        }
+    }
+
+    public class ContentView : Layout
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), null,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                var owner = (Element)bindable;
+                owner.RemoveLogicalChild((Element)oldValue);
+                owner.AddLogicalChild((Element)newValue);
+            });
+
+        public ContentView()
+        {
+        }
+
+        public View Content
+        {
+            get => (View)GetValue(ContentProperty);
+            set => SetValue(ContentProperty, value);
+        }
+
+        internal override IEnumerable<Element> ScreenChildren => Content == null ? Enumerable.Empty<Element>() : new Element[] { Content };
+    }
+
+    public class Frame : ContentView
+    {
+        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
+        public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(nameof(HasShadow), typeof(bool), typeof(Frame), true);
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1.0f);
+
+        public Frame()
+        {
+            Padding = new Thickness(20);
+        }
+
+        public Color BorderColor
+        {
+            get => (Color)GetValue(BorderColorProperty);
+            set => SetValue(BorderColorProperty, value);
+        }
+
+        public bool HasShadow
+        {
+            get => (bool)GetValue(HasShadowProperty);
+            set => SetValue(HasShadowProperty, value);
+        }
+
+        public float CornerRadius
+        {
+            get => (float)GetValue(CornerRadiusProperty);
+            set => SetValue(CornerRadiusProperty, value);
+        }
+    }
+
+    public class ScrollView : Layout
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                var owner = (Element)bindable;
+                owner.RemoveLogicalChild((Element)oldValue);
+                owner.AddLogicalChild((Element)newValue);
+            });
+        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
+        public static readonly BindableProperty ScrollXProperty = BindableProperty.CreateReadOnly(nameof(ScrollX), typeof(double), typeof(ScrollView), 0d);
+        public static readonly BindableProperty ScrollYProperty = BindableProperty.CreateReadOnly(nameof(ScrollY), typeof(double), typeof(ScrollView), 0d);
+        public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
+        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
+
+        public ScrollView()
+        {
+        }
+
+        public View Content
+        {
+            get => (View)GetValue(ContentProperty);
+            set => SetValue(ContentProperty, value);
+        }
+
+        public ScrollOrientation Orientation
+        {
+            get => (ScrollOrientation)GetValue(OrientationProperty);
+            set => SetValue(OrientationProperty, value);
+        }
+
+        public double ScrollX => (double)GetValue(ScrollXProperty);
+
+        public double ScrollY => (double)GetValue(ScrollYProperty);
+
+        public ScrollBarVisibility VerticalScrollBarVisibility
+        {
+            get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty);
+            set => SetValue(VerticalScrollBarVisibilityProperty, value);
+        }
+
+        public ScrollBarVisibility HorizontalScrollBarVisibility
+        {
+            get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty);
+            set => SetValue(HorizontalScrollBarVisibilityProperty, value);
+        }
+
+        // Scrolls at once (nothing is animated).
+        public Task ScrollToAsync(double x, double y, bool animated)
+        {
+            SetValueCore(ScrollXProperty, Math.Max(0, x), ValueSource.Platform);
+            SetValueCore(ScrollYProperty, Math.Max(0, y), ValueSource.Platform);
+            return Task.CompletedTask;
+        }
+
+        internal override IEnumerable<Element> ScreenChildren => Content == null ? Enumerable.Empty<Element>() : new Element[] { Content };
+    }
+}
