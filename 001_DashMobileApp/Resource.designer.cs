@@ -140,6 +140,17 @@ namespace Dash.Droid
 			}
 		}
 		
+		public partial class Xml
+		{
+			
+			// aapt resource value: 0x7F070000
+			public const int file_paths = 2131165184;
+			
+			private Xml()
+			{
+			}
+		}
+		
 	}
 }
 #pragma warning restore 1591

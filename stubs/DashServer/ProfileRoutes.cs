@@ -57,7 +57,7 @@ namespace DashServer
                     string number = ((string)item["memberNumber"])?.Trim();
                     if (!vendors.Contains(vendor, StringComparer.OrdinalIgnoreCase))
                     {
-                        return Reply.Message(400, $"'{vendor}' is not a {kind.Kind} vendor.");
+                        return Reply.Message(400, $"'{vendor}' is not one of the {kind.Kind} vendors.");
                     }
 
                     if (string.IsNullOrEmpty(number))

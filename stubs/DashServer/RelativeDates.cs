@@ -12,16 +12,16 @@ namespace DashServer
     /// A date in the data file is written relative to the start of the server, so that the trips stay current:
     /// <c>@+1d 08:30 America/New_York</c> is tomorrow at 08:30 in that zone, written with its offset
     /// (<c>2025-06-02T08:30:00-04:00</c>); <c>@+3h America/Chicago</c> is three hours from now (on a
-    /// five-minute mark) in that zone; the zone may also be a fixed offset (<c>-05:00</c>) or <c>Z</c>, which
+    /// five-minute mark) in that zone (each part of the shift has its own sign, none means +: <c>@+3d+8h30m</c>); the zone may also be a fixed offset (<c>-05:00</c>) or <c>Z</c>, which
     /// writes a plain UTC time (<c>2025-06-02T12:30:00Z</c>) for the fields that are not trip dates.
     /// </summary>
     public static class RelativeDates
     {
         private static readonly Regex Token = new Regex(
-            @"^@(?<shift>(?:[+-]\d+[dhm])+)(?: (?<time>\d{1,2}:\d{2}))? (?<zone>\S+)$",
+            @"^@(?<shift>[+-]\d+[dhm](?:[+-]?\d+[dhm])*)(?: (?<time>\d{1,2}:\d{2}))? (?<zone>\S+)$",
             RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
-        private static readonly Regex Part = new Regex(@"(?<n>[+-]\d+)(?<unit>[dhm])", RegexOptions.Compiled);
+        private static readonly Regex Part = new Regex(@"(?<n>[+-]?\d+)(?<unit>[dhm])", RegexOptions.Compiled);
 
         public static bool IsToken(string value) =>
             value != null && value.Length > 2 && value[0] == '@' && (value[1] == '+' || value[1] == '-');

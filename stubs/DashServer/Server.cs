@@ -42,7 +42,8 @@ namespace DashServer
             {
                 ApplicationName = typeof(Server).Assembly.GetName().Name,
                 ContentRootPath = AppContext.BaseDirectory,
-                Args = new string[0]
+                // No configuration file watchers: tests start many servers.
+                Args = new[] { "--hostBuilder:reloadConfigOnChange=false" }
             });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls($"{uri.Scheme}://127.0.0.1:{uri.Port}");
@@ -74,6 +75,7 @@ namespace DashServer
 
                 await next();
             });
+            app.UseWebSockets();
             app.UseRouting();
 
             var routes = new Routes(app, store);

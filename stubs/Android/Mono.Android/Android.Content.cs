@@ -623,10 +623,28 @@ namespace Android.Content.Res
                 defType = name.Substring(0, slash);
                 name = name.Substring(slash + 1);
             }
+            if (package == "android")
+                return platform.TryGetValue(defType + "/" + name, out var entry) ? entry.Id : 0;
             if (!string.IsNullOrEmpty(package) && package != AppPackage.PackageName)
                 return 0;
             return AppPackage.GetId(defType, name);
         }
+
+        // The platform's own resources that apps look up by name: the phone's bars (24dp status bar, 48dp on-screen navigation bar).
+        static readonly Dictionary<string, (int Id, object Value)> platform = new Dictionary<string, (int, object)>
+        {
+            ["dimen/status_bar_height"] = (0x01050008, 72),
+            ["dimen/navigation_bar_height"] = (0x01050009, 144),
+            ["bool/config_showNavigationBar"] = (0x01110046, true),
+        };
+
+        object PlatformValue(int id) =>
+            platform.Values.FirstOrDefault(e => e.Id == id).Value
+            ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+
+        public int GetDimensionPixelSize(int id) => PlatformValue(id) is int pixels ? pixels : throw new NotFoundException("Resource ID #0x" + id.ToString("x") + " is not a dimension");
+
+        public bool GetBoolean(int id) => PlatformValue(id) is bool value ? value : throw new NotFoundException("Resource ID #0x" + id.ToString("x") + " is not a boolean");
 
         public string GetResourceEntryName(int resid) =>
             AppPackage.GetName("Drawable", resid) ?? AppPackage.GetName("Layout", resid) ?? AppPackage.GetName("Id", resid)

@@ -3,6 +3,7 @@
 // Resources/drawable/*.png), and the phone's display (1080×1920 pixels at density 3).
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Android.Content.Res;
 using Android.Runtime;
 
@@ -146,6 +147,57 @@ namespace Android.Graphics
                 stream.ReadExactly(header, 0, header.Length);
             int Read(int at) => (header[at] << 24) | (header[at + 1] << 16) | (header[at + 2] << 8) | header[at + 3];
             return new Bitmap(name, Read(16), Read(20));
+        }
+    }
+}
+
+namespace Android.Graphics
+{
+    // Decodes only the size of PNG, GIF and JPEG images; anything else is not an image (null), as on Android.
+    public static class BitmapFactory
+    {
+        public static Bitmap DecodeResource(Resources res, int id) => Bitmap.FromResource(id);
+
+        public static Bitmap DecodeStream(Stream stream)
+        {
+            if (stream == null)
+                return null;
+            using (var copy = new MemoryStream())
+            {
+                stream.CopyTo(copy);
+                return Decode(copy.ToArray());
+            }
+        }
+
+        public static Task<Bitmap> DecodeStreamAsync(Stream stream) => Task.Run(() => DecodeStream(stream));
+
+        static Bitmap Decode(byte[] data)
+        {
+            int Big(int at, int count)
+            {
+                var value = 0;
+                for (var i = 0; i < count; i++)
+                    value = (value << 8) | data[at + i];
+                return value;
+            }
+
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
+                return new Bitmap("(png)", Big(16, 4), Big(20, 4));
+            if (data.Length >= 10 && data[0] == (byte)'G' && data[1] == (byte)'I' && data[2] == (byte)'F')
+                return new Bitmap("(gif)", data[6] | (data[7] << 8), data[8] | (data[9] << 8));
+            if (data.Length >= 4 && data[0] == 0xff && data[1] == 0xd8)
+            {
+                var at = 2;
+                while (at + 9 < data.Length && data[at] == 0xff)
+                {
+                    var marker = data[at + 1];
+                    var length = Big(at + 2, 2);
+                    if (marker >= 0xc0 && marker <= 0xcf && marker != 0xc4 && marker != 0xc8 && marker != 0xcc)
+                        return new Bitmap("(jpeg)", Big(at + 7, 2), Big(at + 5, 2));
+                    at += 2 + length;
+                }
+            }
+            return null;
         }
     }
 }

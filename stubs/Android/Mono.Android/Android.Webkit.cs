@@ -120,6 +120,21 @@ namespace Android.Webkit
             });
         }
 
+        // A page given as HTML: nothing is fetched; the page is finished once the main thread gets to it.
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+        {
+            Url = baseUrl ?? "about:blank";
+            var load = ++loads;
+            var current = client;
+            MainQueue.Post(() =>
+            {
+                if (load != loads)
+                    return;
+                InterceptedResponse = null;
+                current.OnPageFinished(this, Url);
+            });
+        }
+
         public void EvaluateJavascript(string script, IValueCallback resultCallback) =>
             resultCallback?.OnReceiveValue(new Java.Lang.String("null"));
 

@@ -67,7 +67,7 @@ namespace Mindscape.Raygun4Net
 
     public class RaygunClient
     {
-        bool crashReportingAttached;
+        static bool crashReportingAttached;
 
         RaygunClient(string apiKey)
         {
@@ -86,18 +86,21 @@ namespace Mindscape.Raygun4Net
             return Current;
         }
 
-        // Unhandled exceptions are reported as they happen.
+        // Unhandled exceptions are reported (by the current client) as they happen.
         public RaygunClient AttachCrashReporting()
         {
-            if (!crashReportingAttached)
+            lock (typeof(RaygunClient))
             {
-                crashReportingAttached = true;
-                AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+                if (!crashReportingAttached)
                 {
-                    if (e.ExceptionObject is Exception exception)
-                        Send(exception, new List<string> { "UnhandledException" });
-                };
-                TaskScheduler.UnobservedTaskException += (sender, e) => Send(e.Exception, new List<string> { "UnobservedTaskException" });
+                    crashReportingAttached = true;
+                    AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+                    {
+                        if (e.ExceptionObject is Exception exception)
+                            Current?.Send(exception, new List<string> { "UnhandledException" });
+                    };
+                    TaskScheduler.UnobservedTaskException += (sender, e) => Current?.Send(e.Exception, new List<string> { "UnobservedTaskException" });
+                }
             }
             return this;
         }

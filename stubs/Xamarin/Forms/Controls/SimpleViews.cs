@@ -42,10 +42,7 @@ namespace Xamarin.Forms
 
     public class Switch : View
     {
-        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
-            propertyChanged: (bindable, oldValue, newValue) =>
-                ((Switch)bindable).Toggled?.Invoke(bindable, new ToggledEventArgs((bool)newValue)));
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(Switch), Color.Default);
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
 
         public Switch()
         {
@@ -56,24 +53,6 @@ namespace Xamarin.Forms
             get => (bool)GetValue(IsToggledProperty);
             set => SetValue(IsToggledProperty, value);
         }
-
-        public Color OnColor
-        {
-            get => (Color)GetValue(OnColorProperty);
-            set => SetValue(OnColorProperty, value);
-        }
-
-        public event EventHandler<ToggledEventArgs> Toggled;
-    }
-
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; }
     }
 
     public class ActivityIndicator : View

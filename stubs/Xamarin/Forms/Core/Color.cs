@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Color: RGBA in 0..1; Color.Default means "the platform's own colour".
+// Stand-in for Xamarin.Forms.Color: RGBA in 0..1; Color.Default (and default(Color)) means "the platform's own colour".
 using System;
 using System.Globalization;
 
@@ -6,7 +6,7 @@ namespace Xamarin.Forms
 {
     public struct Color : IEquatable<Color>
     {
-        readonly bool isDefault;
+        readonly bool hasValue;
 
         public Color(double r, double g, double b, double a)
         {
@@ -14,7 +14,7 @@ namespace Xamarin.Forms
             G = Clamp(g);
             B = Clamp(b);
             A = Clamp(a);
-            isDefault = false;
+            hasValue = true;
         }
 
         public Color(double r, double g, double b) : this(r, g, b, 1)
@@ -25,10 +25,10 @@ namespace Xamarin.Forms
         {
         }
 
-        Color(bool isDefault)
+        Color(bool hasValue)
         {
             R = G = B = A = -1;
-            this.isDefault = isDefault;
+            this.hasValue = hasValue;
         }
 
         public double R { get; }
@@ -39,9 +39,9 @@ namespace Xamarin.Forms
 
         public double A { get; }
 
-        public bool IsDefault => isDefault;
+        public bool IsDefault => !hasValue;
 
-        public static Color Default => new Color(true);
+        public static Color Default => new Color(false);
 
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color DarkGray = FromRgb(0xA9, 0xA9, 0xA9);
@@ -95,19 +95,18 @@ namespace Xamarin.Forms
 
         public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
 
-        public bool Equals(Color other) =>
-            isDefault == other.isDefault && R == other.R && G == other.G && B == other.B && A == other.A;
+        public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
 
         public override bool Equals(object obj) => obj is Color other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(isDefault, R, G, B, A);
+        public override int GetHashCode() => HashCode.Combine(R, G, B, A);
 
         public static bool operator ==(Color left, Color right) => left.Equals(right);
 
         public static bool operator !=(Color left, Color right) => !left.Equals(right);
 
         public override string ToString() =>
-            isDefault ? "Default" : string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}",
+            IsDefault ? "Default" : string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}",
                 (int)Math.Round(A * 255), (int)Math.Round(R * 255), (int)Math.Round(G * 255), (int)Math.Round(B * 255));
     }
 }

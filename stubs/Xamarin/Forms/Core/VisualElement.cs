@@ -146,7 +146,7 @@ namespace Xamarin.Forms
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
-        // The platform places the element; Width/Height change and SizeChanged is raised.
+        // The platform places the element; Width/Height change, SizeChanged is raised and a layout places its children.
         public void Layout(Rectangle bounds)
         {
             var sizeChanged = bounds.Width != Width || bounds.Height != Height;
@@ -156,18 +156,37 @@ namespace Xamarin.Forms
             SetValueCore(HeightProperty, bounds.Height, ValueSource.Platform);
             if (sizeChanged)
                 SizeChanged?.Invoke(this, EventArgs.Empty);
+            SizeAllocated(bounds.Width, bounds.Height);
         }
 
-        // Nothing is measured: the answer is the requested size (or the current one), never negative.
-        public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
+        internal virtual void SizeAllocated(double width, double height)
         {
-            double Pick(double request, double current, double constraint)
-            {
-                var value = request >= 0 ? request : current >= 0 ? current : 0;
-                return double.IsInfinity(constraint) ? value : Math.Min(value, constraint);
-            }
-            return new SizeRequest(new Size(Pick(WidthRequest, Width, widthConstraint), Pick(HeightRequest, Height, heightConstraint)));
         }
+
+        // The size the element asks for: OnMeasure's answer, overridden by WidthRequest/HeightRequest, plus the
+        // margin when asked.
+        public SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
+        {
+            var margin = (flags & MeasureFlags.IncludeMargins) != 0 && this is View view ? view.Margin : default(Thickness);
+            var result = OnMeasure(widthConstraint - margin.HorizontalThickness, heightConstraint - margin.VerticalThickness);
+            var request = result.Request;
+            var minimum = result.Minimum;
+            if (WidthRequest >= 0)
+                request.Width = WidthRequest;
+            if (HeightRequest >= 0)
+                request.Height = HeightRequest;
+            minimum.Width = MinimumWidthRequest >= 0 ? MinimumWidthRequest : Math.Min(minimum.Width, request.Width);
+            minimum.Height = MinimumHeightRequest >= 0 ? MinimumHeightRequest : Math.Min(minimum.Height, request.Height);
+            request.Width += margin.HorizontalThickness;
+            request.Height += margin.VerticalThickness;
+            minimum.Width += margin.HorizontalThickness;
+            minimum.Height += margin.VerticalThickness;
+            return new SizeRequest(request, minimum);
+        }
+
+        // Nothing is measured here (no text or image sizes): the element asks for its current size.
+        protected virtual SizeRequest OnMeasure(double widthConstraint, double heightConstraint) =>
+            new SizeRequest(new Size(Math.Max(Width, 0), Math.Max(Height, 0)));
     }
 
     public class View : VisualElement

@@ -12,7 +12,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
         public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
-        internal Layout()
+        protected Layout()
         {
         }
 
@@ -30,15 +30,64 @@ namespace Xamarin.Forms
 
         public event EventHandler LayoutChanged;
 
-        // Asks the platform to lay the children out again.
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+        // Lays the children out again in the current size.
+        public void ForceLayout()
+        {
+            if (Width >= 0 && Height >= 0)
+                SizeAllocated(Width, Height);
+        }
+
+        protected virtual void InvalidateLayout() => ForceLayout();
+
+        internal override void SizeAllocated(double width, double height)
+        {
+            var padding = Padding;
+            LayoutChildren(padding.Left, padding.Top, Math.Max(0, width - padding.HorizontalThickness), Math.Max(0, height - padding.VerticalThickness));
+            LayoutChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        // Places the children in the area given. The stand-in's own layouts place only single content (nothing is
+        // measured here); layouts of the app override this.
+        protected virtual void LayoutChildren(double x, double y, double width, double height)
+        {
+        }
+
+        // Places a child in a region: inside its margin, sized and aligned by its layout options.
+        public static void LayoutChildIntoBoundingRegion(VisualElement child, Rectangle region)
+        {
+            if (child == null)
+                throw new ArgumentNullException(nameof(child));
+            if (child is View view)
+            {
+                var margin = view.Margin;
+                region = new Rectangle(region.X + margin.Left, region.Y + margin.Top,
+                    Math.Max(0, region.Width - margin.HorizontalThickness), Math.Max(0, region.Height - margin.VerticalThickness));
+                var horizontal = view.HorizontalOptions.Alignment;
+                var vertical = view.VerticalOptions.Alignment;
+                if (horizontal != LayoutAlignment.Fill || vertical != LayoutAlignment.Fill)
+                {
+                    var request = child.Measure(region.Width, region.Height).Request;
+                    double Place(LayoutAlignment alignment, double start, double room, double wanted, out double size)
+                    {
+                        size = alignment == LayoutAlignment.Fill ? room : Math.Min(room, wanted);
+                        return alignment == LayoutAlignment.Center ? start + (room - size) / 2
+                            : alignment == LayoutAlignment.End ? start + room - size
+                            : start;
+                    }
+                    var x = Place(horizontal, region.X, region.Width, request.Width, out var width);
+                    var y = Place(vertical, region.Y, region.Height, request.Height, out var height);
+                    region = new Rectangle(x, y, width, height);
+                }
+            }
+            child.Layout(region);
+        }
     }
 
     public abstract class Layout<T> : Layout where T : View
     {
         readonly ElementCollection<T> children;
 
-        internal Layout()
+        protected Layout()
         {
             children = new ElementCollection<T>(this);
         }
@@ -96,6 +145,12 @@ namespace Xamarin.Forms
         }
 
         internal override IEnumerable<Element> ScreenChildren => Content == null ? Enumerable.Empty<Element>() : new Element[] { Content };
+
+        protected override void LayoutChildren(double x, double y, double width, double height)
+        {
+            if (Content != null)
+                LayoutChildIntoBoundingRegion(Content, new Rectangle(x, y, width, height));
+        }
     }
 
     public class Frame : ContentView
@@ -173,6 +228,12 @@ namespace Xamarin.Forms
         {
             get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty);
             set => SetValue(HorizontalScrollBarVisibilityProperty, value);
+        }
+
+        protected override void LayoutChildren(double x, double y, double width, double height)
+        {
+            if (Content != null)
+                LayoutChildIntoBoundingRegion(Content, new Rectangle(x, y, width, height));
         }
 
         // Scrolls at once (nothing is animated).

@@ -80,7 +80,7 @@ namespace Dash.Droid.CustomRenderers
                         string infoButtonText = LocalizedStrings.Directions;
                         if (!string.IsNullOrWhiteSpace(customPin.Pin.Label))
                         {
-                            if (customPin.PinType.HasFlag(CustomPin.Type.Stop))
+                            if (customPin.PinType.HasFlag(CustomPin.Type.Waypoint))
                             {
                                 infoButtonText = string.Format(
                                     LocalizedStrings.DirectionsWithWaypointFormat,
@@ -254,7 +254,7 @@ namespace Dash.Droid.CustomRenderers
         private BitmapDescriptor GetMarkerIcon(CustomPin customPin, bool mapContainsDestinationPin)
         {
             BitmapDescriptor icon = null;
-            var pinType = customPin?.PinType ?? CustomPin.Type.Generic;
+            var pinType = customPin?.PinType ?? CustomPin.Type.Unknown;
             if (!string.IsNullOrEmpty(customPin?.ImageName))
             {
                 try
@@ -287,12 +287,12 @@ namespace Dash.Droid.CustomRenderers
                 return BitmapDescriptorFactory.HueRed;
             }
 
-            if (pinType.HasFlag(CustomPin.Type.Source))
+            if (pinType.HasFlag(CustomPin.Type.Origin))
             {
                 return BitmapDescriptorFactory.HueGreen;
             }
 
-            if (pinType.HasFlag(CustomPin.Type.Stop))
+            if (pinType.HasFlag(CustomPin.Type.Waypoint))
             {
                 return BitmapDescriptorFactory.HueOrange;
             }

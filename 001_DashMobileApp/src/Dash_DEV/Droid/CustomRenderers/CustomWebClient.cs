@@ -62,11 +62,9 @@ namespace Dash.Droid.CustomRenderers
         {
             try
             {
-                var request = new HttpWebRequest(new Uri(url))
-                {
-                    Headers = CreateWebHeaderCollection(_requestHeaders),
-                    AllowAutoRedirect = false
-                };
+                var request = WebRequest.CreateHttp(new Uri(url));
+                request.Headers = CreateWebHeaderCollection(_requestHeaders);
+                request.AllowAutoRedirect = false;
 
                 var response = SendHttpWebRequest(request);
 

@@ -31,12 +31,10 @@ namespace Dash.Forms.Views.Controls
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
             var padding = Padding;
-            var horizontalPadding = padding.Left + padding.Right;
-            var verticalPadding = padding.Top + padding.Bottom;
 
-            Arrange(widthConstraint - horizontalPadding, heightConstraint - verticalPadding, out var content);
+            Arrange(widthConstraint - padding.HorizontalThickness, heightConstraint - padding.VerticalThickness, out var content);
 
-            var size = new Size(content.Width + horizontalPadding, content.Height + verticalPadding);
+            var size = new Size(content.Width + padding.HorizontalThickness, content.Height + padding.VerticalThickness);
             return new SizeRequest(size, size);
         }
 
@@ -50,7 +48,7 @@ namespace Dash.Forms.Views.Controls
         }
 
         /// <summary>
-        /// Works out where each visible child goes, relative to the content's top left corner.
+        /// Works out where each visible child goes (margins included), relative to the content's top left corner.
         /// </summary>
         private IList<KeyValuePair<View, Rectangle>> Arrange(double width, double height, out Size contentSize)
         {

@@ -4,13 +4,13 @@ using Android.OS;
 using Android.Text.Method;
 using Android.Widget;
 using Dash.Forms.CustomRenderers;
-using Dash.Forms.Extensions;
-using Forms = Xamarin.Forms;
 using AText = Android.Text;
 using Xamarin.Forms.Platform.Android;
 
 namespace Dash.Droid.CustomRenderers
 {
+    using Forms = Xamarin.Forms;
+
     public class HtmlLabelRenderer : LabelRenderer
     {
         private IMovementMethod _originalMovementMethod;

@@ -86,7 +86,7 @@ namespace Dash.Droid.DependencyServices
                         jDateEndUtc.Dispose();
                     }
 
-                    var itinerary = ShareHelper.BuildItineraryText(segment, showConfBlockHeader: false);
+                    var itinerary = ShareHelper.BuildItineraryText(segment, sharing: false);
 
                     values.Put("calendar_id", intCalendarId);
                     values.Put("title", segment.Title);
@@ -167,10 +167,10 @@ namespace Dash.Droid.DependencyServices
                     do
                     {
                         calendarList.Add(new Calendar
-                        {
-                            Id = cursor.GetInt(0).ToString(),
-                            Name = cursor.GetString(1)
-                        });
+                        (
+                            cursor.GetInt(0).ToString(),
+                            cursor.GetString(1)
+                        ));
 
                     }
                     while (cursor.MoveToNext());
