@@ -9,7 +9,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
-using Android.OS;
+using Bundle = Android.OS.Bundle;
 using Android.Runtime;
 using Dash.Droid;
 using Dash.Droid.Firebase;

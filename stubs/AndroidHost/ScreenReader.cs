@@ -43,9 +43,6 @@ namespace AndroidHost
         public List<string> Texts = new List<string>();
         public Element Element;
         public AView Native;
-
-        // For entries, editors, switches and pickers: the label shown beside them.
-        public string Caption;
     }
 
     internal static class ScreenReader
@@ -62,7 +59,6 @@ namespace AndroidHost
             lines.Add(new Shown { Kind = ShownKind.Page, Line = "== " + title + " ==", Element = page });
             foreach (var child in ScreenTree.GetChildren(page))
                 Walk(child, 1, lines);
-            AttachCaptions(lines);
             if (page.IsBusy)
                 lines.Add(new Shown { Depth = 1, Kind = ShownKind.Other, Line = "(busy…)" });
             foreach (var dialog in Dialogs.Open)
