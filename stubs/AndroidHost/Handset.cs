@@ -137,7 +137,10 @@ namespace AndroidHost
             if (Dash.Forms.App.AppIsInBackground)
                 return "(home screen: Dash is in the background; `resume` brings it back)";
             renderers.Update(FormsApplication.Current);
-            return ScreenReader.Format(ScreenReader.Read(FormsApplication.Current));
+            var lines = ScreenReader.Read(FormsApplication.Current);
+            if (lines.Count == 0)
+                return Crashes.Length > 0 ? "(blank screen: Dash has crashed)" : "(blank screen)";
+            return ScreenReader.Format(lines);
         });
 
         // ---- the user's inputs ----

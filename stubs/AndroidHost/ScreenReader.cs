@@ -61,6 +61,9 @@ namespace AndroidHost
                 Walk(child, 1, lines);
             if (page.IsBusy)
                 lines.Add(new Shown { Depth = 1, Kind = ShownKind.Other, Line = "(busy…)" });
+            var hud = AndroidHUD.AndHUD.Shared;
+            if (hud.IsShowing)
+                lines.Add(new Shown { Depth = 0, Kind = ShownKind.Other, Line = "(progress" + (string.IsNullOrWhiteSpace(hud.CurrentStatus) ? "" : ": " + hud.CurrentStatus) + ")" });
             foreach (var dialog in Dialogs.Open)
                 AddDialog(dialog, lines);
             return lines;

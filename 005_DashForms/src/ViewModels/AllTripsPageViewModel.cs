@@ -12,6 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using NavigationRootPageIndex = Dash.Forms.Navigator.TabIndex;
 
 namespace Dash.Forms.ViewModels
 {
@@ -180,8 +181,8 @@ namespace Dash.Forms.ViewModels
                     NavigationRootPageIndex.AllTrips,
                     GroupedViewableUsers,
                     "{0} {1}",
-                    nameof(User.FirstName),
-                    nameof(User.LastName),
+                    new[] { nameof(User.FirstName),
+                    nameof(User.LastName) },
                     UserSelectedCommand
                     );
 

@@ -141,7 +141,7 @@ namespace Android.Graphics
         {
             var file = AppPackage.ResourceFile("drawable", name, ".png");
             if (file == null)
-                return AppPackage.GetId("Drawable", name) != 0 ? new Bitmap(name, 72, 72) : null;
+                return null;
             var header = new byte[24];
             using (var stream = File.OpenRead(file))
                 stream.ReadExactly(header, 0, header.Length);

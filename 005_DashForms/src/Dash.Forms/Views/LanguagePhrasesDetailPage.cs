@@ -95,7 +95,7 @@ namespace Dash.Forms.Views
 			cachedImageLayout.GestureRecognizers.Clear();
 			cachedImageLayout.GestureRecognizers.Add(new TapGestureRecognizer
 			{
-				Command = new Command(async obj => await Navigator.OpenNativeWebViewUrl(Navigation, _velveNorUrl, title: "VelveNor"))
+				Command = new Command(async obj => await Navigator.OpenNativeWebViewUrl(Navigation, _velveNorUrl, name: "VelveNor"))
 			});
 		}
 

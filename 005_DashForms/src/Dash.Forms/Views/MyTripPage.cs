@@ -6,6 +6,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
+using BooleanConverter = Dash.Forms.ValueConverters.BooleanConverter;
 
 namespace Dash.Forms.Views
 {

@@ -149,7 +149,7 @@ namespace Dash.Forms.ViewModels
 
                 AnalyticsTracker
                     .Instance
-                    .TrackEvent("membership_number_deleted", parameters: new Dictionary<string, object>
+                    .TrackEvent("membership_number_deleted", details: new Dictionary<string, object>
                     {
                         { "vendor_code", membershipNumber.Vendor },
                         { "segment_type", Localizer.Instance.Translate(membershipNumber.VendorType, Localizer.DefaultCulture, Localizer.Instance.CachedCulture) },

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Dash.Data;
+using Dash.Forms.Helpers;
 using Dash.Util;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -381,7 +383,7 @@ namespace Dash.Forms.Views.Controls
 
             try
             {
-                await AppLauncher.LaunchAsync(_navigation, tool, logUsage: true);
+                await AppLauncher.LaunchAsync(_navigation, tool, shouldTrackAnalytics: true);
             }
             catch (Exception ex)
             {
@@ -404,7 +406,7 @@ namespace Dash.Forms.Views.Controls
             {
                 var tool = new Data.Models.Launchable(name, appUrl, appId, url, javascript);
 
-                await AppLauncher.LaunchAsync(_navigation, tool, logUsage: true);
+                await AppLauncher.LaunchAsync(_navigation, tool, shouldTrackAnalytics: true);
             }
             catch (Exception ex)
             {
@@ -427,7 +429,7 @@ namespace Dash.Forms.Views.Controls
                 !string.IsNullOrWhiteSpace(tool.AppUrl) &&
                 !string.IsNullOrWhiteSpace(tool.Url))
             {
-                await AppLauncher.LaunchAsync(_navigation, tool, logUsage: true);
+                await AppLauncher.LaunchAsync(_navigation, tool, shouldTrackAnalytics: true);
                 return;
             }
 

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Dash.Common.Localization.Resources;
 using Dash.Data;
+using Dash.Data.Models;
 using Dash.Data.Models.Dto;
 using Dash.Data.Models.Interfaces;
 using Dash.Forms.Helpers;

@@ -10,6 +10,9 @@ namespace Dash.Data.Models.Interfaces
         string Title { get; }
         string ShortTitle { get; }
         string Description { get; }
+        string FormattedDate { get; }
+        string Icon { get; }
+        bool IsAllDay { get; }
         string Seat { get; }
         string OperatedBy { get; }
         int Position { get; }
