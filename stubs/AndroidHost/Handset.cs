@@ -66,6 +66,7 @@ namespace AndroidHost
             quiet = new Quiet(looper);
             looper.Invoke(() =>
             {
+                quiet.MarkAppWork();
                 application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
                 application.OnCreate();
                 messaging = new DashFirebaseMessagingService();
@@ -332,6 +333,7 @@ namespace AndroidHost
         {
             var thread = new Thread(() =>
             {
+                quiet.MarkAppWork();
                 try { work(); }
                 catch (Exception e) { Crash(e); }
             }) { IsBackground = true, Name = "firebase-messaging" };

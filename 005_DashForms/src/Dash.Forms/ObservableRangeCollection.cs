@@ -110,7 +110,7 @@ namespace Dash.Forms
                 }
 
                 RaisePropertyChangedEvents();
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, startIndex));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items as IList ?? items.ToList(), startIndex));
             }
         }
         #endregion

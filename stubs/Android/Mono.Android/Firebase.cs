@@ -12,12 +12,43 @@ namespace Firebase.Messaging
 {
     public class FirebaseMessagingService : Service
     {
+        // Firebase keeps the token it hands the service; FirebaseMessaging.GetToken answers with it from then on.
         public virtual void OnNewToken(string token)
         {
+            FirebaseMessaging.Instance.Keep(token);
         }
 
         public virtual void OnMessageReceived(RemoteMessage message)
         {
+        }
+    }
+
+    // The app's registration token: the last one handed to the messaging service, kept in the app's data folder as
+    // Firebase keeps it; one is made on the first request when none was handed out yet.
+    public sealed class FirebaseMessaging : Java.Lang.Object
+    {
+        public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
+
+        static string TokenFile => System.IO.Path.Combine(Phone.PhoneState.AppDataDirectory, "firebase-token");
+
+        FirebaseMessaging()
+        {
+        }
+
+        public System.Threading.Tasks.Task<string> GetToken()
+        {
+            lock (this)
+            {
+                if (!System.IO.File.Exists(TokenFile))
+                    Keep("fcm-" + Guid.NewGuid().ToString("N"));
+                return System.Threading.Tasks.Task.FromResult(System.IO.File.ReadAllText(TokenFile));
+            }
+        }
+
+        internal void Keep(string token)
+        {
+            lock (this)
+                System.IO.File.WriteAllText(TokenFile, token ?? string.Empty);
         }
     }
 

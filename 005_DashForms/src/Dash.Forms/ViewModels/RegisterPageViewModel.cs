@@ -223,7 +223,7 @@ namespace Dash.Forms.ViewModels
 					return;
 				}
 
-				var eventData = new DataAuditRequest(Data.Models.DataAudit.EventId.ClientAppLaunched, FirstName, LastName, Email, RecordLocator);
+				var eventData = new DataAuditRequest(Data.Models.DataAudit.EventId.PPRegister, FirstName, LastName, Email, RecordLocator);
 				auditedOperationCommand?.Execute(eventData);
 			});
 			return RegistrationCommand;

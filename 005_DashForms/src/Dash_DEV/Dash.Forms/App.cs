@@ -94,6 +94,7 @@ namespace Dash.Forms
 
             ContactTravelAdvisorService.Instance.Initialize();
             InitializeWebApi();
+            Dash.Data.Mapping.GoogleMapsApi.CreateInstance(AppSettings.Urls.GoogleMaps);
 
             // Need to set the locale here for iOS
             Localizer.Instance.SetLocale(DependencyService.Get<ICultureInfoProvider>());
@@ -166,7 +167,7 @@ namespace Dash.Forms
                 {
                     MasqueradeTask = Task.Run<DataResponse>(async () =>
                     {
-                        var result = await SignInManager.TryStartMasqueradeAsync(query);
+                        var result = await SignInManager.TryStartMasqueradeAsync(query) ?? new DataResponse(false, null);
                         if (result.Successful)
                         {
                             _ = DataSyncManager.GetClientAsync();

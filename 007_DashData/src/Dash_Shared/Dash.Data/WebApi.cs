@@ -962,7 +962,7 @@ namespace Dash.Data
             {
                 if (CheckActiveInternetConnection())
                 {
-                    using (HttpResponseMessage response = await _httpClient.GetAsync(phrase.Audio, cancellationToken))
+                    using (HttpResponseMessage response = await _httpClient.GetAsync(new Uri(new Uri(ServerBaseUrl), phrase.Audio).AbsoluteUri, cancellationToken))
                     {
                         if (cancellationToken.IsCancellationRequested)
                         {

@@ -43,6 +43,9 @@ namespace Xamarin.Forms
         // (Re)binds to a new context and pushes the value.
         public void Apply(object bindingContext)
         {
+            // As in Forms, a binding set while there is no context (and no Source) waits for one: nothing is converted.
+            if (!attached && binding.Source == null && bindingContext == null)
+                return;
             attached = true;
             context = binding.Source ?? bindingContext;
             Refresh();

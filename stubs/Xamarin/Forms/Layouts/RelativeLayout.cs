@@ -42,7 +42,7 @@ namespace Xamarin.Forms
                 view.SetValue(YConstraintProperty, yConstraint);
                 view.SetValue(WidthConstraintProperty, widthConstraint);
                 view.SetValue(HeightConstraintProperty, heightConstraint);
-                Add(view);
+                base.Add(view);
             }
         }
     }

@@ -109,7 +109,7 @@ namespace Dash.Forms.ViewModels
             else
             {
                 HeadsUpDisplay.Instance.Hide();
-                await AlertAdapter.DisplayAlertAsync(response.Message, OK, UnableToLogin);
+                await AlertAdapter.DisplayAlertAsync(response.Message, OK, string.Format(UnableToLogin, _username));
             }
         }
 

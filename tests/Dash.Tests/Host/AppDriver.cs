@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AndroidHost;
+using Xunit;
+
+namespace Dash.Tests.Host
+{
+    // Dash on the phone stand-in (stubs/AndroidHost), started as the console starts it, for tests that act as a user:
+    // read the screen, tap, type, toggle, pick, answer dialogs. Each start is a new app process (the app's statics
+    // start empty) on its own data folder; Restart starts it again on the same folder, as reopening the app does.
+    // The app, the data tests and the server share process-wide state (XDG_CONFIG_HOME): use [Collection(DataStore.Name)].
+    public sealed class AppDriver : IDisposable
+    {
+        private readonly string _assets;
+        private readonly List<string> _folders = new List<string>();
+
+        private AppDriver(string serverBaseUrl)
+        {
+            _assets = NewFolder("dash-assets-");
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Assets")))
+            {
+                var text = File.ReadAllText(file);
+                if (serverBaseUrl != null)
+                {
+                    text = text.Replace("http://127.0.0.1:5080/", serverBaseUrl.TrimEnd('/') + "/");
+                }
+
+                File.WriteAllText(Path.Combine(_assets, Path.GetFileName(file)), text);
+            }
+        }
+
+        public AndroidPhone Phone { get; private set; }
+
+        // Starts Dash on a fresh data folder; serverBaseUrl replaces the backend address of its appSettings.json.
+        // args are further host arguments (--link PATH?QUERY, --push "TITLE|BODY").
+        public static AppDriver Start(string serverBaseUrl = null, params string[] args)
+        {
+            var driver = new AppDriver(serverBaseUrl);
+            driver.Launch(driver.NewFolder("dash-phone-"), args);
+            return driver;
+        }
+
+        // Closes the app's process and starts it again on the same data folder.
+        public void Restart(params string[] args) => Launch(Phone.DataDirectory, args);
+
+        public string Screen() => Phone.Screen();
+
+        public IReadOnlyList<string> Crashes => Phone.Crashes;
+
+        // What the app handed to the phone so far ("[url] …", "[notification] …").
+        public IReadOnlyList<string> Shown => Phone.Shown;
+
+        public void Tap(string text) => Phone.Tap(text);
+
+        public void Type(string field, string text) => Phone.Type(field, text);
+
+        public void Toggle(string text) => Phone.Toggle(text);
+
+        public void Pick(string item) => Phone.Pick(item);
+
+        public void Answer(string button) => Phone.Answer(button);
+
+        public void Back() => Phone.Back();
+
+        // Waits until the screen shows the text, and fails the test with the screen when it doesn't.
+        public string WaitFor(string text, int milliseconds = 30000)
+        {
+            Assert.True(Phone.WaitFor(text, milliseconds), $"\"{text}\" never showed. The screen:\n{Phone.Screen()}");
+            return Phone.Screen();
+        }
+
+        public void Dispose()
+        {
+            foreach (var folder in _folders)
+            {
+                try
+                {
+                    Directory.Delete(folder, true);
+                }
+                catch (IOException)
+                {
+                    // the app's process may still hold a file; the temp folder goes with the machine's cleanup
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+        }
+
+        private void Launch(string data, string[] args)
+        {
+            Phone = AndroidPhone.Start(new[] { "--data", data, "--assets", _assets }.Concat(args ?? Array.Empty<string>()).ToArray());
+        }
+
+        private string NewFolder(string prefix)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            _folders.Add(folder);
+            return folder;
+        }
+    }
+}
