@@ -121,7 +121,7 @@ namespace Dash.Forms.Helpers
                 return string.Empty;
             }
 
-            var title = string.IsNullOrWhiteSpace(segment.Description) ? LocalizedStrings.TripItinerary : string.Format(LocalizedStrings.TripItineraryFormat, segment.Description);
+            var title = string.IsNullOrWhiteSpace(segment.Description) ? LocalizedStrings.TripItinerary : string.Format(LocalizedStrings.TripItineraryFormat, segment.Description, segment.FormattedDate);
 
             var builder = new StringBuilder();
             builder.AppendLine(title);
