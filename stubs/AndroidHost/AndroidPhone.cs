@@ -22,6 +22,7 @@ namespace AndroidHost
             "  pick ITEM             choose ITEM in the picker that offers it (or: pick PICKER = ITEM)\n" +
             "  answer BUTTON         press a button of the open dialog or action sheet\n" +
             "  refresh               pull the list down to refresh it\n" +
+            "  swipe left|right      swipe the carousel on screen to its next (left) or previous (right) item\n" +
             "  back                  the Back key\n" +
             "  push {JSON}           a Firebase data message, e.g. push {\"title\":\"Trip\",\"body\":\"Gate changed\"}\n" +
             "  token VALUE           Firebase hands the app a new registration token\n" +
@@ -53,8 +54,6 @@ namespace AndroidHost
             return phone;
         }
 
-        public static AndroidPhone Start(params string[] args) => Start(args, null);
-
         // The app's data folder (pass it as --data to start the app again with what it kept).
         public string DataDirectory => (string)Call("get_" + nameof(Handset.DataDirectory));
 
@@ -65,6 +64,9 @@ namespace AndroidHost
         public IReadOnlyList<string> Crashes => (string[])Call("get_" + nameof(Handset.Crashes));
 
         public string Screen() => (string)Call(nameof(Handset.Screen));
+
+        // Ends the app's process, as the phone does when it kills it (Restart is a new Start with the same --data).
+        public void Close() => Call(nameof(Handset.Close));
 
         public bool Settle(int milliseconds = 15000) => (bool)Call(nameof(Handset.Settle), milliseconds);
 
@@ -85,6 +87,9 @@ namespace AndroidHost
         public void Answer(string button) => Call(nameof(Handset.Answer), button);
 
         public void Refresh() => Call(nameof(Handset.Refresh));
+
+        // "left" shows the carousel's next item, "right" the one before.
+        public void Swipe(string direction) => Call(nameof(Handset.Swipe), direction);
 
         public void Back() => Call(nameof(Handset.Back));
 
@@ -145,6 +150,9 @@ namespace AndroidHost
                         break;
                     case "refresh":
                         Refresh();
+                        break;
+                    case "swipe":
+                        Swipe(Need(rest, "swipe left|right"));
                         break;
                     case "back":
                         Back();

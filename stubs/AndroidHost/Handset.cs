@@ -39,6 +39,7 @@ namespace AndroidHost
         MainActivity activity;
         DashFirebaseMessagingService messaging;
         Action<string> shown;
+        VisualElement focused;
 
         public string DataDirectory { get; private set; }
 
@@ -59,6 +60,8 @@ namespace AndroidHost
             PhoneState.AppDataDirectory = DataDirectory;
             // Dash.Data keeps its database under SpecialFolder.ApplicationData, which is $XDG_CONFIG_HOME here.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataDirectory);
+            if (options.Locale != null)
+                PhoneState.Locale = options.Locale;
             PhoneState.AssetsDirectory = options.AssetsDirectory ?? Path.Combine(Path.GetDirectoryName(typeof(MainActivity).Assembly.Location), "Assets");
             PhoneScreen.Showing += line => shown?.Invoke(line);
 
@@ -111,7 +114,16 @@ namespace AndroidHost
             var text = "Dash stopped: " + e.GetType().FullName + ": " + e.Message + Environment.NewLine + e.StackTrace;
             lock (crashes)
                 crashes.Add(text);
-            shown?.Invoke("[crash] " + text);
+            var lines = text.Split(Environment.NewLine);
+            shown?.Invoke("[crash] " + string.Join(Environment.NewLine, lines.Take(12)) + (lines.Length > 12 ? Environment.NewLine + "   …" : ""));
+        }
+
+        // The phone ends the app's process: its main thread stops and nothing more is shown.
+        public void Close()
+        {
+            shown = null;
+            looper.Stop();
+            quiet.Dispose();
         }
 
         // Waits until the app has done what the last input set off (at most the time given).
@@ -158,7 +170,17 @@ namespace AndroidHost
                     return;
                 }
                 var lines = Read();
-                var target = Find(lines, text, l => l.Kind != ShownKind.Page && l.Kind != ShownKind.Dialog && l.Kind != ShownKind.Header, "to tap");
+                Func<Shown, bool> kind = l => l.Kind != ShownKind.Page && l.Kind != ShownKind.Dialog && l.Kind != ShownKind.Header;
+                Shown target;
+                try
+                {
+                    // Where a plain text and a button say the same (a title above its button), the finger goes to the button.
+                    target = Find(lines, text, l => kind(l) && TakesTaps(l), "to tap");
+                }
+                catch (InvalidOperationException)
+                {
+                    target = Find(lines, text, kind, "to tap");
+                }
                 TapLine(target, text);
             });
         }
@@ -170,6 +192,9 @@ namespace AndroidHost
                 var input = (InputView)FindInput(field, l => l.Kind == ShownKind.Entry || l.Kind == ShownKind.Editor, "entry or editor").Element;
                 if (!input.IsEnabled || input.IsReadOnly)
                     throw new InvalidOperationException($"The field \"{field}\" can't be typed into.");
+                if (focused != null && !ReferenceEquals(focused, input))
+                    focused.Unfocus();
+                focused = input;
                 input.Focus();
                 var edit = NativeEditText(input);
                 if (edit != null)
@@ -244,6 +269,25 @@ namespace AndroidHost
             });
         }
 
+        // A swipe across the carousel on screen: "left" brings the next item, "right" the one before.
+        public void Swipe(string direction)
+        {
+            Act(() =>
+            {
+                var step = string.Equals(direction, "left", StringComparison.OrdinalIgnoreCase) ? 1
+                    : string.Equals(direction, "right", StringComparison.OrdinalIgnoreCase) ? -1
+                    : throw new ArgumentException("Usage: swipe left|right");
+                if (activity == null || activity.IsDestroyed || activity.IsFinishing)
+                    throw new InvalidOperationException("Dash is closed; `resume` opens it.");
+                var carousel = ScreenTree.Descendants(ScreenTree.GetShownPage(FormsApplication.Current)).OfType<CarouselView>().FirstOrDefault()
+                    ?? throw new InvalidOperationException("Nothing on screen can be swiped.");
+                var count = carousel.ItemsSource?.Cast<object>().Count() ?? 0;
+                var position = Math.Max(0, Math.Min(count - 1, carousel.Position + step));
+                if (position != carousel.Position)
+                    UserActions.Swipe(carousel, position);
+            });
+        }
+
         // The Back key: a dialog is dismissed; otherwise the activity handles it.
         public void Back()
         {
@@ -284,12 +328,22 @@ namespace AndroidHost
             });
         }
 
-        // An app link opened while Dash runs (a VIEW intent to the activity).
+        // An app link opened while Dash runs (a VIEW intent). MainActivity has the standard launch mode, so Android
+        // starts a new MainActivity for it on top of the one shown, which goes to the background first.
         public void Link(string url)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out _))
                 throw new ArgumentException($"\"{url}\" is not an absolute URL.");
-            Act(() => RequireActivity().PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
+            Act(() =>
+            {
+                var shown = RequireActivity();
+                if (!shown.IsFinishing && !Dash.Forms.App.AppIsInBackground)
+                {
+                    shown.PerformPause();
+                    shown.PerformStop();
+                }
+                Launch(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+            });
         }
 
         // A data message from Firebase, delivered to the app's messaging service on a worker thread as FCM does.
@@ -460,6 +514,16 @@ namespace AndroidHost
                     break;
             }
             throw new InvalidOperationException($"\"{text}\" does nothing when tapped.");
+        }
+
+        static bool TakesTaps(Shown line)
+        {
+            if (line.Native != null)
+                return true;
+            for (var e = line.Element; e != null && !(e is Page); e = e.Parent)
+                if (IsTappable(e))
+                    return true;
+            return false;
         }
 
         static bool IsTappable(Element element) =>

@@ -8,15 +8,18 @@ namespace AndroidHost
     internal sealed class HostOptions
     {
         public const string Usage =
-            "dotnet run --project stubs/AndroidHost -- [--data DIR] [--assets DIR] [--link PATH?QUERY] [--push \"TITLE|BODY\"]\n" +
+            "dotnet run --project stubs/AndroidHost -- [--data DIR] [--assets DIR] [--locale TAG] [--link PATH?QUERY] [--push \"TITLE|BODY\"]\n" +
             "  --data DIR          the app's data folder (settings, database); kept between runs. Default: a new temp folder.\n" +
             "  --assets DIR        the app's assets (appSettings.json, platformSettings.json). Default: Dash.Droid's Assets.\n" +
+            "  --locale TAG        the phone's language and region, e.g. de-DE. Default: en-US.\n" +
             "  --link PATH?QUERY   start from an app link, e.g. checkin?tripId=42 (intent extras data-scheme-url-path/-query).\n" +
             "  --push TITLE|BODY   start from a tapped push notification (extras PushNotificationBool/Title/Body).";
 
         public string DataDirectory { get; private set; }
 
         public string AssetsDirectory { get; private set; }
+
+        public string Locale { get; private set; }
 
         public string LinkPath { get; private set; }
 
@@ -42,6 +45,9 @@ namespace AndroidHost
                         break;
                     case "--assets":
                         options.AssetsDirectory = Path.GetFullPath(Value());
+                        break;
+                    case "--locale":
+                        options.Locale = Value();
                         break;
                     case "--link":
                         (options.LinkPath, options.LinkQuery) = SplitLink(Value());

@@ -17,6 +17,7 @@ namespace AndroidHost
         readonly ManualResetEventSlim started = new ManualResetEventSlim();
         long steps;
         volatile bool busy;
+        volatile bool stopped;
         bool ranSinceIdle;
 
         // idle runs on the main thread whenever the queue runs dry after some work (the host lays out what is shown).
@@ -41,7 +42,7 @@ namespace AndroidHost
             MainQueue.MainThreadId = Thread.CurrentThread.ManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(MainQueue.Context);
             started.Set();
-            while (true)
+            while (!stopped)
             {
                 try
                 {
@@ -75,9 +76,18 @@ namespace AndroidHost
             }
         }
 
+        // The process ends: the main thread stops taking work.
+        public void Stop()
+        {
+            stopped = true;
+            thread.Join(TimeSpan.FromSeconds(5));
+        }
+
         // Runs work on the main thread and waits for it, as a touch event would be handled there.
         public T Invoke<T>(Func<T> work)
         {
+            if (stopped)
+                throw new InvalidOperationException("Dash's process has ended.");
             if (IsCurrent)
                 return work();
             T result = default;

@@ -12,6 +12,8 @@ using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 using ATextView = Android.Widget.TextView;
+using AImageView = Android.Widget.ImageView;
+using AWebView = Android.Webkit.WebView;
 using ViewStates = Android.Views.ViewStates;
 
 namespace AndroidHost
@@ -111,12 +113,22 @@ namespace AndroidHost
                     AddNative(tabs, renderer.View, depth, "tab bar", lines);
                     return;
                 case WebView web:
-                    lines.Add(Item(ShownKind.Other, depth, "web page: " + WebSource(web.Source), web));
+                    lines.Add(Item(ShownKind.Other, depth, "web page: " + WebSource(web.Source, renderer?.View), web));
+                    return;
+                case NativeViewWrapper wrapper when wrapper.NativeView is AImageView button && button.Visibility == ViewStates.Visible:
+                    var icon = DrawableName(button.Drawable) ?? "button";
+                    lines.Add(new Shown { Depth = depth, Kind = ShownKind.Image, Line = "(button " + icon + ") ›", Element = wrapper, Native = button, Texts = { icon } });
                     return;
                 case Xamarin.Forms.Maps.Map map:
-                    lines.Add(Item(ShownKind.Other, depth, "map" + (map.Pins.Count == 0 ? "" : ":"), map));
-                    foreach (var pin in map.Pins)
-                        lines.Add(Item(ShownKind.Text, depth + 1, "pin " + Quote(pin.Label) + (string.IsNullOrEmpty(pin.Address) ? "" : " " + pin.Address), pin, pin.Label));
+                    // The markers a custom renderer put on the Google map, else the Forms pins.
+                    var markers = NativeMap(renderer?.View)?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
+                    lines.Add(Item(ShownKind.Other, depth, "map" + (map.Pins.Count == 0 && markers.Count == 0 ? "" : ":"), map));
+                    if (markers.Count > 0)
+                        foreach (var marker in markers)
+                            lines.Add(Item(ShownKind.Text, depth + 1, "pin " + Quote(marker.Title ?? "") + (string.IsNullOrEmpty(marker.Snippet) ? "" : " " + marker.Snippet), map, marker.Title));
+                    else
+                        foreach (var pin in map.Pins)
+                            lines.Add(Item(ShownKind.Text, depth + 1, "pin " + Quote(pin.Label) + (string.IsNullOrEmpty(pin.Address) ? "" : " " + pin.Address), pin, pin.Label));
                     return;
                 case ActivityIndicator spinner:
                     if (spinner.IsRunning)
@@ -148,8 +160,10 @@ namespace AndroidHost
             if (element is View group && HasTaps(group))
             {
                 // A tappable group: its texts are read together, and a tap on any of them taps the group.
-                var texts = TextsIn(group).ToList();
-                lines.Add(Item(ShownKind.Other, depth, "» " + (texts.Count == 0 ? "(tap)" : string.Join(" · ", texts.Select(Quote))), group, texts.ToArray()));
+                var texts = TextsIn(group, withControls: false).ToList();
+                var images = texts.Count > 0 ? new List<string>() : ScreenTree.Descendants(group).Select(ScreenTree.GetImageSource).Where(i => !string.IsNullOrEmpty(i)).ToList();
+                var said = texts.Count > 0 ? string.Join(" · ", texts.Select(Quote)) : images.Count > 0 ? "(image " + string.Join(", ", images) + ")" : "(tap)";
+                lines.Add(Item(ShownKind.Other, depth, "» " + said, group, texts.Concat(images).ToArray()));
                 childDepth = depth + 1;
                 if (!ScreenTree.Descendants(group).Any(IsControl))
                     return;
@@ -217,7 +231,7 @@ namespace AndroidHost
         {
             if (!IsShown(cell))
                 return;
-            var texts = TextsIn(cell).ToList();
+            var texts = TextsIn(cell, withControls: false).ToList();
             var menu = cell.ContextActions.Where(m => !string.IsNullOrEmpty(m.Text)).ToList();
             var line = "• " + (texts.Count == 0 ? "(row)" : string.Join(" · ", texts.Select(Quote)));
             if (menu.Count > 0)
@@ -230,7 +244,8 @@ namespace AndroidHost
         }
 
         // The texts a user reads in an element (labels, buttons, pickers, native texts of custom renderers), in order.
-        public static IEnumerable<string> TextsIn(Element root)
+        // Controls inside (buttons, pickers) are left out when they get lines of their own.
+        public static IEnumerable<string> TextsIn(Element root, bool withControls = true)
         {
             var own = TextOf(root);
             if (own != null)
@@ -241,6 +256,8 @@ namespace AndroidHost
             foreach (var element in ScreenTree.Descendants(root))
             {
                 if (!IsShown(element) || element is InputView || element is Switch)
+                    continue;
+                if (!withControls && (element is Button || element is Picker))
                     continue;
                 var text = TextOf(element);
                 if (!string.IsNullOrWhiteSpace(text))
@@ -358,7 +375,7 @@ namespace AndroidHost
             return "picker" + (string.IsNullOrWhiteSpace(picker.Title) ? "" : " " + Quote(picker.Title)) + ": " + (selected == null ? "___" : Quote(selected)) + list + Disabled(picker);
         }
 
-        static string WebSource(WebViewSource source)
+        static string WebSource(WebViewSource source, AView native)
         {
             switch (source)
             {
@@ -366,10 +383,31 @@ namespace AndroidHost
                     return url.Url ?? "(empty)";
                 case HtmlWebViewSource html:
                     return "(html, " + (html.Html?.Length ?? 0) + " characters)";
-                default:
-                    return "(empty)";
             }
+            // A renderer that loads the page itself (the app's CustomWebView): the address and title its web view shows.
+            var web = native as AWebView;
+            for (var i = 0; web == null && native is AViewGroup group && i < group.ChildCount; i++)
+                web = group.GetChildAt(i) as AWebView;
+            if (string.IsNullOrEmpty(web?.Url))
+                return "(empty)";
+            return web.Url + (string.IsNullOrEmpty(web.Title) ? "" : " " + Quote(web.Title));
         }
+
+        static Android.Gms.Maps.GoogleMap NativeMap(AView native)
+        {
+            if (native is Android.Gms.Maps.MapView mapView)
+                return mapView.Map;
+            for (var i = 0; native is AViewGroup group && i < group.ChildCount; i++)
+                if (group.GetChildAt(i) is Android.Gms.Maps.MapView child)
+                    return child.Map;
+            return null;
+        }
+
+        // The name of a native image's drawable (its resource name), as the phone's accessibility tools would read it.
+        static string DrawableName(Android.Graphics.Drawables.Drawable drawable) =>
+            (drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.GetType()
+                .GetProperty("Name", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                ?.GetValue(((Android.Graphics.Drawables.BitmapDrawable)drawable).Bitmap) as string;
 
         static string Disabled(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
 

@@ -18,9 +18,9 @@ namespace Dash.Data
         LocalThenRemote = Default,
         LivePreferLocal = Default,
         LocalAndLiveAsync = Default,
+        CacheOnly = Default,
+        Cache = Default,
 
-        Cache = ForceCache,
-        CacheOnly = ForceCache,
         Cached = ForceCache,
         ForceCacheOnly = ForceCache,
         LocalOnly = ForceCache,

@@ -108,6 +108,8 @@ namespace Android.App
 
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
+        public void StartActivityForResult(Intent intent, int requestCode) => PhoneIntents.StartForResult(this, intent, requestCode);
+
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
             CrossCurrentActivity.Current.Activity = this;

@@ -1,7 +1,8 @@
 // Stand-in for Android.Content (+ .PM, .Res), Android.Database and Android.Provider of Mono.Android (not served
 // here). Contexts share one phone: its content providers keep their rows in memory (the calendar provider starts
-// with one calendar), assets come from PhoneState.AssetsDirectory, and intents the phone would hand to another
-// app (web pages, the dialler, e-mail, files, share sheets) are shown on Phone.PhoneScreen.
+// with one calendar, the contacts provider with a few people; a pick from them is a dialog), assets come from
+// PhoneState.AssetsDirectory, and intents the phone would hand to another app (web pages, the dialler, e-mail,
+// files, share sheets) are shown on Phone.PhoneScreen.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -94,6 +95,7 @@ namespace Android.Content
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
         public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraCc = "android.intent.extra.CC";
@@ -157,6 +159,13 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
+            return this;
+        }
+
+        public Intent SetDataAndType(Android.Net.Uri data, string type)
+        {
+            Data = data;
+            Type = type;
             return this;
         }
 
@@ -262,6 +271,28 @@ namespace Android.Content
             }
         }
 
+        // An activity started for its result: the phone's contacts app lists the rows behind the URI to pick from
+        // (a dialog the user answers); the pick, or Back, comes back to the activity on the main thread.
+        internal static void StartForResult(Android.App.Activity activity, Intent intent, int requestCode)
+        {
+            if (intent?.Action != Intent.ActionPick || intent.Data?.ToString().StartsWith("content://" + ContentProviders.Contacts + "/") != true)
+            {
+                Start(intent);
+                return;
+            }
+            var rows = ContentProviders.Picks(intent.Data);
+            var names = rows.Select(r => r.Name).ToList();
+            var message = string.Join("\n", rows.Select(r => r.Name + ": " + r.Detail));
+            Dialogs.Show("contacts", "Choose a contact", message, names).ContinueWith(answer => MainQueue.Post(() =>
+            {
+                var picked = rows.FirstOrDefault(r => r.Name == answer.Result);
+                if (picked.Uri == null)
+                    activity.PerformActivityResult(requestCode, Android.App.Result.Canceled, null);
+                else
+                    activity.PerformActivityResult(requestCode, Android.App.Result.Ok, new Intent().SetData(picked.Uri));
+            }));
+        }
+
         internal static void Start(Intent intent)
         {
             if (intent == null)
@@ -359,6 +390,7 @@ namespace Android.Content
     internal static class ContentProviders
     {
         internal const string Calendar = "com.android.calendar";
+        internal const string Contacts = "com.android.contacts";
 
         sealed class Table
         {
@@ -383,6 +415,26 @@ namespace Android.Content
                 ["calendar_access_level"] = 700L,
                 ["visible"] = 1L,
             });
+            // …and a few people in its address book, each with an e-mail address.
+            var data = TableOf(Contacts, "data");
+            foreach (var (name, email) in new[] { ("Sam Rivera", "sam.rivera@example.com"), ("Jordan Lee", "jordan.lee@example.com"), ("Casey Brooks", "casey.brooks@example.org") })
+                data.Rows.Add(new Dictionary<string, object>
+                {
+                    ["_id"] = data.NextId++,
+                    ["display_name"] = name,
+                    ["mimetype"] = "vnd.android.cursor.item/email_v2",
+                    ["data1"] = email,
+                });
+        }
+
+        // The rows a picker shows for a URI: each with its name, its detail (the e-mail address) and its own URI.
+        internal static List<(string Name, string Detail, Android.Net.Uri Uri)> Picks(Android.Net.Uri uri)
+        {
+            var (authority, name, _) = Parse(uri);
+            lock (tables)
+                return TableOf(authority, name).Rows
+                    .Select(r => (Text(r["display_name"]), Text(r["data1"]), Android.Net.Uri.Parse($"content://{authority}/{name}/{Text(r["_id"])}")))
+                    .ToList();
         }
 
         static Table TableOf(string authority, string name)
@@ -754,6 +806,19 @@ namespace Android.Provider
                     File.WriteAllText(file, id);
                     return id;
                 }
+            }
+        }
+    }
+
+    public static class ContactsContract
+    {
+        public static class CommonDataKinds
+        {
+            public static class Email
+            {
+                public const string Address = "data1";
+
+                public static Android.Net.Uri ContentUri => Android.Net.Uri.Parse("content://com.android.contacts/data/emails");
             }
         }
     }

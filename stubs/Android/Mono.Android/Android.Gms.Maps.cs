@@ -101,6 +101,9 @@ namespace Android.Gms.Maps
         {
         }
 
+        // The map this view hands to its callbacks (null until one asks for it); open to the host, which reads it.
+        public GoogleMap Map => map;
+
         public void OnCreate(Bundle savedInstanceState)
         {
         }

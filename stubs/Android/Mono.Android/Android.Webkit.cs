@@ -1,9 +1,13 @@
 // Stand-in for Android.Webkit of Mono.Android (not served here). A web view that draws nothing and runs no
 // script: LoadUrl records the address, lets the client intercept the request off the main thread (as Android
-// does), keeps what the client answered, then reports the page finished on the main thread.
+// does), keeps what the client answered (or fetches the page itself), then reports the page finished on the main thread.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
@@ -90,6 +94,9 @@ namespace Android.Webkit
         // What the client answered for the page last loaded (null when it let the page load as is).
         public WebResourceResponse InterceptedResponse { get; private set; }
 
+        // The <title> of the page last loaded: of what the client answered, else of the page fetched from the address.
+        public string Title { get; private set; }
+
         public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
 
         public void LoadUrl(string url)
@@ -102,9 +109,23 @@ namespace Android.Webkit
             Task.Run(() =>
             {
                 WebResourceResponse response = null;
+                string title = null;
                 try
                 {
                     response = current.ShouldInterceptRequest(this, new Request(url));
+                    if (response?.Data != null)
+                    {
+                        var page = new MemoryStream();
+                        response.Data.CopyTo(page);
+                        title = TitleOf(page.ToArray());
+                        page.Position = 0;
+                        response = new WebResourceResponse(response.MimeType, response.Encoding, response.StatusCode, response.ReasonPhrase, response.ResponseHeaders, page);
+                    }
+                    else if (response == null && Uri.TryCreate(url, UriKind.Absolute, out var address) && address.Scheme.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+                    {
+                        using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) })
+                            title = TitleOf(http.GetByteArrayAsync(address).GetAwaiter().GetResult());
+                    }
                 }
                 catch (Exception e)
                 {
@@ -115,6 +136,7 @@ namespace Android.Webkit
                     if (load != loads)
                         return;
                     InterceptedResponse = response;
+                    Title = title;
                     current.OnPageFinished(this, url);
                 });
             });
@@ -135,6 +157,12 @@ namespace Android.Webkit
             });
         }
 
+        static string TitleOf(byte[] page)
+        {
+            var match = Regex.Match(Encoding.UTF8.GetString(page), "<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return match.Success ? WebUtility.HtmlDecode(match.Groups[1].Value.Trim()) : null;
+        }
+
         public void EvaluateJavascript(string script, IValueCallback resultCallback) =>
             resultCallback?.OnReceiveValue(new Java.Lang.String("null"));
 
@@ -153,5 +181,31 @@ namespace Android.Webkit
 
             public IDictionary<string, string> RequestHeaders { get; } = new Dictionary<string, string>();
         }
+    }
+
+    // The phone's table of file kinds: a file's extension → its MIME type (null when the phone doesn't know it).
+    public sealed class MimeTypeMap : Java.Lang.Object
+    {
+        static readonly Dictionary<string, string> types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["pdf"] = "application/pdf",
+            ["html"] = "text/html",
+            ["htm"] = "text/html",
+            ["txt"] = "text/plain",
+            ["ics"] = "text/calendar",
+            ["png"] = "image/png",
+            ["jpg"] = "image/jpeg",
+            ["jpeg"] = "image/jpeg",
+            ["wav"] = "audio/x-wav",
+        };
+
+        MimeTypeMap()
+        {
+        }
+
+        public static MimeTypeMap Singleton { get; } = new MimeTypeMap();
+
+        public string GetMimeTypeFromExtension(string extension) =>
+            !string.IsNullOrEmpty(extension) && types.TryGetValue(extension, out var type) ? type : null;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Java.Lang, Java.Util and Java.IO bindings of Mono.Android (not served here): the few
-// Java classes 001 touches, done over .NET (TimeZone over TimeZoneInfo, Calendar over DateTime).
+// Java classes 001 touches, done over .NET (TimeZone over TimeZoneInfo, Calendar over DateTime, Locale over the phone's setting).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,6 +58,31 @@ namespace Java.Lang
 
 namespace Java.Util
 {
+    // The phone's language and region; Default is what the phone is set to (Phone.PhoneState.Locale, a language tag).
+    public sealed class Locale : Java.Lang.Object
+    {
+        readonly string language;
+        readonly string country;
+
+        Locale(string language, string country)
+        {
+            this.language = language;
+            this.country = country;
+        }
+
+        public static Locale Default
+        {
+            get
+            {
+                var parts = (Phone.PhoneState.Locale ?? "en-US").Split('-', '_');
+                return new Locale(parts[0].ToLowerInvariant(), parts.Length > 1 ? parts[parts.Length - 1].ToUpperInvariant() : "");
+            }
+        }
+
+        // As Java writes it: "en_US", or "en" without a region.
+        public override string ToString() => country.Length == 0 ? language : language + "_" + country;
+    }
+
     public sealed class TimeZone : Java.Lang.Object
     {
         readonly TimeZoneInfo info;

@@ -115,5 +115,8 @@ namespace Phone
         public static string AppVersion { get; set; } = "4.0.0";
         public static string AppBuild { get; set; } = "400";
         public static string OsVersion { get; set; } = "13";
+
+        // The phone's language and region (Java's Locale.getDefault()), as a language tag.
+        public static string Locale { get; set; } = "en-US";
     }
 }

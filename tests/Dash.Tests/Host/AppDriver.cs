@@ -42,8 +42,12 @@ namespace Dash.Tests.Host
             return driver;
         }
 
-        // Closes the app's process and starts it again on the same data folder.
-        public void Restart(params string[] args) => Launch(Phone.DataDirectory, args);
+        // Ends the app's process and starts it again on the same data folder.
+        public void Restart(params string[] args)
+        {
+            Phone.Close();
+            Launch(Phone.DataDirectory, args);
+        }
 
         public string Screen() => Phone.Screen();
 
@@ -73,6 +77,7 @@ namespace Dash.Tests.Host
 
         public void Dispose()
         {
+            Phone?.Close();
             foreach (var folder in _folders)
             {
                 try

@@ -398,8 +398,8 @@ namespace Xamarin.Forms
             var label = new Label();
             label.SetBinding(Label.TextProperty, groupDisplayBinding);
             var cell = new ViewCell { View = label };
-            AddLogicalChild(cell);
             cell.BindingContext = source;
+            AddLogicalChild(cell);
             return cell;
         }
 
@@ -410,8 +410,8 @@ namespace Xamarin.Forms
             var content = template?.CreateContent();
             var cell = content as Cell
                 ?? new ViewCell { View = content as View ?? new Label { Text = item?.ToString() } };
-            AddLogicalChild(cell);
             cell.BindingContext = item;
+            AddLogicalChild(cell);
             return cell;
         }
     }

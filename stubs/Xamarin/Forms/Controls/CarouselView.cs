@@ -13,7 +13,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView), null,
             propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).OnItemsSourceChanged((IEnumerable)oldValue, (IEnumerable)newValue));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView), null,
-            propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).Rebuild());
+            propertyChanged: (bindable, oldValue, newValue) => ((ItemsView)bindable).OnItemTemplateChanged());
 
         readonly List<(object Item, View View)> views = new List<(object, View)>();
 
@@ -47,6 +47,15 @@ namespace Xamarin.Forms
         }
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => MainThreadGate.Run(Rebuild);
+
+        // A new template makes every item's view anew.
+        void OnItemTemplateChanged()
+        {
+            foreach (var gone in views)
+                RemoveLogicalChild(gone.View);
+            views.Clear();
+            Rebuild();
+        }
 
         // Keeps one view per item: views of items still there are kept, new items get new views.
         internal virtual void Rebuild()

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Picker: Items (or ItemsSource shown through ItemDisplayBinding), SelectedIndex and
-// SelectedItem kept in step (both bind TwoWay by default), SelectedIndexChanged on every index change.
+// SelectedItem kept in step (both bind TwoWay by default), SelectedIndexChanged on every index change; focusing it
+// opens its items in a dialog the user answers, as on Android.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,6 +40,17 @@ namespace Xamarin.Forms
                 if (!resetting)
                     SetValueCore(SelectedIndexProperty, SelectedIndex, ValueSource.Platform);
             };
+            Focused += (sender, e) => OpenList();
+        }
+
+        // As Android's picker renderer does on focus: the items in a dialog; the one chosen becomes the selection.
+        async void OpenList()
+        {
+            var choice = await Phone.Dialogs.Show("picker", Title, null, items);
+            var index = choice == null ? -1 : items.IndexOf(choice);
+            if (index >= 0)
+                SetValueFromRenderer(SelectedIndexProperty, index);
+            Unfocus();
         }
 
         public string Title

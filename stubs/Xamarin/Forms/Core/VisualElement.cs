@@ -128,7 +128,8 @@ namespace Xamarin.Forms
 
         public bool Focus()
         {
-            if (!IsEnabled || !IsVisible)
+            // Android's picker renderer opens its list even for a hidden picker (a label that opens it is a common use).
+            if (!IsEnabled || (!IsVisible && !(this is Picker)))
                 return false;
             if (!IsFocused)
             {

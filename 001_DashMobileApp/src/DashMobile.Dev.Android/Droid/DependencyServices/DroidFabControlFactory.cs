@@ -12,6 +12,9 @@ namespace Dash.Droid.DependencyServices
     /// </summary>
     public class DroidFabControlFactory : IFabControlFactory
     {
+        private const string DefaultOpenIcon = "ic_fab_open.png";
+        private const string DefaultCloseIcon = "ic_fab_close.png";
+
         private static Context _context;
 
         public static void Init(Context context)
@@ -44,8 +47,8 @@ namespace Dash.Droid.DependencyServices
                 y,
                 width,
                 height,
-                GetDrawableId(openIcon),
-                GetDrawableId(closeIcon),
+                GetDrawableId(openIcon ?? DefaultOpenIcon),
+                GetDrawableId(closeIcon ?? DefaultCloseIcon),
                 flags);
 
             // Closed at first: the open icon shows and the context actions are hidden.

@@ -88,7 +88,7 @@ namespace Dash.Forms.Views.Cells
                         && !string.IsNullOrEmpty(membershipNumber.Vendor))
                     {
                         if (await AlertAdapter.DisplayConfirmationAsync(
-                            LocalizedStrings.ConfirmRemoveMembershipNumber,
+                            string.Format(LocalizedStrings.ConfirmRemoveMembershipNumber, membershipNumber.MemberNumber),
                             LocalizedStrings.Yes,
                             LocalizedStrings.No,
                             LocalizedStrings.ConfirmRemovalTitle))

@@ -74,7 +74,7 @@ namespace Dash.Forms.ViewModels
 
             try
             {
-                var proceed = await AlertAdapter.DisplayConfirmationAsync(LocalizedStrings.ConfirmAlertsDeletion, LocalizedStrings.Yes, LocalizedStrings.No);
+                var proceed = await AlertAdapter.DisplayConfirmationAsync(string.Format(LocalizedStrings.ConfirmAlertsDeletion, AlertsList.Count), LocalizedStrings.Yes, LocalizedStrings.No);
                 if (proceed)
                 {
                     MessagingCenter.Unsubscribe<string>(this, nameof(OnDataRefresh));
