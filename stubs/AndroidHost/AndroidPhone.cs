@@ -16,9 +16,11 @@ namespace AndroidHost
         public const string InputHelp =
             "Input lines:\n" +
             "  tap TEXT              tap what shows TEXT: a button, a tappable label or image, a list row, a tab, a menu item\n" +
+            "  doubletap TEXT        two quick taps on what shows TEXT\n" +
             "  type FIELD = TEXT     type into the entry or editor whose placeholder (or the label before it) is FIELD\n" +
             "  enter FIELD           press the keyboard's action key (Next/Done/Go) in that entry\n" +
             "  toggle TEXT           flip the switch beside TEXT\n" +
+            "  slide TEXT = LOW - HIGH  drag the thumbs of the range slider after TEXT to LOW and HIGH\n" +
             "  pick ITEM             choose ITEM in the picker that offers it (or: pick PICKER = ITEM)\n" +
             "  answer BUTTON         press a button of the open dialog or action sheet\n" +
             "  refresh               pull the list down to refresh it\n" +
@@ -74,11 +76,15 @@ namespace AndroidHost
 
         public void Tap(string text) => Call(nameof(Handset.Tap), text);
 
+        public void DoubleTap(string text) => Call(nameof(Handset.DoubleTap), text);
+
         public void Type(string field, string text) => Call(nameof(Handset.Type), field, text);
 
         public void Enter(string field) => Call(nameof(Handset.Enter), field);
 
         public void Toggle(string text) => Call(nameof(Handset.Toggle), text);
+
+        public void Slide(string slider, float lower, float upper) => Call(nameof(Handset.Slide), slider, lower, upper);
 
         public void Pick(string item) => Call(nameof(Handset.Pick), null, item);
 
@@ -105,6 +111,12 @@ namespace AndroidHost
 
         public void OpenNotification() => Call(nameof(Handset.OpenNotification));
 
+        // The column of each row the phone's content provider holds at the URI (e.g. content://com.android.calendar/events).
+        public IReadOnlyList<string> Rows(string uri, string column) => (string[])Call(nameof(Handset.Rows), uri, column);
+
+        // Removes the rows at the URI from the phone (e.g. content://com.android.calendar/calendars: no calendar account).
+        public void DeleteRows(string uri) => Call(nameof(Handset.DeleteRows), uri);
+
         // One typed line, as the console takes it; returns what to print (the screen after it, or why it failed).
         public string Do(string line)
         {
@@ -124,6 +136,9 @@ namespace AndroidHost
                     case "tap":
                         Tap(Need(rest, "tap TEXT"));
                         break;
+                    case "doubletap":
+                        DoubleTap(Need(rest, "doubletap TEXT"));
+                        break;
                     case "type":
                         var (field, text) = Split(rest, "type FIELD = TEXT");
                         Type(field, text);
@@ -133,6 +148,14 @@ namespace AndroidHost
                         break;
                     case "toggle":
                         Toggle(Need(rest, "toggle TEXT"));
+                        break;
+                    case "slide":
+                        var (slider, range) = Split(rest, "slide TEXT = LOW - HIGH");
+                        var dash = range.IndexOf('-', 1);
+                        if (dash < 0 || !float.TryParse(range.Substring(0, dash), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var low)
+                            || !float.TryParse(range.Substring(dash + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var high))
+                            throw new ArgumentException("Usage: slide TEXT = LOW - HIGH");
+                        Slide(slider, low, high);
                         break;
                     case "pick":
                         if (rest.Contains('='))

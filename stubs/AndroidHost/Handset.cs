@@ -18,6 +18,7 @@ using Phone;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
+using RangeSlider = Xamarin.RangeSlider.Forms.RangeSlider;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 using AEditText = Android.Widget.EditText;
@@ -62,6 +63,8 @@ namespace AndroidHost
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataDirectory);
             if (options.Locale != null)
                 PhoneState.Locale = options.Locale;
+            if (options.Location != null)
+                (PhoneState.Latitude, PhoneState.Longitude) = options.Location.Value;
             PhoneState.AssetsDirectory = options.AssetsDirectory ?? Path.Combine(Path.GetDirectoryName(typeof(MainActivity).Assembly.Location), "Assets");
             PhoneScreen.Showing += line => shown?.Invoke(line);
 
@@ -111,6 +114,9 @@ namespace AndroidHost
 
         void Crash(Exception e)
         {
+            // As Android's runtime does, the app's crash handlers (Raygun) see the exception first.
+            try { Android.Runtime.AndroidEnvironment.Raise(e); }
+            catch (Exception) { }
             var text = "Dash stopped: " + e.GetType().FullName + ": " + e.Message + Environment.NewLine + e.StackTrace;
             lock (crashes)
                 crashes.Add(text);
@@ -122,6 +128,23 @@ namespace AndroidHost
         public void Close()
         {
             shown = null;
+            // Android stops the activity before the process goes: the app's OnSleep stops its sync timers, which
+            // would otherwise go on beside the next run in this process.
+            try
+            {
+                looper.Invoke(() =>
+                {
+                    if (activity != null && !activity.IsDestroyed && !activity.IsFinishing && !Dash.Forms.App.AppIsInBackground)
+                    {
+                        activity.PerformPause();
+                        activity.PerformStop();
+                    }
+                });
+            }
+            catch (Exception)
+            {
+                // a process that is going away may fail as it stops
+            }
             looper.Stop();
             quiet.Dispose();
         }
@@ -158,7 +181,12 @@ namespace AndroidHost
 
         // ---- the user's inputs ----
 
-        public void Tap(string text)
+        public void Tap(string text) => Tap(text, 1);
+
+        // Two quick taps on what shows the text (a tap recognizer that wants two taps).
+        public void DoubleTap(string text) => Tap(text, 2);
+
+        void Tap(string text, int count)
         {
             Act(() =>
             {
@@ -181,7 +209,7 @@ namespace AndroidHost
                 {
                     target = Find(lines, text, kind, "to tap");
                 }
-                TapLine(target, text);
+                TapLine(target, text, count);
             });
         }
 
@@ -225,6 +253,21 @@ namespace AndroidHost
                 if (!toggle.IsEnabled)
                     throw new InvalidOperationException($"The switch \"{text}\" is disabled.");
                 UserActions.Toggle(toggle);
+            });
+        }
+
+        // Drags the two thumbs of the range slider after the label named to the values given (the slider's units).
+        public void Slide(string slider, float lower, float upper)
+        {
+            Act(() =>
+            {
+                var range = (RangeSlider)FindInput(slider, l => l.Element is RangeSlider, "range slider").Element;
+                if (!range.IsEnabled)
+                    throw new InvalidOperationException($"The slider \"{slider}\" is disabled.");
+                range.OnDragStarted();
+                range.LowerValue = lower;
+                range.UpperValue = upper;
+                range.OnDragCompleted();
             });
         }
 
@@ -328,22 +371,12 @@ namespace AndroidHost
             });
         }
 
-        // An app link opened while Dash runs (a VIEW intent). MainActivity has the standard launch mode, so Android
-        // starts a new MainActivity for it on top of the one shown, which goes to the background first.
+        // An app link opened while Dash runs (a VIEW intent to the activity).
         public void Link(string url)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out _))
                 throw new ArgumentException($"\"{url}\" is not an absolute URL.");
-            Act(() =>
-            {
-                var shown = RequireActivity();
-                if (!shown.IsFinishing && !Dash.Forms.App.AppIsInBackground)
-                {
-                    shown.PerformPause();
-                    shown.PerformStop();
-                }
-                Launch(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
-            });
+            Act(() => RequireActivity().PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
         }
 
         // A data message from Firebase, delivered to the app's messaging service on a worker thread as FCM does.
@@ -362,6 +395,20 @@ namespace AndroidHost
 
         // Firebase hands the app a new registration token.
         public void Token(string token) => OnService(() => messaging.OnNewToken(token));
+
+        // What the phone's content provider at the URI holds (e.g. content://com.android.calendar/events): the column
+        // of each row, as another app on the phone (the calendar) reads it.
+        public string[] Rows(string uri, string column) => looper.Invoke(() =>
+        {
+            var rows = new List<string>();
+            using (var cursor = Android.App.Application.Context.ContentResolver.Query(Android.Net.Uri.Parse(uri), new[] { column }, null, null, null))
+                while (cursor.MoveToNext())
+                    rows.Add(cursor.GetString(0));
+            return rows.ToArray();
+        });
+
+        // Removes the rows at the URI, as the phone's settings do (e.g. removing its calendar account).
+        public void DeleteRows(string uri) => Act(() => Android.App.Application.Context.ContentResolver.Delete(Android.Net.Uri.Parse(uri), null, null));
 
         // Opens the newest notification in the tray (its pending intent starts the activity with its extras).
         public void OpenNotification()
@@ -400,7 +447,15 @@ namespace AndroidHost
 
         void Act(Action work)
         {
-            looper.Invoke(work);
+            try
+            {
+                looper.Invoke(work);
+            }
+            catch (Exception e) when (!(e is InvalidOperationException || e is ArgumentException || e is TimeoutException))
+            {
+                // The input set off an exception the app didn't catch (in a click handler, a command): a crash.
+                Crash(e);
+            }
             Settle();
         }
 
@@ -490,11 +545,12 @@ namespace AndroidHost
 
         // A tap where the text is: on a native view it is a touch; on a Forms element it goes to the element under the
         // finger that takes taps (the label's tappable group, the button, the list row, the menu item).
-        static void TapLine(Shown line, string text)
+        static void TapLine(Shown line, string text, int count)
         {
             if (line.Native != null)
             {
-                Touch(line.Native);
+                for (var i = 0; i < count; i++)
+                    Touch(line.Native);
                 return;
             }
             var element = line.Element;
@@ -508,7 +564,7 @@ namespace AndroidHost
             {
                 if (e is VisualElement visual && !visual.IsEnabled)
                     throw new InvalidOperationException($"\"{text}\" is disabled.");
-                if (IsTappable(e) && UserActions.Tap(e))
+                if (IsTappable(e) && UserActions.Tap(e, count))
                     return;
                 if (e is Page)
                     break;

@@ -8,10 +8,11 @@ namespace AndroidHost
     internal sealed class HostOptions
     {
         public const string Usage =
-            "dotnet run --project stubs/AndroidHost -- [--data DIR] [--assets DIR] [--locale TAG] [--link PATH?QUERY] [--push \"TITLE|BODY\"]\n" +
+            "dotnet run --project stubs/AndroidHost -- [--data DIR] [--assets DIR] [--locale TAG] [--location LAT,LNG] [--link PATH?QUERY] [--push \"TITLE|BODY\"]\n" +
             "  --data DIR          the app's data folder (settings, database); kept between runs. Default: a new temp folder.\n" +
             "  --assets DIR        the app's assets (appSettings.json, platformSettings.json). Default: Dash.Droid's Assets.\n" +
             "  --locale TAG        the phone's language and region, e.g. de-DE. Default: en-US.\n" +
+            "  --location LAT,LNG  where the phone is (what its GPS answers), e.g. 37.7879,-122.4075. Default: New York.\n" +
             "  --link PATH?QUERY   start from an app link, e.g. checkin?tripId=42 (intent extras data-scheme-url-path/-query).\n" +
             "  --push TITLE|BODY   start from a tapped push notification (extras PushNotificationBool/Title/Body).";
 
@@ -20,6 +21,8 @@ namespace AndroidHost
         public string AssetsDirectory { get; private set; }
 
         public string Locale { get; private set; }
+
+        public (double Latitude, double Longitude)? Location { get; private set; }
 
         public string LinkPath { get; private set; }
 
@@ -48,6 +51,13 @@ namespace AndroidHost
                         break;
                     case "--locale":
                         options.Locale = Value();
+                        break;
+                    case "--location":
+                        var place = Value().Split(',');
+                        if (place.Length != 2 || !double.TryParse(place[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var latitude)
+                            || !double.TryParse(place[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var longitude))
+                            throw new ArgumentException("--location takes LAT,LNG, e.g. 37.7879,-122.4075.\n" + Usage);
+                        options.Location = (latitude, longitude);
                         break;
                     case "--link":
                         (options.LinkPath, options.LinkQuery) = SplitLink(Value());

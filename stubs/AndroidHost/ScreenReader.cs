@@ -130,6 +130,10 @@ namespace AndroidHost
                         foreach (var pin in map.Pins)
                             lines.Add(Item(ShownKind.Text, depth + 1, "pin " + Quote(pin.Label) + (string.IsNullOrEmpty(pin.Address) ? "" : " " + pin.Address), pin, pin.Label));
                     return;
+                case Xamarin.RangeSlider.Forms.RangeSlider range:
+                    string Thumb(Xamarin.RangeSlider.Common.Thumb thumb, float value) => range.FormatLabel?.Invoke(thumb, value) ?? value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    lines.Add(Item(ShownKind.Other, depth, $"range slider: {Thumb(Xamarin.RangeSlider.Common.Thumb.Lower, range.LowerValue)} – {Thumb(Xamarin.RangeSlider.Common.Thumb.Upper, range.UpperValue)} ({range.LowerValue:0.##} – {range.UpperValue:0.##} of {range.MinimumValue:0.##} – {range.MaximumValue:0.##})" + Disabled(range), range));
+                    return;
                 case ActivityIndicator spinner:
                     if (spinner.IsRunning)
                         lines.Add(Item(ShownKind.Other, depth, "(loading…)", spinner));
@@ -382,7 +386,10 @@ namespace AndroidHost
                 case UrlWebViewSource url:
                     return url.Url ?? "(empty)";
                 case HtmlWebViewSource html:
-                    return "(html, " + (html.Html?.Length ?? 0) + " characters)";
+                    // The page's <title>, as the web view shows it, when it has one.
+                    var title = System.Text.RegularExpressions.Regex.Match(html.Html ?? "", "<title[^>]*>(.*?)</title>",
+                        System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value.Trim();
+                    return "(html" + (title.Length > 0 ? " " + Quote(title) : "") + ", " + (html.Html?.Length ?? 0) + " characters)";
             }
             // A renderer that loads the page itself (the app's CustomWebView): the address and title its web view shows.
             var web = native as AWebView;

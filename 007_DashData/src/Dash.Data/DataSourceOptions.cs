@@ -20,11 +20,11 @@ namespace Dash.Data
         LocalAndLiveAsync = Default,
         CacheOnly = Default,
         Cache = Default,
+        LocalCachedData = Default,
 
         Cached = ForceCache,
         ForceCacheOnly = ForceCache,
         LocalOnly = ForceCache,
-        LocalCachedData = ForceCache,
         DataBase = ForceCache,
 
         Remote = ForceServer,

@@ -22,6 +22,28 @@ namespace Android.Runtime
     {
     }
 
+    // An exception nothing in the app caught (on the main thread, in a service): the runtime hands it to these
+    // handlers (crash reporters) before the app dies. The phone (stubs/AndroidHost) calls Raise when that happens.
+    public static class AndroidEnvironment
+    {
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+        public static void Raise(Exception exception) =>
+            UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(exception));
+    }
+
+    public class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; }
+
+        public bool Handled { get; set; }
+    }
+
     // The installed app as the phone sees it: found from the app's Application or Activity subclass, or else
     // from the loaded assembly that carries a generated Resource class.
     internal static class AppPackage

@@ -100,6 +100,7 @@ namespace Mindscape.Raygun4Net
                             Current?.Send(exception, new List<string> { "UnhandledException" });
                     };
                     TaskScheduler.UnobservedTaskException += (sender, e) => Current?.Send(e.Exception, new List<string> { "UnobservedTaskException" });
+                    AndroidEnvironment.UnhandledExceptionRaiser += (sender, e) => Current?.Send(e.Exception, new List<string> { "UnhandledException" });
                 }
             }
             return this;

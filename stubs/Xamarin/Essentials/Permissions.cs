@@ -35,7 +35,8 @@ namespace Xamarin.Essentials
                 else
                     granted.Remove(Name);
                 PhoneScreen.Show("permission", $"{Name}: {answer}");
-                return Task.FromResult(answer);
+                // The answer comes back later, as from the system's permission dialog.
+                return Task.Run(() => answer);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AndroidHost;
+using Dash.Common.Localization.Resources;
 using Xunit;
 
 namespace Dash.Tests.Host
@@ -73,6 +74,21 @@ namespace Dash.Tests.Host
         {
             Assert.True(Phone.WaitFor(text, milliseconds), $"\"{text}\" never showed. The screen:\n{Phone.Screen()}");
             return Phone.Screen();
+        }
+
+        // Signs in on the login page (a sample user of stubs/DashServer/data.json), closes the tour shown on a first
+        // sign-in and waits for the main page with its tab bar.
+        public void SignIn(string user = "alex.morgan@example.com", string password = "Travel-2024")
+        {
+            Type(LocalizedStrings.Username, user);
+            Type(LocalizedStrings.Password, password);
+            Tap(LocalizedStrings.Login);
+            if (Phone.WaitFor("== TourPage ==", 20000))
+            {
+                Tap(LocalizedStrings.Skip);
+            }
+
+            WaitFor("tab bar:");
         }
 
         public void Dispose()

@@ -26,7 +26,7 @@ namespace Dash.Forms.Models
 
         public Color TextColor { get; set; }
 
-        public bool IsVisible { get; set; }
+        public bool IsVisible { get; set; } = true;
 
         public int SortOrder { get; set; }
 

@@ -129,7 +129,7 @@ namespace Dash.Forms.ViewModels
 			}
 		}
 
-		private bool DoesTripBelongToCurrentUser => _trip.Parent != null ? string.Equals(_trip.Parent.UserId, DataCache.Instance.User?.UserId) : true;
+		private bool DoesTripBelongToCurrentUser => !string.IsNullOrEmpty(_trip.Parent?.UserId) ? string.Equals(_trip.Parent.UserId, DataCache.Instance.User?.UserId) : true;
 
 		public CancellationTokenSource LoadSegmentCts { get; private set; }
 
@@ -233,7 +233,7 @@ namespace Dash.Forms.ViewModels
 				BannerSecondTitle = _trip.End?.CityCode ?? string.Empty;
 				BannerDescription = _trip.Description;
 
-				Username = _trip.Parent != null && !string.Equals(_trip.Parent.UserId, DataCache.Instance.User?.UserId)
+				Username = !DoesTripBelongToCurrentUser
 					? string.Format(LocalizedStrings.ViewingUsersTripFormat, GetUserSummaryForTrip()?.FirstName ?? LocalizedStrings.Unknown)
 					: (DataCache.Instance.User?.FirstName is var currentUser && !string.IsNullOrEmpty(currentUser)
 						? string.Format(LocalizedStrings.HiTravelerFormat, currentUser)

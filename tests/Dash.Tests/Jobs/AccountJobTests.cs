@@ -1,0 +1,187 @@
+using Dash.Common.Localization.Resources;
+using Dash.Data.Models.DataAudit;
+using Dash.Tests.Data;
+using Dash.Tests.Host;
+using Dash.Tests.Server;
+using Xunit;
+using Backend = DashServer.Server;
+
+namespace Dash.Tests.Jobs
+{
+    // The account jobs (J1–J7) run on the phone stand-in against the stand-in backend, as a user does them.
+    [Collection(DataStore.Name)]
+    public class AccountJobTests
+    {
+        private const string Alex = "alex.morgan@example.com";
+
+        [Fact]
+        public void J1_SignInShowsTheServersRefusalThenOpensTheTabsAndRegistersThePushToken()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.Phone.Token("fcm-token-j1");
+
+                app.Type(LocalizedStrings.Username, Alex);
+                app.Type(LocalizedStrings.Password, "wrong");
+                app.Tap(LocalizedStrings.Login);
+                var refused = app.WaitFor("The user name or password is incorrect.");
+                Assert.Contains(string.Format(LocalizedStrings.UnableToLogin, Alex), refused);
+                app.Answer(LocalizedStrings.OK);
+
+                app.SignIn();
+
+                Assert.Contains($"tab bar: [{LocalizedStrings.MyTrip}]", app.Screen());
+                Assert.Equal("fcm-token-j1", server.Store.FindByEmail(Alex).PushToken);
+            }
+        }
+
+        [Fact]
+        public void J2_ForgotPasswordSendsTheResetAndClosesThePage()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.Tap(LocalizedStrings.ForgotUsernamePassword);
+                app.Type(LocalizedStrings.EmailAddress, Alex);
+                app.Tap(LocalizedStrings.SendEmail);
+                app.WaitFor($"We sent instructions to reset your password to {Alex}.");
+                app.Answer(LocalizedStrings.OK);
+
+                Assert.StartsWith("== LoginPage ==", app.WaitFor("== LoginPage =="));
+                Assert.Contains(Alex, server.Store.PasswordResets);
+            }
+        }
+
+        [Fact]
+        public void J3_RegisteringCreatesAnAccountTheNewUserSignsInWith()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                FillRegistration(app, "casey.new@example.com", "Casey");
+                app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
+                app.Tap(LocalizedStrings.Register);
+                app.WaitFor("Welcome, Casey. Your account has been created");
+                app.Answer(LocalizedStrings.OK);
+
+                app.SignIn("casey.new@example.com", "Secret-2024");
+
+                Assert.Equal("CA", server.Store.FindByEmail("casey.new@example.com").WorkCountry);
+            }
+        }
+
+        [Fact]
+        public void J7_DataTermsOpenFromTheLinkAndOnlyAnAcceptedAuditLetsTheRegistrationThrough()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.Tap(LocalizedStrings.Register);
+                app.Tap(LocalizedStrings.DataAcceptance_LinkLabel);
+                Assert.Contains($"web page: {server.BaseUrl}data/terms?event={(int)EventId.PPRegister}", app.WaitFor("GDPR"));
+                app.Back();
+
+                FillRegistration(app, "drew.new@example.com", "Drew", openPage: false);
+                app.Tap(LocalizedStrings.Register);
+                app.WaitFor(LocalizedStrings.DataAcceptance_MustApproveAlert);
+                app.Answer(LocalizedStrings.OK);
+                Assert.Empty(server.Store.Audits);
+
+                app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
+                app.Tap(LocalizedStrings.Register);
+                app.WaitFor("Your account has been created");
+
+                var audit = Assert.Single(server.Store.Audits);
+                Assert.Equal((int)EventId.PPRegister, audit.EventId);
+                Assert.Equal("drew.new@example.com", audit.Email);
+                Assert.NotNull(server.Store.FindByEmail("drew.new@example.com"));
+            }
+        }
+
+        [Fact]
+        public void J4_SignOutUnregistersThePushTokenAndTheNextStartShowsTheLoginPage()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn();
+                Assert.NotNull(server.Store.FindByEmail(Alex).PushToken);
+
+                app.Tap(LocalizedStrings.More);
+                app.Tap(LocalizedStrings.SignOut);
+                app.Answer(LocalizedStrings.Yes);
+                app.WaitFor("== LoginPage ==");
+                Assert.Null(server.Store.FindByEmail(Alex).PushToken);
+
+                app.Restart();
+                Assert.StartsWith("== LoginPage ==", app.Screen());
+            }
+        }
+
+        [Fact]
+        public void J5_MasqueradeLinkShowsTheUsersTripUntilStoppedAndAFailedOneSaysWhy()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn("support@example.com", "Support-2024");
+
+                // The link's result shows when My Trip appears again.
+                app.Phone.Link("alretia-dash://masquerade?user=nobody@example.com");
+                ReopenMyTrip(app);
+                Assert.Contains("No user nobody@example.com.", app.WaitFor("Masquerade Failed"));
+                app.Answer(LocalizedStrings.OK);
+
+                app.Phone.Link($"alretia-dash://masquerade?user={Alex}");
+                ReopenMyTrip(app);
+                app.WaitFor("New York (JFK) to Chicago (ORD)");
+
+                app.Tap(LocalizedStrings.More);
+                app.WaitFor("Masquerading as:");
+                app.Tap("Stop Masquerading");
+                Assert.DoesNotContain("Masquerading as:", app.Screen());
+                app.Tap(LocalizedStrings.MyTrip);
+                Assert.DoesNotContain("Chicago (ORD)", app.WaitFor("Hi Casey"));
+            }
+        }
+
+        [Fact]
+        public void J6_PrivacyPolicyOpensThePolicyUrlInTheBrowser()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn();
+                app.Tap(LocalizedStrings.More);
+                app.Tap(LocalizedStrings.PrivacyPolicy);
+
+                Assert.Contains($"[url] {server.BaseUrl}privacy", app.Shown);
+            }
+        }
+
+        private static void FillRegistration(AppDriver app, string email, string firstName, bool openPage = true)
+        {
+            if (openPage)
+            {
+                app.Tap(LocalizedStrings.Register);
+            }
+
+            app.Type(LocalizedStrings.EmailAddress, email);
+            app.Type(LocalizedStrings.ConfirmEmail, email);
+            app.Type(LocalizedStrings.Password, "Secret-2024");
+            app.Type(LocalizedStrings.ConfirmPassword, "Secret-2024");
+            app.Type(LocalizedStrings.FirstName, firstName);
+            app.Type(LocalizedStrings.LastName, "New");
+            app.Type(LocalizedStrings.RecordLocator, "KX4T9Q");
+            app.Tap(LocalizedStrings.CountryOfEmployment);
+            app.Tap("Canada");
+        }
+
+        private static void ReopenMyTrip(AppDriver app)
+        {
+            app.Tap(LocalizedStrings.AllTrips);
+            app.Tap(LocalizedStrings.MyTrip);
+        }
+    }
+}

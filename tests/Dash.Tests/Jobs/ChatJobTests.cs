@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Dash.Common.Localization.Resources;
+using Dash.Tests.Host;
+using Dash.Tests.Server;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Backend = DashServer.Server;
+using TestData = Dash.Tests.Data.DataStore;
+
+namespace Dash.Tests.Jobs
+{
+    // J39: chatting with the travel advisor over the stand-in backend's hub; the advisor answers through its HTTP side.
+    [Collection(TestData.Name)]
+    public sealed class ChatJobTests
+    {
+        [Fact]
+        public void J39_TheAdvisorGetsTheMessageAndAnswersAndTheHubFollowsSleepEndAndSignOut()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var http = new HttpClient())
+            {
+                JObject Session() => (JObject)server.Chat.ToJson(false).SingleOrDefault();
+                void Until(Func<JObject, bool> test) =>
+                    Assert.True(SpinWait.SpinUntil(() => Session() is JObject s && test(s), 15000), "The hub never saw it: " + Session());
+
+                app.SignIn();
+                app.Tap(LocalizedStrings.More);
+                app.Tap(LocalizedStrings.TravelAdvisorChat);
+                app.WaitFor("== ChatPage ==");
+                app.Type(LocalizedStrings.Message, "Can I fly home on Friday instead?");
+                app.Tap(LocalizedStrings.Send);
+                Until(s => (string)s["messages"].Last?["text"] == "Can I fly home on Friday instead?");
+
+                var answer = $"{server.BaseUrl}advisor/answer?session={Session()["sessionId"]}&text={Uri.EscapeDataString("Yes, on the 5 PM flight.")}";
+                http.PostAsync(answer, null).Result.EnsureSuccessStatusCode();
+                app.WaitFor("Yes, on the 5 PM flight.");
+
+                app.Phone.Sleep();
+                Until(s => (bool)s["asleep"]);
+                app.Phone.Resume();
+                Until(s => !(bool)s["asleep"]);
+
+                app.Tap(LocalizedStrings.Options);
+                app.Answer(LocalizedStrings.Chat_EndChatSession);
+                app.Answer(LocalizedStrings.Yes);
+                Until(s => (string)s["state"] == "ended");
+
+                app.Back();
+                app.Tap(LocalizedStrings.SignOut);
+                app.Answer(LocalizedStrings.Yes);
+                app.WaitFor("== LoginPage ==");
+                Until(s => !(bool)s["connected"]);
+            }
+        }
+    }
+}

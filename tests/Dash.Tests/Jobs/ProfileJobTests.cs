@@ -1,0 +1,139 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Dash.Common.Localization.Resources;
+using Dash.Tests.Data;
+using Dash.Tests.Host;
+using Xunit;
+using Backend = DashServer.Server;
+
+namespace Dash.Tests.Jobs
+{
+    // J29 invoices, J41 membership numbers, J42 language and culture, J43 the tour, J44 the developer page: each done
+    // as a user does it on the phone stand-in, against the stand-in backend with its sample data (user Alex Morgan).
+    [Collection(DataStore.Name)]
+    public class ProfileJobTests
+    {
+        private static string SampleData => Path.Combine(AppContext.BaseDirectory, "data.json");
+
+        [Fact]
+        public void AnInvoicePdfIsSavedOpenedAndMailed()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn();
+                app.Tap("More");
+                app.Tap(LocalizedStrings.Invoices);
+                app.WaitFor("KX4T9Q");
+                app.Tap("NYC > CHI > SFO > NYC");
+                app.Tap(LocalizedStrings.View);
+                app.Tap(LocalizedStrings.Email);
+
+                var opened = app.Shown.Single(l => l.StartsWith("[file] ") && l.EndsWith("Invoice-KX4T9Q.pdf (application/pdf)"));
+                var pdf = opened.Substring("[file] ".Length, opened.Length - "[file] ".Length - " (application/pdf)".Length);
+                Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+                Assert.Contains(app.Shown, l => l.StartsWith("[email] ") && l.EndsWith("attachments: " + pdf));
+            }
+        }
+
+        [Fact]
+        public void MembershipNumbersAreCopiedDeletedAndAdded()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn();
+                app.Tap("More");
+                app.Tap(LocalizedStrings.MembershipNumbers);
+                app.WaitFor("UA4829317");
+                app.Tap("UA4829317");
+                app.Tap(LocalizedStrings.Delete);
+                app.Answer(LocalizedStrings.Yes);
+                app.Tap(LocalizedStrings.AddMembershipNumber);
+                app.Tap(LocalizedStrings.Hotel);
+                app.Pick("Marriott");
+                app.Type(LocalizedStrings.MembershipNumber, "MR123456");
+                app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
+                app.Tap(LocalizedStrings.Save);
+                var screen = app.WaitFor("MC - Marriott");
+
+                Assert.Contains("[clipboard] UA4829317", app.Shown);
+                Assert.DoesNotContain("UA4829317", screen);
+                lock (server.Store.Sync)
+                {
+                    var saved = server.Store.Users.Single(u => u.Email == "alex.morgan@example.com").Memberships;
+                    Assert.Empty(saved["airlineMemberships"]);
+                    Assert.Contains(saved["hotelMemberships"], m => (string)m["vendor"] == "MC" && (string)m["memberNumber"] == "MR123456");
+                }
+            }
+        }
+
+        [Fact]
+        public void TheChosenLanguageAndCultureIsKeptForTheNextStart()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
+            using (var app = AppDriver.Start(server.BaseUrl, "--locale", "de-DE"))
+            {
+                app.SignIn();
+                app.Tap("More");
+                app.Tap(LocalizedStrings.Invoices);
+                Assert.Matches(@"""\d{2}\.\d{2}\.\d{4}""", app.WaitFor("KX4T9Q"));
+                app.Back();
+                app.Tap(LocalizedStrings.Settings);
+                app.Tap(LocalizedStrings.SystemDefault);
+                app.Tap(CultureInfo.GetCultureInfo("en-US").NativeName);
+                app.WaitFor("== MainPage ==");
+
+                app.Restart("--locale", "de-DE");
+                app.Tap("More");
+                app.Tap(LocalizedStrings.Invoices);
+
+                Assert.Matches(@"""\d{1,2}/\d{1,2}/\d{4}""", app.WaitFor("KX4T9Q"));
+            }
+        }
+
+        [Fact]
+        public void TheTourFollowsTheFirstSignInAndGetStartedClosesIt()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.Type(LocalizedStrings.Username, "alex.morgan@example.com");
+                app.Type(LocalizedStrings.Password, "Travel-2024");
+                app.Tap(LocalizedStrings.Login);
+                app.WaitFor(LocalizedStrings.Tour_Page1Title);
+                for (var page = 1; page < 4; page++)
+                {
+                    app.Phone.Swipe("left");
+                }
+
+                app.WaitFor(LocalizedStrings.Tour_LearnMoreTitle);
+                app.Tap(LocalizedStrings.GetStarted);
+                app.WaitFor("== MainPage ==");
+                app.Tap("More");
+                app.Tap(LocalizedStrings.DashMobileTour);
+
+                app.WaitFor(LocalizedStrings.Tour_Page1Title);
+            }
+        }
+
+        [Fact]
+        public void TheDeveloperPageOpensOnADoubleTapAndItsTestCrashIsReported()
+        {
+            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
+            using (var app = AppDriver.Start(server.BaseUrl))
+            {
+                app.SignIn();
+                app.Tap("More");
+                app.Phone.DoubleTap(LocalizedStrings.DashMobile + " v");
+                app.WaitFor("\"Developer\"");
+                app.Tap("Developer");
+                app.Tap("Warning: Crash App");
+
+                Assert.Contains(app.Shown, l => l.StartsWith("[log] raygun: Exception: Test exception! [UnhandledException]"));
+            }
+        }
+    }
+}

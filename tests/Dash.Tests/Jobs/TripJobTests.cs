@@ -1,0 +1,201 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Dash.Common.Localization.Resources;
+using Dash.Tests.Host;
+using Dash.Tests.Server;
+using DashServer;
+using Xunit;
+using TestData = Dash.Tests.Data.DataStore;
+
+namespace Dash.Tests.Jobs
+{
+    // J8–J16 and J46: Alex of the sample data, signed in on the phone stand-in, looks at the trips and their segments;
+    // the stand-in backend logs the requests the app makes.
+    [Collection(TestData.Name)]
+    public sealed class TripJobTests : IDisposable
+    {
+        private readonly StringWriter _requests = new StringWriter();
+        private readonly RunningServer _server;
+        private readonly AppDriver _app;
+
+        public TripJobTests()
+        {
+            _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile, _requests);
+            _app = AppDriver.Start(_server.BaseUrl);
+            _app.SignIn();
+            _app.WaitFor(string.Format(LocalizedStrings.HiTravelerFormat, "Alex"));
+        }
+
+        public void Dispose()
+        {
+            _app.Dispose();
+            _server.Dispose();
+        }
+
+        private int Requests(string path)
+        {
+            lock (_requests)
+            {
+                return Regex.Matches(_requests.ToString(), "^GET " + Regex.Escape(path) + "[ ?]", RegexOptions.Multiline).Count;
+            }
+        }
+
+        [Fact]
+        public void J8_MyTripShowsTheCurrentTripWithWeatherRefreshesAndOpensASegment()
+        {
+            var screen = _app.WaitFor("°F / ");
+            Assert.Contains("\"Sales kickoff and customer visits\"", screen);
+            Assert.Matches("\"New York \\(JFK\\) to Chicago \\(ORD\\)\" · \"United Airlines 1423\" · \"Chicago, IL\" · \"\\d+°F / \\d+°F\"", screen);
+            Assert.Contains("\"Capitol Corridor 527\"", screen);
+
+            var before = Requests("/api//trip/current");
+            _app.Phone.Refresh();
+            Assert.True(Requests("/api//trip/current") > before);
+
+            _app.Tap("Capitol Corridor 527");
+            Assert.Contains("== TrainDetailPage ==", _app.WaitFor(LocalizedStrings.TrainDetails));
+            Assert.Empty(_app.Crashes);
+        }
+
+        [Fact]
+        public void J9_AllTripsListsTheUpcomingTripsAndOpensOne()
+        {
+            _app.Tap(LocalizedStrings.AllTrips);
+            var screen = _app.WaitFor("Boston client workshop");
+            Assert.Contains("\"Chicago and San Francisco\"", screen);
+            Assert.Contains("\"London partner summit\"", screen);
+
+            _app.Tap("Boston client workshop");
+            screen = _app.WaitFor("Acela 2151");
+            Assert.StartsWith("== TripDetailPage ==", screen);
+            Assert.Contains("\"Back Bay Harbor Hotel\"", screen);
+        }
+
+        [Fact]
+        public void J10_ViewMyTravelersShowsTheChosenTravelersTrips()
+        {
+            _app.Tap(LocalizedStrings.AllTrips);
+            _app.Tap("Alex Morgan");
+            var picker = _app.WaitFor(LocalizedStrings.ViewMyTravelers);
+            Assert.Contains("\"Sam Rivera\"", picker);
+
+            _app.Tap("Jordan Lee");
+            var screen = _app.WaitFor("Seattle customer visit");
+            Assert.Contains("\"Jordan Lee ▼\"", screen);
+            Assert.DoesNotContain("Boston client workshop", screen);
+        }
+
+        [Fact]
+        public void J11_PreviousTripsOpenAsTheUsersOwnTrip()
+        {
+            _app.Tap(LocalizedStrings.AllTrips);
+            _app.Tap(LocalizedStrings.PreviousTrips);
+            _app.WaitFor("Washington policy briefing");
+
+            _app.Tap("Washington policy briefing");
+            var screen = _app.WaitFor("Acela 2109");
+            Assert.StartsWith("== TripDetailPage ==", screen);
+            Assert.Contains(string.Format(LocalizedStrings.HiTravelerFormat, "Alex"), screen);
+        }
+
+        [Fact]
+        public void J12_TripDetailsShowTheSegmentAlertsAndRefresh()
+        {
+            _app.Tap(LocalizedStrings.AllTrips);
+            _app.Tap("Chicago and San Francisco");
+            var screen = _app.WaitFor("UA 637 is delayed by 25 minutes.");
+            Assert.StartsWith("== TripDetailPage ==", screen);
+            Assert.Contains("\"Union Square Hotel\"", screen);
+
+            var before = Requests("/api//trip/current");
+            _app.Phone.Refresh();
+            Assert.True(Requests("/api//trip/current") > before);
+        }
+
+        [Fact]
+        public void J13_FlightDetailsCopyTheNumbersAndOpenTheConnectingFlight()
+        {
+            _app.Tap("New York (JFK) to Chicago (ORD)");
+            _app.WaitFor(LocalizedStrings.FlightDetails);
+
+            _app.Tap("KX4T9Q");
+            _app.Tap("UA4829317");
+            Assert.Contains("[clipboard] KX4T9Q", _app.Shown);
+            Assert.Contains("[clipboard] UA4829317", _app.Shown);
+
+            _app.Tap(LocalizedStrings.ConnectingFlightDetails);
+            var screen = _app.WaitFor("United Airlines 637");
+            Assert.Contains("\"UA 637\"", screen);
+        }
+
+        [Fact]
+        public void J14_HotelDetailsCallTheHotelAndMapItFromTheGeocodedAddress()
+        {
+            _app.Tap("Union Square Hotel");
+            _app.WaitFor(LocalizedStrings.HotelDetails);
+
+            _app.Tap("+1 415-555-0142");
+            Assert.Contains("[dial] +14155550142", _app.Shown);
+
+            _app.Tap("222 Mason Street San Francisco");
+            var map = _app.WaitFor("== MapPage ==");
+            Assert.Contains("pin \"Union Square Hotel\"", map);
+            Assert.Equal(1, Requests("/maps/api/geocode/json"));
+        }
+
+        [Fact]
+        public void J15_TrainDetailsShowTheTrainAndCopyTheConfirmation()
+        {
+            _app.Tap("Capitol Corridor 527");
+            var screen = _app.WaitFor(LocalizedStrings.TrainDetails);
+            Assert.Contains("\"Amtrak Capitol Corridor 527, Emeryville to Sacramento\"", screen);
+
+            _app.Tap("AMT3391027");
+            Assert.Contains("[clipboard] AMT3391027", _app.Shown);
+        }
+
+        [Fact]
+        public void J16_CarRentalDetailsShowPickUpDropOffAndCopyTheLoyaltyNumber()
+        {
+            _app.Tap("Hertz at San Francisco International");
+            var screen = _app.WaitFor(LocalizedStrings.CarRentalDetails);
+            Assert.StartsWith("== CarRentalDetailPage ==", screen);
+            Assert.Contains($"\"{LocalizedStrings.PickUp}\"", screen);
+            Assert.Contains("\"H83920177\"", screen);
+
+            _app.Tap("ZE7781204");
+            Assert.Contains("[clipboard] ZE7781204", _app.Shown);
+        }
+
+        [Fact]
+        public void J46_SyncBringsTheUnreadAlertCountToTheTabBadgeAndPausesWhileAsleep()
+        {
+            var badge = $"{LocalizedStrings.Alerts} (";
+            _app.WaitFor(badge + "3)", 45000);
+
+            lock (_server.Store.Sync)
+            {
+                _server.Store.Users.Single(u => u.FirstName == "Alex").Alerts.First(a => !(bool)a["read"])["read"] = true;
+            }
+
+            // The pull fetches the user; the sync timer then counts the unread alerts again.
+            _app.Phone.Refresh();
+            _app.WaitFor(badge + "2)", 45000);
+
+            // Asleep, the timers stop: two sync periods pass without the trips (cached 45 s) being fetched again.
+            _app.Phone.Sleep();
+            var asleep = Requests("/api//trip/current");
+            Thread.Sleep(TimeSpan.FromSeconds(62));
+            Assert.Equal(asleep, Requests("/api//trip/current"));
+
+            // Back in the foreground the app syncs at once.
+            _app.Phone.Resume();
+            Assert.Contains(badge + "2)", _app.WaitFor("tab bar:"));
+            Assert.True(SpinWait.SpinUntil(() => Requests("/api//trip/current") > asleep, 10000));
+            Assert.Empty(_app.Crashes);
+        }
+    }
+}
