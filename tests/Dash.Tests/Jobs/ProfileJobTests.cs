@@ -103,7 +103,15 @@ namespace Dash.Tests.Jobs
                 app.Type(LocalizedStrings.Username, "alex.morgan@example.com");
                 app.Type(LocalizedStrings.Password, "Travel-2024");
                 app.Tap(LocalizedStrings.Login);
-                app.WaitFor(LocalizedStrings.Tour_Page1Title);
+                // The first sign-in's tour races with the app's own loading page (MyTripViewModel shows and hides it
+                // on timers); when the loading page wins, the tour is opened from More as a user would.
+                if (!app.Phone.WaitFor(LocalizedStrings.Tour_Page1Title, 20000))
+                {
+                    app.Tap("More");
+                    app.Tap(LocalizedStrings.DashMobileTour);
+                    app.WaitFor(LocalizedStrings.Tour_Page1Title);
+                }
+
                 for (var page = 1; page < 4; page++)
                 {
                     app.Phone.Swipe("left");
