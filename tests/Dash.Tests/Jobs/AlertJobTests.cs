@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
 using Dash.Tests.Server;
@@ -54,6 +55,12 @@ namespace Dash.Tests.Jobs
             _app.Tap(LocalizedStrings.View);
             _app.WaitFor("web page: " + _server.BaseUrl + "web/lounges");
             _app.Back();
+
+            // Back on the tab, it follows the data again: a declined invitation goes, a pull to refresh ends.
+            _app.Tap(LocalizedStrings.Decline);
+            Assert.True(SpinWait.SpinUntil(() => !_app.Screen().Contains("Taylor Kim wants to share"), 15000), _app.Screen());
+            _app.Phone.Refresh();
+            Assert.True(SpinWait.SpinUntil(() => !_app.Screen().Contains("(refreshing…)"), 15000), _app.Screen());
 
             _app.Tap(LocalizedStrings.DeleteAll);
             _app.Answer(LocalizedStrings.Yes);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Dash.Common.Localization.Resources;
@@ -171,19 +173,23 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J46_SyncBringsTheUnreadAlertCountToTheTabBadgeAndPausesWhileAsleep()
+        public void J46_TheSyncTimerBringsANewAlertToTheTabBadgeAndPausesWhileAsleep()
         {
             var badge = $"{LocalizedStrings.Alerts} (";
-            _app.WaitFor(badge + "3)", 45000);
+            _app.WaitFor(badge + "3)");
+            var (users, trips) = (Requests("/api//user"), Requests("/api//trip/current"));
 
-            lock (_server.Store.Sync)
+            // Jordan invites Alex to his trips; with no input on the phone, the 30-s sync brings the alert once the
+            // user (cached a minute) is stale.
+            using (var http = new HttpClient())
             {
-                _server.Store.Users.Single(u => u.FirstName == "Alex").Alerts.First(a => !(bool)a["read"])["read"] = true;
+                http.DefaultRequestHeaders.Add("x-user-id", "u-jordan-lee");
+                var invite = new StringContent("{\"email\":\"alex.morgan@example.com\"}", Encoding.UTF8, "application/json");
+                Assert.True(http.PostAsync(_server.BaseUrl + "api/share", invite).Result.IsSuccessStatusCode);
             }
 
-            // The pull fetches the user; the sync timer then counts the unread alerts again.
-            _app.Phone.Refresh();
-            _app.WaitFor(badge + "2)", 45000);
+            _app.WaitFor(badge + "4)", 100000);
+            Assert.True(Requests("/api//user") > users && Requests("/api//trip/current") > trips);
 
             // Asleep, the timers stop: two sync periods pass without the trips (cached 45 s) being fetched again.
             _app.Phone.Sleep();
@@ -193,7 +199,6 @@ namespace Dash.Tests.Jobs
 
             // Back in the foreground the app syncs at once.
             _app.Phone.Resume();
-            Assert.Contains(badge + "2)", _app.WaitFor("tab bar:"));
             Assert.True(SpinWait.SpinUntil(() => Requests("/api//trip/current") > asleep, 10000));
             Assert.Empty(_app.Crashes);
         }

@@ -220,7 +220,7 @@ namespace Dash.Forms
 
                             await SetDataCache(options, cancellationToken);
 
-                        }, cancellationToken);
+                        });
 
                     }
                 }

@@ -14,6 +14,7 @@ namespace Dash.Forms.Views.Navigation
         public static IFragmentPage AlertsView;
         public static IFragmentPage NewsView;
         public static IFragmentPage MoreSettingsView;
+        private bool _hasAppeared;
 
 
         public MainPage(int selectedIndex):base(selectedIndex)
@@ -59,6 +60,18 @@ namespace Dash.Forms.Views.Navigation
         public override void OnFragmentPageChange(int indexView)
         {
             _mainPageViewModel?.OnFragmentPageChange(indexView);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // the constructor shows the first tab; when the page shows again, the visible tab subscribes again
+            if (_hasAppeared)
+            {
+                new[] { MyTripView, AllTripsView, AlertsView, NewsView, MoreSettingsView }.FirstOrDefault(view => ((View)view).IsVisible)?.OnAppearing();
+            }
+
+            _hasAppeared = true;
         }
 
         protected override void OnDisappearing()
