@@ -96,7 +96,17 @@ namespace Dash.Tests.Jobs
         {
             _app.Tap(LocalizedStrings.More);
             _app.Tap(LocalizedStrings.ShareMyTrips);
-            _app.WaitFor("Sam Rivera");
+            var requests = _app.WaitFor("Sam Rivera");
+            Assert.Contains("\"Itinerary shared Taylor Kim, taylor.kim@example.com - Austin conference\"", requests);
+
+            // Sam shares trips with Alex: turning their alerts off warns that Sam can no longer share alerts.
+            _app.Tap("Sam Rivera");
+            _app.Toggle(LocalizedStrings.SharedTripsAlertShareLabel);
+            _app.Tap(LocalizedStrings.Send);
+            _app.WaitFor("stop \"Sam Rivera\" from");
+            _app.Answer(LocalizedStrings.Cancel);
+            _app.Back();
+
             _app.Tap(LocalizedStrings.ShareMyTrips);
             _app.Tap("ic_add.png");
             _app.Answer("Jordan Lee");

@@ -56,6 +56,7 @@ namespace Dash.Tests.Jobs
             _app.Tap(LocalizedStrings.AlternateFlights);
             _app.WaitFor("10:10");
             Assert.Contains("7:40", _app.Screen());
+            Assert.Contains("\"4 hr 35 min\"", _app.Screen());
 
             // Departures from 9:40 PM on: only United's 10:10 PM flight is left (times are minutes of the day).
             _app.Tap(LocalizedStrings.FilterResults);

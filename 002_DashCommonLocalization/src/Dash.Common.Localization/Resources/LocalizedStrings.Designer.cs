@@ -309,7 +309,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Scan the QR code or copy the subscription URL to paste into the calendar tool.
+        ///   Looks up a localized string similar to Scan the QR code or copy the subscription URL for {0} to paste into the calendar tool.
         /// </summary>
         public static string CalendarSubscription_Add_Instructions_Paragraph1 {
             get {
@@ -894,7 +894,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Directions from {0} to {1}.
+        ///   Looks up a localized string similar to Directions from {0}.
         /// </summary>
         public static string DirectionsWithWaypointFormat {
             get {
@@ -903,7 +903,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Turning off notifications will also stop &quot;{0}&quot; from being able to share alerts for her trips with you..
+        ///   Looks up a localized string similar to Turning off notifications will also stop &quot;{firstName} {lastName}&quot; from being able to share alerts for her trips{tripName} with you..
         /// </summary>
         public static string DisableSharedAlertsWarningFormat {
             get {
@@ -930,7 +930,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to To install {0}, tap the link below..
+        ///   Looks up a localized string similar to To install {0} from the {1}, tap the link below..
         /// </summary>
         public static string DownloadAppPromptFormat {
             get {
@@ -1245,7 +1245,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to hr.
+        ///   Looks up a localized string similar to {0} hr.
         /// </summary>
         public static string HourShorthandFormat {
             get {
@@ -1533,7 +1533,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to min.
+        ///   Looks up a localized string similar to {0} min.
         /// </summary>
         public static string MinuteShorthandFormat {
             get {
@@ -2226,7 +2226,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Itinerary shared {0}.
+        ///   Looks up a localized string similar to Itinerary shared {firstName} {lastName}.
         /// </summary>
         public static string SharedTripAllTripsHeaderText {
             get {
@@ -2262,7 +2262,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Itinerary shared {0}, {1} - {2}.
+        ///   Looks up a localized string similar to Itinerary shared {firstName} {lastName}, {emailAddress} - {tripDescription}.
         /// </summary>
         public static string SharedTripSingleTripHeaderText {
             get {
@@ -2415,7 +2415,7 @@ namespace Dash.Common.Localization.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sorry, &apos;{0}&apos; needs to be granted &quot;{1}&quot; access for this feature to work..
+        ///   Looks up a localized string similar to Sorry, &apos;{0}&apos; needs to be granted access for this feature to work..
         /// </summary>
         public static string ThisFeatureRequiresAccessFormat {
             get {
