@@ -104,6 +104,7 @@ namespace DashServer
         public Dictionary<string, JArray> Weather = new Dictionary<string, JArray>(StringComparer.OrdinalIgnoreCase);
         public List<JObject> Places = new List<JObject>();
         public string GoogleApiKey = string.Empty;
+        public Dictionary<string, string> ApiSecrets = new Dictionary<string, string>();
 
         private DataStore(DateTimeOffset started)
         {
@@ -131,6 +132,7 @@ namespace DashServer
 
             var store = new DataStore(now);
             store.GoogleApiKey = (string)root["googleApiKey"] ?? string.Empty;
+            store.ApiSecrets = root["apiSecrets"]?.ToObject<Dictionary<string, string>>() ?? store.ApiSecrets;
 
             foreach (JObject c in Array(root, "clients"))
             {

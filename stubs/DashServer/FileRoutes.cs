@@ -2,6 +2,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -63,12 +65,16 @@ namespace DashServer
         private static Reply SingleSignOn(HttpContext c, DataStore store)
         {
             UserAccount user;
+            string apiKey = c.Request.Query["apiKey"], secret;
             lock (store.Sync)
             {
                 user = store.FindByToken(c.Request.Headers[ApiCall.UserHeader]);
+                store.ApiSecrets.TryGetValue(apiKey ?? string.Empty, out secret);
             }
 
-            if (user == null || string.IsNullOrEmpty(c.Request.Query["sig"]) || string.IsNullOrEmpty(c.Request.Query["apiKey"]))
+            // The app's WebApi.CalculateApiSignature: Base64(SHA256(apiKey + secret + x-timestamp)).
+            if (user == null || secret == null || c.Request.Query["sig"] != Convert.ToBase64String(
+                    SHA256.HashData(Encoding.UTF8.GetBytes(apiKey + secret + c.Request.Headers["x-timestamp"]))))
             {
                 return Reply.Text(401, Documents.Html("Sign-in failed", "The page needs the app's x-user-id header and a signed apiKey."), HtmlType);
             }

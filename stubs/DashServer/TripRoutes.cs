@@ -25,7 +25,8 @@ namespace DashServer
             var current = TripRules.Current(user, call.Now);
             return Reply.Ok(new JObject
             {
-                ["currentTrip"] = current == null ? null : TripRules.ForClient(user, current),
+                // A user without a trip gets a current trip with no segments: My Trip then says "No upcoming trips".
+                ["currentTrip"] = current == null ? new JObject { ["segments"] = new JArray(), ["tools"] = new JArray() } : TripRules.ForClient(user, current),
                 ["trips"] = new JArray(TripRules.Upcoming(user, call.Now).Select(t => TripRules.ForClient(user, t))),
                 ["userId"] = user.UserId
             });

@@ -44,7 +44,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J8_MyTripShowsTheCurrentTripWithWeatherRefreshesAndOpensASegment()
+        public void J8_MyTripShowsTheCurrentTripWithWeatherRefreshesOpensASegmentAndSaysWhenThereIsNone()
         {
             var screen = _app.WaitFor("°F / ");
             Assert.Contains("\"Sales kickoff and customer visits\"", screen);
@@ -57,6 +57,17 @@ namespace Dash.Tests.Jobs
 
             _app.Tap("Capitol Corridor 527");
             Assert.Contains("== TrainDetailPage ==", _app.WaitFor(LocalizedStrings.TrainDetails));
+
+            // Robin of the sample data has no trips (the tour shows only at the phone's first sign-in).
+            _app.Back();
+            _app.Tap(LocalizedStrings.More);
+            _app.Tap(LocalizedStrings.SignOut);
+            _app.Answer(LocalizedStrings.Yes);
+            _app.WaitFor("== LoginPage ==");
+            _app.Type(LocalizedStrings.Username, "robin@globex.example");
+            _app.Type(LocalizedStrings.Password, "Travel-2024");
+            _app.Tap(LocalizedStrings.Login);
+            Assert.Contains($"\"{LocalizedStrings.NoUpcomingTrips} ⏎ {LocalizedStrings.PlanNextTrip}\"", _app.WaitFor(LocalizedStrings.NoUpcomingTrips));
             Assert.Empty(_app.Crashes);
         }
 
