@@ -7,7 +7,6 @@ using Dash.Forms.Helpers;
 using Dash.Forms.ValueConverters;
 using Dash.Forms.ViewModels;
 using Dash.Util;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 
 namespace Dash.Forms.Views.Cells
@@ -20,7 +19,6 @@ namespace Dash.Forms.Views.Cells
     {
         private static readonly char[] DataSeparators = { ' ', '\t', '\r', '\n', ';', '|' };
 
-        private static readonly IValueConverter SentConverter = new FuncConverter<DateTime, string>(AlertsPageViewModel.FormatDateTime);
         private static readonly IValueConverter DetailConverter = new FuncConverter<Alert, string>(GetAlertDetail);
         private static readonly IValueConverter HasDetailConverter = new FuncConverter<Alert, bool>(alert => GetAlertDetail(alert) != null);
 
@@ -57,22 +55,7 @@ namespace Dash.Forms.Views.Cells
 
         public AlertCell()
         {
-            var icon = new CachedImage
-            {
-                WidthRequest = 25,
-                HeightRequest = 25,
-                VerticalOptions = LayoutOptions.Start
-            };
-
-            var titleLbl = new Label { Style = Styles.BlackSmallBoldLabelStyle };
-            var summaryLbl = new Label { Style = Styles.BlackSmallLabelStyle };
             var detailLbl = new Label { Style = Styles.BlackSmallLabelStyle, TextColor = Styles.GrayTextColor };
-            var sentLbl = new Label
-            {
-                TextColor = Styles.GrayTextColor,
-                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
-                FontFamily = Styles.DefaultFontFamily
-            };
 
             UrlButton = new Button
             {
@@ -88,44 +71,10 @@ namespace Dash.Forms.Views.Cells
                 Command = new Command(CallPhoneNumberAsync)
             };
 
-            View = new StackLayout
-            {
-                BackgroundColor = Color.White,
-                Margin = new Thickness(0, 0, 0, 5),
-                Padding = new Thickness(15, 10),
-                Spacing = 10,
-                Children =
-                {
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Spacing = 15,
-                        Children =
-                        {
-                            icon,
-                            new StackLayout
-                            {
-                                Spacing = 3,
-                                HorizontalOptions = LayoutOptions.FillAndExpand,
-                                Children = { titleLbl, summaryLbl, detailLbl, sentLbl }
-                            }
-                        }
-                    },
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Spacing = 5,
-                        Children = { PhoneNumberButton, UrlButton }
-                    }
-                }
-            };
+            View = AlertCellView.Create(detailLbl, PhoneNumberButton, UrlButton);
 
-            icon.SetBinding(CachedImage.SourceProperty, nameof(Alert.Icon));
-            titleLbl.SetBinding(Label.TextProperty, nameof(Alert.Title));
-            summaryLbl.SetBinding(Label.TextProperty, nameof(Alert.Summary));
             detailLbl.SetBinding(Label.TextProperty, Binding.SelfPath, converter: DetailConverter);
             detailLbl.SetBinding(VisualElement.IsVisibleProperty, Binding.SelfPath, converter: HasDetailConverter);
-            sentLbl.SetBinding(Label.TextProperty, nameof(Alert.Sent), converter: SentConverter);
         }
 
         /// <summary>

@@ -5,10 +5,7 @@ using Dash.Common.Localization.Resources;
 using Dash.Data;
 using Dash.Data.Models.Dto;
 using Dash.Forms.Helpers;
-using Dash.Forms.ValueConverters;
-using Dash.Forms.ViewModels;
 using Dash.Util;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 
 namespace Dash.Forms.Views.Cells
@@ -19,28 +16,10 @@ namespace Dash.Forms.Views.Cells
     /// </summary>
     public class AlertDecisionCell : ViewCell
     {
-        private static readonly IValueConverter SentConverter = new FuncConverter<DateTime, string>(AlertsPageViewModel.FormatDateTime);
-
         private bool _isResponding;
 
         public AlertDecisionCell()
         {
-            var icon = new CachedImage
-            {
-                WidthRequest = 25,
-                HeightRequest = 25,
-                VerticalOptions = LayoutOptions.Start
-            };
-
-            var titleLbl = new Label { Style = Styles.BlackSmallBoldLabelStyle };
-            var summaryLbl = new Label { Style = Styles.BlackSmallLabelStyle };
-            var sentLbl = new Label
-            {
-                TextColor = Styles.GrayTextColor,
-                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
-                FontFamily = Styles.DefaultFontFamily
-            };
-
             var acceptButton = new Button
             {
                 Text = LocalizedStrings.Accept,
@@ -57,42 +36,7 @@ namespace Dash.Forms.Views.Cells
                 Command = new Command(async () => await RespondAsync(false))
             };
 
-            View = new StackLayout
-            {
-                BackgroundColor = Color.White,
-                Margin = new Thickness(0, 0, 0, 5),
-                Padding = new Thickness(15, 10),
-                Spacing = 10,
-                Children =
-                {
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Spacing = 15,
-                        Children =
-                        {
-                            icon,
-                            new StackLayout
-                            {
-                                Spacing = 3,
-                                HorizontalOptions = LayoutOptions.FillAndExpand,
-                                Children = { titleLbl, summaryLbl, sentLbl }
-                            }
-                        }
-                    },
-                    new StackLayout
-                    {
-                        Orientation = StackOrientation.Horizontal,
-                        Spacing = 5,
-                        Children = { declineButton, acceptButton }
-                    }
-                }
-            };
-
-            icon.SetBinding(CachedImage.SourceProperty, nameof(Alert.Icon));
-            titleLbl.SetBinding(Label.TextProperty, nameof(Alert.Title));
-            summaryLbl.SetBinding(Label.TextProperty, nameof(Alert.Summary));
-            sentLbl.SetBinding(Label.TextProperty, nameof(Alert.Sent), converter: SentConverter);
+            View = AlertCellView.Create(null, declineButton, acceptButton);
         }
 
         private async Task RespondAsync(bool accepted)
