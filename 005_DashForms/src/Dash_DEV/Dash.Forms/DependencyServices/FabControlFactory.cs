@@ -24,12 +24,41 @@ namespace Dash.Forms.DependencyServices
             return _fabControlFactoryForPlatform.BuildFloatingActionButton(mainLayout, contextActionsView, clickHandler, x, y, height, width, openIcon, closeIcon ?? openIcon, flags);
         }
 
-        // The pages name the arguments above in their own ways; these hand them on unchanged.
-        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, EventHandler openButtonHandler, float absY, string iconOpenFileName = null, string iconCloseFileName = null) => BuildFloatingActionButton(mainLayout, contextActionsView, openButtonHandler, 1, absY, -1, -1, iconOpenFileName, iconCloseFileName);
-        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, EventHandler contextualChatClickHandler, float xProportional, float yProportional, float? xConstant, float? yConstant, string defaultIcon, string pressedIcon, AbsoluteLayoutFlags flags) => BuildFloatingActionButton(mainLayout, contextActionsView, contextualChatClickHandler, xProportional, yProportional, xConstant ?? -1, yConstant ?? -1, defaultIcon, pressedIcon, flags);
-        internal IFabControl BuildFloatingActionButton(Layout<View> hostLayout, FloatingButtonScreen contextActionsView, EventHandler onFloatingButtonTappedEvent, float xConstraint, float yConstraint, float? xProportionalPosition, float? yProportionalPosition, string openedButtonIconPath, string closedButtonIconPath) => BuildFloatingActionButton(hostLayout, contextActionsView, onFloatingButtonTappedEvent, xConstraint, yConstraint, xProportionalPosition ?? -1, yProportionalPosition ?? -1, openedButtonIconPath, closedButtonIconPath);
-        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, EventHandler floatingButtonEvent, float heightFactor, float proportionalY, string normalButtonImage, string openButtonImage) => BuildFloatingActionButton(mainLayout, null, floatingButtonEvent, heightFactor, proportionalY, -1, -1, normalButtonImage, openButtonImage);
-        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, float anchorX, float anchorY, float translationX, float translationY, string unpressedImage, string pressedImage) => BuildFloatingActionButton(mainLayout, contextActionsView, null, anchorX, anchorY, translationX, translationY, unpressedImage, pressedImage);
+        // The pages name the arguments above in their own ways; the overloads below hand them on. This one supplies its own
+        // values: the button stands at the right edge (x = 1) in its own size (-1: AbsoluteLayout.AutoSize).
+        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, EventHandler openButtonHandler, float absY,
+          string iconOpenFileName = null, string iconCloseFileName = null)
+        {
+            return BuildFloatingActionButton(mainLayout, contextActionsView, openButtonHandler, 1, absY, -1, -1, iconOpenFileName, iconCloseFileName);
+        }
+
+        // With the layout flags; a null height or width is -1 (the button's own size).
+        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, EventHandler contextualChatClickHandler,
+          float xProportional, float yProportional, float? xConstant, float? yConstant, string defaultIcon, string pressedIcon, AbsoluteLayoutFlags flags)
+        {
+            return BuildFloatingActionButton(mainLayout, contextActionsView, contextualChatClickHandler, xProportional, yProportional, xConstant ?? -1, yConstant ?? -1, defaultIcon, pressedIcon, flags);
+        }
+
+        // As the one above, with the default flags.
+        internal IFabControl BuildFloatingActionButton(Layout<View> hostLayout, FloatingButtonScreen contextActionsView, EventHandler onFloatingButtonTappedEvent,
+          float xConstraint, float yConstraint, float? xProportionalPosition, float? yProportionalPosition, string openedButtonIconPath, string closedButtonIconPath)
+        {
+            return BuildFloatingActionButton(hostLayout, contextActionsView, onFloatingButtonTappedEvent, xConstraint, yConstraint, xProportionalPosition ?? -1, yProportionalPosition ?? -1, openedButtonIconPath, closedButtonIconPath);
+        }
+
+        // A button without context actions (the chat button), in its own size.
+        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, EventHandler floatingButtonEvent, float heightFactor, float proportionalY,
+          string normalButtonImage, string openButtonImage)
+        {
+            return BuildFloatingActionButton(mainLayout, null, floatingButtonEvent, heightFactor, proportionalY, -1, -1, normalButtonImage, openButtonImage);
+        }
+
+        // A button without a click handler: it only opens and closes its context actions.
+        internal IFabControl BuildFloatingActionButton(Layout<View> mainLayout, FloatingButtonScreen contextActionsView, float anchorX, float anchorY,
+          float translationX, float translationY, string unpressedImage, string pressedImage)
+        {
+            return BuildFloatingActionButton(mainLayout, contextActionsView, null, anchorX, anchorY, translationX, translationY, unpressedImage, pressedImage);
+        }
 
         internal static float CalculateYProportionalPosition(float proportionalHeight)
         {
