@@ -2,8 +2,7 @@ namespace Dash.Data.Models.DataAudit
 {
     public enum EventId
     {
-        ClientAppLaunched,
-        PPRegister,
+        PPRegister = 1,
         SaveMembershipNumber
     }
 }
