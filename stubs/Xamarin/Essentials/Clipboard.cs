@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials.Clipboard: the phone's clipboard holds the text (and the screen shows it).
+// Stand-in for Xamarin.Essentials.Clipboard: the phone's screen shows the text copied.
 using System.Threading.Tasks;
 using Phone;
 
@@ -6,17 +6,10 @@ namespace Xamarin.Essentials
 {
     public static class Clipboard
     {
-        static string text;
-
-        public static bool HasText => !string.IsNullOrEmpty(text);
-
         public static Task SetTextAsync(string value)
         {
-            text = value;
             PhoneScreen.Show("clipboard", value ?? string.Empty);
             return Task.CompletedTask;
         }
-
-        public static Task<string> GetTextAsync() => Task.FromResult(text);
     }
 }

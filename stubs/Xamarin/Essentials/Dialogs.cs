@@ -30,8 +30,6 @@ namespace Phone
         // The buttons as the phone shows them (alert: accept then cancel; action sheet: destruction, buttons, cancel).
         public IReadOnlyList<string> Buttons { get; }
 
-        public bool IsAnswered => answer.Task.IsCompleted;
-
         // The button pressed; null when dismissed with Back.
         public Task<string> Answered => answer.Task;
 

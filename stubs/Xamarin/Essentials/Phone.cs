@@ -39,18 +39,6 @@ namespace Phone
 
         public static void Post(Action action) => queue.Add(action);
 
-        // Runs what is queued now; returns how many ran.
-        public static int RunPending()
-        {
-            var count = 0;
-            while (queue.TryTake(out var action))
-            {
-                action();
-                count++;
-            }
-            return count;
-        }
-
         // The main thread's SynchronizationContext: awaits made on the main thread come back through the queue.
         public static SynchronizationContext Context { get; } = new QueueContext();
 

@@ -68,8 +68,6 @@ namespace Xamarin.Essentials
 
         public static string CurrentVersion => AppInfo.VersionString;
 
-        public static string CurrentBuild => AppInfo.BuildString;
-
         public static IEnumerable<string> VersionHistory { get { EnsureTracked(); lock (gate) return versions.ToArray(); } }
 
         public static IEnumerable<string> BuildHistory { get { EnsureTracked(); lock (gate) return builds.ToArray(); } }

@@ -8,8 +8,6 @@ namespace Xamarin.Forms
 {
     public abstract class Cell : Element
     {
-        public const int DefaultCellHeight = 40;
-
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
 
         readonly ElementCollection<MenuItem> contextActions;
@@ -21,8 +19,6 @@ namespace Xamarin.Forms
 
         public IList<MenuItem> ContextActions => contextActions;
 
-        public bool HasContextActions => contextActions.Count > 0 && IsEnabled;
-
         public bool IsEnabled
         {
             get => (bool)GetValue(IsEnabledProperty);
@@ -32,10 +28,6 @@ namespace Xamarin.Forms
         public double Height { get; set; } = -1;
 
         public event EventHandler Tapped;
-
-        public event EventHandler ForceUpdateSizeRequested;
-
-        public void ForceUpdateSize() => ForceUpdateSizeRequested?.Invoke(this, EventArgs.Empty);
 
         protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }

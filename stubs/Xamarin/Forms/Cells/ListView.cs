@@ -194,8 +194,6 @@ namespace Xamarin.Forms
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
-        public event EventHandler Refreshing;
-
         // The item the app last asked to scroll to (nothing scrolls: all cells are "on screen").
         internal object ScrolledTo { get; private set; }
 
@@ -203,22 +201,13 @@ namespace Xamarin.Forms
 
         public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrolledTo = item;
 
-        public void BeginRefresh()
-        {
-            if (RefreshCommand != null && !RefreshCommand.CanExecute(null))
-                return;
-            SetValueCore(IsRefreshingProperty, true, ValueSource.Platform);
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            RefreshCommand?.Execute(null);
-        }
-
-        public void EndRefresh() => SetValueCore(IsRefreshingProperty, false, ValueSource.Platform);
-
         // Hook: the user pulled the list down.
         public void SendRefreshing()
         {
-            if (IsPullToRefreshEnabled && !IsRefreshing)
-                BeginRefresh();
+            if (!IsPullToRefreshEnabled || IsRefreshing || (RefreshCommand != null && !RefreshCommand.CanExecute(null)))
+                return;
+            SetValueCore(IsRefreshingProperty, true, ValueSource.Platform);
+            RefreshCommand?.Execute(null);
         }
 
         // Hook: the user tapped a row (flat index over the rows; with grouping, each group's header counts as a row).

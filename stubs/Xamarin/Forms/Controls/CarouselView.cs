@@ -35,8 +35,6 @@ namespace Xamarin.Forms
 
         internal IReadOnlyList<View> ItemViews => views.Select(v => v.View).ToList();
 
-        internal int ItemCount => views.Count;
-
         void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             if (oldValue is INotifyCollectionChanged oldObservable)

@@ -26,9 +26,6 @@ namespace Xamarin.Forms
             return new UriImageSource { Uri = uri };
         }
 
-        public static ImageSource FromStream(Func<Stream> stream) =>
-            new StreamImageSource { Stream = token => Task.Run(stream, token) };
-
         public static implicit operator ImageSource(string source) =>
             Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
 
@@ -70,10 +67,6 @@ namespace Xamarin.Forms
             get => (Uri)GetValue(UriProperty);
             set => SetValue(UriProperty, value);
         }
-
-        public bool CachingEnabled { get; set; } = true;
-
-        public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
 
         public override bool IsEmpty => Uri == null;
 

@@ -85,21 +85,6 @@ namespace Xamarin.Forms
             SetValueCore(property, value, ValueSource.Local);
         }
 
-        // Whether a value was set on this object (locally, by a binding or by a style).
-        public bool IsSet(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            return slot != null && (slot.HasLocal || slot.HasStyle);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot == null || !slot.HasLocal)
-                return;
-            ChangeValue(property, () => { slot.HasLocal = false; slot.Local = null; slot.Inherited = false; }, ValueSource.Local);
-        }
-
         internal void SetValueCore(BindableProperty property, object value, ValueSource source)
         {
             if (!TypeConversion.TryConvert(ref value, property.ReturnType))
@@ -212,8 +197,6 @@ namespace Xamarin.Forms
             slot.Binding.Detach();
             slot.Binding = null;
         }
-
-        internal BindingExpression GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding;
 
         // The parent hands its BindingContext down; a context set on the object itself is kept.
         public static void SetInheritedBindingContext(BindableObject bindable, object value)

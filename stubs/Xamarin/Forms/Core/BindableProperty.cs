@@ -83,9 +83,6 @@ namespace Xamarin.Forms
             new BindableProperty(propertyName, returnType, declaringType, defaultValue, BindingMode.OneWayToSource, null,
                 propertyChanged, null, null, null, true);
 
-        internal object GetDefaultValue(BindableObject bindable) =>
-            DefaultValueCreator != null ? DefaultValueCreator(bindable) : DefaultValue;
-
         public override string ToString() => $"{DeclaringType?.Name}.{PropertyName}";
     }
 }

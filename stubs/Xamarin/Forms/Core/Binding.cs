@@ -56,8 +56,6 @@ namespace Xamarin.Forms
             synchronized.AddOrUpdate(collection, new Synchronization { Context = context, Callback = callback });
         }
 
-        public static void DisableCollectionSynchronization(IEnumerable collection) => synchronized.Remove(collection);
-
         internal static void ReadCollection(IEnumerable collection, Action read)
         {
             if (collection != null && synchronized.TryGetValue(collection, out var sync))

@@ -45,9 +45,7 @@ namespace Xamarin.Forms
 
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color DarkGray = FromRgb(0xA9, 0xA9, 0xA9);
-        public static readonly Color Gray = FromRgb(0x80, 0x80, 0x80);
         public static readonly Color LightGray = FromRgb(0xD3, 0xD3, 0xD3);
-        public static readonly Color Red = FromRgb(0xFF, 0, 0);
         public static readonly Color Transparent = new Color(1, 1, 1, 0);
         public static readonly Color White = FromRgb(0xFF, 0xFF, 0xFF);
 
@@ -90,10 +88,6 @@ namespace Xamarin.Forms
                 return Default;
             }
         }
-
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
 
         public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
 

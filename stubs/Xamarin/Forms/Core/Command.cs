@@ -36,8 +36,6 @@ namespace Xamarin.Forms
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
 
         public void Execute(object parameter) => execute(parameter);
-
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command

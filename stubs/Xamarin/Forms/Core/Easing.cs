@@ -6,20 +6,13 @@ namespace Xamarin.Forms
 {
     public class Easing
     {
-        readonly Func<double, double> easingFunc;
-
         public Easing(Func<double, double> easingFunc)
         {
-            this.easingFunc = easingFunc ?? throw new ArgumentNullException(nameof(easingFunc));
         }
-
-        public static readonly Easing Linear = new Easing(x => x);
 
         public static readonly Easing CubicIn = new Easing(x => x * x * x);
 
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
-
-        public double Ease(double v) => easingFunc(v);
     }
 
     public static class ViewExtensions

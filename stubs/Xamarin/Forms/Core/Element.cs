@@ -40,12 +40,6 @@ namespace Xamarin.Forms
 
         public IList<Effect> Effects => effects ?? (effects = new ObservableCollection<Effect>());
 
-        public string AutomationId { get; set; }
-
-        public string ClassId { get; set; }
-
-        public string StyleId { get; set; }
-
         public Guid Id { get; } = Guid.NewGuid();
 
         internal IReadOnlyList<Element> LogicalChildren => logicalChildren;

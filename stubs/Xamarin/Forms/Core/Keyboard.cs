@@ -23,8 +23,6 @@ namespace Xamarin.Forms
 
         public static Keyboard Plain { get; } = new Keyboard("Plain");
 
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-
         public static Keyboard Text { get; } = new Keyboard("Text");
 
         public static Keyboard Url { get; } = new Keyboard("Url");

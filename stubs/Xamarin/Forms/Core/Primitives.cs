@@ -182,12 +182,6 @@ namespace Xamarin.Forms
 
         public GridUnitType GridUnitType { get; }
 
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-
-        public bool IsStar => GridUnitType == GridUnitType.Star;
-
         public static GridLength Auto => new GridLength(1, GridUnitType.Auto);
 
         public static GridLength Star => new GridLength(1, GridUnitType.Star);

@@ -36,19 +36,7 @@ namespace Xamarin.Forms
             set => SetValue(ColumnSpacingProperty, value);
         }
 
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-
-        public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
-
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
-
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-
-        public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
 
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
@@ -78,8 +66,8 @@ namespace Xamarin.Forms
                     throw new ArgumentOutOfRangeException(right <= left ? nameof(right) : nameof(bottom));
                 SetColumn(view, left);
                 SetColumnSpan(view, right - left);
-                SetRow(view, top);
-                SetRowSpan(view, bottom - top);
+                view.SetValue(RowProperty, top);
+                view.SetValue(RowSpanProperty, bottom - top);
                 Add(view);
             }
         }

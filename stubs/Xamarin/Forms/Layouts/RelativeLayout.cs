@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.RelativeLayout and Constraint: children with their constraints (kept; evaluated on demand).
+// Stand-in for Xamarin.Forms.RelativeLayout and Constraint: children with their constraints (kept, never evaluated: nothing is drawn).
 using System;
 using System.Collections.Generic;
 
@@ -16,14 +16,6 @@ namespace Xamarin.Forms
         }
 
         public new IRelativeList<View> Children => (IRelativeList<View>)base.Children;
-
-        public static Constraint GetXConstraint(BindableObject bindable) => (Constraint)bindable.GetValue(XConstraintProperty);
-
-        public static Constraint GetYConstraint(BindableObject bindable) => (Constraint)bindable.GetValue(YConstraintProperty);
-
-        public static Constraint GetWidthConstraint(BindableObject bindable) => (Constraint)bindable.GetValue(WidthConstraintProperty);
-
-        public static Constraint GetHeightConstraint(BindableObject bindable) => (Constraint)bindable.GetValue(HeightConstraintProperty);
 
         public interface IRelativeList<T> : IList<T> where T : View
         {
@@ -49,21 +41,11 @@ namespace Xamarin.Forms
 
     public sealed class Constraint
     {
-        readonly Func<RelativeLayout, double> measure;
-
-        Constraint(Func<RelativeLayout, double> measure)
+        Constraint()
         {
-            this.measure = measure;
         }
 
-        public static Constraint Constant(double size) => new Constraint(parent => size);
-
         public static Constraint RelativeToParent(Func<RelativeLayout, double> measure) =>
-            new Constraint(measure ?? throw new ArgumentNullException(nameof(measure)));
-
-        public static Constraint RelativeToView(View view, Func<RelativeLayout, View, double> measure) =>
-            new Constraint(parent => measure(parent, view));
-
-        internal double Compute(RelativeLayout parent) => measure(parent);
+            measure != null ? new Constraint() : throw new ArgumentNullException(nameof(measure));
     }
 }

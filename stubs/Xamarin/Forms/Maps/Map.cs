@@ -30,8 +30,7 @@ namespace Xamarin.Forms.Maps
 
         public Map(MapSpan region) : this()
         {
-            LastMoveToRegion = region ?? throw new ArgumentNullException(nameof(region));
-            VisibleRegion = region;
+            VisibleRegion = region ?? throw new ArgumentNullException(nameof(region));
         }
 
         public bool IsShowingUser
@@ -54,16 +53,7 @@ namespace Xamarin.Forms.Maps
 
         public IList<Pin> Pins => pins;
 
-        public MapSpan LastMoveToRegion { get; private set; }
-
         public MapSpan VisibleRegion { get; private set; }
-
-        public void MoveToRegion(MapSpan mapSpan)
-        {
-            LastMoveToRegion = mapSpan ?? throw new ArgumentNullException(nameof(mapSpan));
-            VisibleRegion = mapSpan;
-            OnPropertyChanged(nameof(VisibleRegion));
-        }
 
         internal override IEnumerable<Element> ScreenChildren => pins.ToList();
     }
@@ -142,8 +132,6 @@ namespace Xamarin.Forms.Maps
 
     public struct Distance
     {
-        const double MetersPerMile = 1609.344;
-
         public Distance(double meters)
         {
             Meters = meters;
@@ -153,13 +141,7 @@ namespace Xamarin.Forms.Maps
 
         public double Kilometers => Meters / 1000;
 
-        public double Miles => Meters / MetersPerMile;
-
         public static Distance FromMeters(double meters) => new Distance(meters);
-
-        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
-
-        public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
     }
 
     public sealed class MapSpan
@@ -178,8 +160,6 @@ namespace Xamarin.Forms.Maps
         public double LatitudeDegrees { get; }
 
         public double LongitudeDegrees { get; }
-
-        public Distance Radius => Distance.FromKilometers(Math.Min(LatitudeDegrees, LongitudeDegrees) / 360 * EarthCircumferenceKm / 2);
 
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)
         {

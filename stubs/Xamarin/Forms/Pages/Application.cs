@@ -43,10 +43,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<Page> PageAppearing;
-
-        public event EventHandler<Page> PageDisappearing;
-
         internal override IEnumerable<Element> ScreenChildren
         {
             get
@@ -81,10 +77,6 @@ namespace Xamarin.Forms
         public void SendResume() => OnResume();
 
         public void SendOnAppLinkRequestReceived(Uri uri) => OnAppLinkRequestReceived(uri ?? throw new ArgumentNullException(nameof(uri)));
-
-        internal void OnPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
-
-        internal void OnPageDisappearing(Page page) => PageDisappearing?.Invoke(this, page);
 
         // The application's Navigation: the modal stack. Plain pushes need a NavigationPage (as on Android).
         sealed class ModalNavigation : NavigationProxy

@@ -11,7 +11,6 @@ namespace Xamarin.Forms
     public class NavigationPage : Page
     {
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
 
@@ -41,19 +40,11 @@ namespace Xamarin.Forms
 
         public Page CurrentPage => stack.LastOrDefault();
 
-        public Page RootPage => stack.FirstOrDefault();
-
         internal override Page ShownPage => CurrentPage;
 
         internal override IEnumerable<Element> ScreenChildren => CurrentPage == null ? Enumerable.Empty<Element>() : new Element[] { CurrentPage };
 
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
 
         protected override bool OnBackButtonPressed()
         {

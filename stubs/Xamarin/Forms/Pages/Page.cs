@@ -45,10 +45,6 @@ namespace Xamarin.Forms
             set => SetValue(IsBusyProperty, value);
         }
 
-        public event EventHandler Appearing;
-
-        public event EventHandler Disappearing;
-
         // The page shown inside this one (NavigationPage's current page, a tabbed page's current tab).
         internal virtual Page ShownPage => null;
 
@@ -72,8 +68,6 @@ namespace Xamarin.Forms
                 return;
             hasAppeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
-            Application.Current?.OnPageAppearing(this);
             ShownPage?.SendAppearing();
         }
 
@@ -85,8 +79,6 @@ namespace Xamarin.Forms
             hasAppeared = false;
             ShownPage?.SendDisappearing();
             OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
-            Application.Current?.OnPageDisappearing(this);
         }
 
         // Hook: the Back key; true when the page (or the navigation it is in) handled it.

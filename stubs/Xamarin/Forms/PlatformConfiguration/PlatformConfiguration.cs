@@ -33,9 +33,6 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.Create("UseSafeArea", typeof(bool), typeof(Page), false);
 
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config) =>
-            (bool)config.Element.GetValue(UseSafeAreaProperty);
-
         public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
         {
             config.Element.SetValue(UseSafeAreaProperty, value);

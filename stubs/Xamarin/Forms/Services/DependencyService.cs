@@ -48,12 +48,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public static void RegisterSingleton<T>(T instance) where T : class
-        {
-            lock (gate)
-                globalInstances[typeof(T)] = instance ?? throw new ArgumentNullException(nameof(instance));
-        }
-
         internal static void Register(Type implementor)
         {
             lock (gate)

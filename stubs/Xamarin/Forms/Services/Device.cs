@@ -13,8 +13,6 @@ namespace Xamarin.Forms
 
         public static TargetIdiom Idiom { get; internal set; } = TargetIdiom.Phone;
 
-        public static bool IsInvokeRequired => MainThreadGate.InvokeRequired;
-
         public static void BeginInvokeOnMainThread(Action action) =>
             MainQueue.Post(action ?? throw new ArgumentNullException(nameof(action)));
 
