@@ -202,7 +202,6 @@ namespace Android.App
         public string Icon { get; set; }
         public string RoundIcon { get; set; }
         public string Theme { get; set; }
-        public bool MainLauncher { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
     }
@@ -324,9 +323,9 @@ namespace Android.App
 
         public NotificationVisibility LockscreenVisibility { get; set; }
 
-        public void SetShowBadge(bool showBadge) => this.showBadge = showBadge;
-
-        public bool CanShowBadge() => showBadge;
+        public void SetShowBadge(bool showBadge)
+        {
+        }
     }
 
     // The phone's notification tray. Since Android 8 a notification needs a channel the app created.

@@ -38,8 +38,6 @@ namespace Android.Content
 
         public virtual PackageManager PackageManager => PackageManager.Phone;
 
-        public virtual Context ApplicationContext => Android.App.Application.Context;
-
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
@@ -104,7 +102,6 @@ namespace Android.Content
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraIntent = "android.intent.extra.INTENT";
 
         Bundle extras;
         Intent chooserTarget;
@@ -198,8 +195,6 @@ namespace Android.Content
             (extras ??= new Bundle()).PutParcelableArrayList(name, value);
             return this;
         }
-
-        public string GetStringExtra(string name) => extras?.GetString(name);
 
         public static Intent CreateChooser(Intent target, string title)
         {
@@ -366,8 +361,6 @@ namespace Android.Content
         public int Size() => Values.Count;
 
         public bool ContainsKey(string key) => Values.ContainsKey(key);
-
-        public string GetAsString(string key) => Values.TryGetValue(key, out var value) ? ContentProviders.Text(value) : null;
     }
 
     public class ContentResolver : Java.Lang.Object
@@ -698,10 +691,6 @@ namespace Android.Content.Res
 
         public bool GetBoolean(int id) => PlatformValue(id) is bool value ? value : throw new NotFoundException("Resource ID #0x" + id.ToString("x") + " is not a boolean");
 
-        public string GetResourceEntryName(int resid) =>
-            AppPackage.GetName("Drawable", resid) ?? AppPackage.GetName("Layout", resid) ?? AppPackage.GetName("Id", resid)
-            ?? throw new NotFoundException("Unable to find resource ID #0x" + resid.ToString("x"));
-
         public class NotFoundException : Exception
         {
             public NotFoundException(string message)
@@ -832,9 +821,7 @@ namespace Android.Provider
             public static class InterfaceConsts
             {
                 public const string Id = "_id";
-                public const string AccountName = "account_name";
                 public const string OwnerAccount = "ownerAccount";
-                public const string CalendarDisplayName = "calendar_displayName";
                 public const string CalendarTimeZone = "calendar_timezone";
             }
         }

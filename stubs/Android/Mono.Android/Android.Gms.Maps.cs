@@ -1,6 +1,6 @@
-// Stand-in for Xamarin.GooglePlayServices.Maps (not served here): a map that keeps the markers, polylines and
-// settings the app gives it and draws nothing. The map is handed to its callback on the main thread, as Google's
-// MapView does. Markers, polylines and the info-window tap are open to the host, which plays the user.
+// Stand-in for Xamarin.GooglePlayServices.Maps (not served here): a map that keeps the markers and settings the app
+// gives it and draws nothing. The map is handed to its callback on the main thread, as Google's MapView does. The
+// markers are open to the host, which shows them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,8 +27,6 @@ namespace Android.Gms.Maps
     public sealed class GoogleMap : Java.Lang.Object
     {
         readonly List<Model.Marker> markers = new List<Model.Marker>();
-        readonly List<Model.Polyline> polylines = new List<Model.Polyline>();
-        IInfoWindowAdapter adapter;
 
         internal GoogleMap()
         {
@@ -43,11 +41,6 @@ namespace Android.Gms.Maps
 
         public sealed class InfoWindowClickEventArgs : EventArgs
         {
-            public InfoWindowClickEventArgs(Model.Marker marker)
-            {
-                Marker = marker;
-            }
-
             public Model.Marker Marker { get; }
         }
 
@@ -59,15 +52,11 @@ namespace Android.Gms.Maps
 
         public IReadOnlyList<Model.Marker> Markers => markers.ToArray();
 
-        public IReadOnlyList<Model.Polyline> Polylines => polylines.ToArray();
-
-        public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => this.adapter = adapter;
-
-        public void Clear()
+        public void SetInfoWindowAdapter(IInfoWindowAdapter adapter)
         {
-            markers.Clear();
-            polylines.Clear();
         }
+
+        public void Clear() => markers.Clear();
 
         public Model.Marker AddMarker(Model.MarkerOptions options)
         {
@@ -76,18 +65,7 @@ namespace Android.Gms.Maps
             return marker;
         }
 
-        public Model.Polyline AddPolyline(Model.PolylineOptions options)
-        {
-            var polyline = new Model.Polyline(options);
-            polylines.Add(polyline);
-            return polyline;
-        }
-
-        // The info window a tap on the marker opens: the adapter's view (window first, then contents).
-        internal View InfoWindowOf(Model.Marker marker) => adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
-
-        // The user taps the open info window of a marker.
-        public void PerformInfoWindowClick(Model.Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
+        public Model.Polyline AddPolyline(Model.PolylineOptions options) => new Model.Polyline();
 
         internal void Remove(Model.Marker marker) => markers.Remove(marker);
     }
@@ -154,10 +132,7 @@ namespace Android.Gms.Maps.Model
     {
         public const float HueRed = 0f;
         public const float HueOrange = 30f;
-        public const float HueYellow = 60f;
         public const float HueGreen = 120f;
-        public const float HueAzure = 210f;
-        public const float HueBlue = 240f;
 
         // Google throws later for an id that names no image; here it throws at once.
         public static BitmapDescriptor FromResource(int resourceId)
@@ -232,49 +207,21 @@ namespace Android.Gms.Maps.Model
 
         public BitmapDescriptor Icon { get; }
 
-        // The view the map's adapter made for this marker's info window, once shown.
-        public View InfoWindow { get; private set; }
-
-        public bool IsInfoWindowShown => InfoWindow != null;
-
-        public void ShowInfoWindow() => InfoWindow = map.InfoWindowOf(this);
-
-        public void HideInfoWindow() => InfoWindow = null;
-
         public void Remove() => map.Remove(this);
     }
 
+    // Nothing draws or reads a polyline: its points and colour are not kept.
     public sealed class PolylineOptions : Java.Lang.Object
     {
-        readonly List<LatLng> points = new List<LatLng>();
+        public PolylineOptions InvokeColor(int color) => this;
 
-        public IList<LatLng> Points => points.ToArray();
-
-        public int Color { get; private set; } = unchecked((int)0xff000000);
-
-        public PolylineOptions InvokeColor(int color)
-        {
-            Color = color;
-            return this;
-        }
-
-        public PolylineOptions Add(params LatLng[] points)
-        {
-            this.points.AddRange(points);
-            return this;
-        }
+        public PolylineOptions Add(params LatLng[] points) => this;
     }
 
     public sealed class Polyline : Java.Lang.Object
     {
-        internal Polyline(PolylineOptions options)
+        internal Polyline()
         {
-            Points = options.Points;
-            Color = options.Color;
         }
-
-        public IList<LatLng> Points { get; }
-
-        public int Color { get; }
     }
 }

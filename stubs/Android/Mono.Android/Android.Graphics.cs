@@ -23,8 +23,6 @@ namespace Android.Graphics
             argb = (a << 24) | (r << 16) | (g << 8) | b;
         }
 
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
-
         public byte A => (byte)((argb >> 24) & 0xff);
 
         public byte R => (byte)((argb >> 16) & 0xff);
@@ -79,10 +77,6 @@ namespace Android.Graphics
         internal string FamilyName { get; }
 
         public TypefaceStyle Style { get; }
-
-        public bool IsBold => Style == TypefaceStyle.Bold || Style == TypefaceStyle.BoldItalic;
-
-        public bool IsItalic => Style == TypefaceStyle.Italic || Style == TypefaceStyle.BoldItalic;
 
         public static Typeface Create(string familyName, [GeneratedEnum] TypefaceStyle style) => new Typeface(familyName, style);
     }

@@ -62,8 +62,6 @@ namespace Android.OS
 
         public long GetLong(string key, long defaultValue = 0) => Get(key) is long value ? value : defaultValue;
 
-        public double GetDouble(string key, double defaultValue = 0) => Get(key) is double value ? value : defaultValue;
-
         public void PutString(string key, string value) => values[key] = value;
 
         public void PutBoolean(string key, bool value) => values[key] = value;
@@ -144,9 +142,6 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public static Uri WithAppendedPath(Uri baseUri, string pathSegment) =>
-            new Uri(baseUri.text.TrimEnd('/') + "/" + pathSegment);
-
         public string Scheme
         {
             get
@@ -161,10 +156,6 @@ namespace Android.Net
         public string Host => System.Uri.TryCreate(text, UriKind.Absolute, out var uri) ? uri.Host : null;
 
         public string Path => System.Uri.TryCreate(text, UriKind.Absolute, out var uri) ? uri.AbsolutePath : null;
-
-        public IList<string> PathSegments => (Path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
-
-        public string LastPathSegment => PathSegments.LastOrDefault();
 
         public override string ToString() => text;
 

@@ -112,8 +112,6 @@ namespace Android.Text
 
         public abstract int Height { get; }
 
-        public abstract int LineCount { get; }
-
         public void Draw(Canvas canvas)
         {
         }
@@ -124,12 +122,11 @@ namespace Android.Text
     {
         readonly int width;
         readonly int height;
-        readonly int lines;
 
         public StaticLayout(string source, TextPaint paint, int width, Alignment align, float spacingmult, float spacingadd, bool includepad)
         {
             this.width = width;
-            lines = 0;
+            var lines = 0;
             foreach (var paragraph in (source ?? "").Split('\n'))
             {
                 var line = "";
@@ -161,8 +158,6 @@ namespace Android.Text
         public override int Width => width;
 
         public override int Height => height;
-
-        public override int LineCount => lines;
     }
 }
 

@@ -157,8 +157,6 @@ namespace Android.Views
 
         public void ForceLayout() => IsLayoutRequested = true;
 
-        public void RequestLayout() => IsLayoutRequested = true;
-
         protected virtual void OnAttachedToWindow()
         {
         }

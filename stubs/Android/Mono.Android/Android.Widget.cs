@@ -83,12 +83,6 @@ namespace Android.Widget
             set => SetText(new Java.Lang.String(value), BufferType.Normal);
         }
 
-        public Java.Lang.ICharSequence TextFormatted
-        {
-            get => text;
-            set => SetText(value, BufferType.Normal);
-        }
-
         public void SetText(Java.Lang.ICharSequence value, BufferType type)
         {
             var before = text.Length();

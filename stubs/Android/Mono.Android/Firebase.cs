@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Firebase.Messaging and Xamarin.Firebase.Analytics (not served here). Messages are
-// delivered by the host calling the service's OnMessageReceived/OnNewToken; analytics go to an in-memory log
-// here and never leave the phone.
+// delivered by the host calling the service's OnMessageReceived/OnNewToken; analytics go nowhere (nothing
+// reads them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,7 +71,6 @@ namespace Firebase.Analytics
     public sealed class FirebaseAnalytics : Java.Lang.Object
     {
         static readonly FirebaseAnalytics instance = new FirebaseAnalytics();
-        static readonly List<string> log = new List<string>();
 
         FirebaseAnalytics()
         {
@@ -90,28 +89,16 @@ namespace Firebase.Analytics
 
         public static FirebaseAnalytics GetInstance(Context context) => instance;
 
-        // What was logged, one line per call, oldest first.
-        public static IReadOnlyList<string> Log
-        {
-            get { lock (log) return log.ToArray(); }
-        }
-
-        static void Add(string line)
-        {
-            lock (log)
-                log.Add(line);
-        }
-
-        // Firebase drops events whose names are not 1–40 letters, digits or underscores starting with a letter.
         public void LogEvent(string name, Bundle parameters)
         {
-            if (string.IsNullOrEmpty(name) || name.Length > 40 || !char.IsLetter(name[0]) || !name.All(c => char.IsLetterOrDigit(c) || c == '_'))
-                return;
-            Add($"event {name} {parameters?.ToString() ?? "Bundle[{}]"}");
         }
 
-        public void SetUserProperty(string name, string value) => Add($"user property {name}={value ?? "(cleared)"}");
+        public void SetUserProperty(string name, string value)
+        {
+        }
 
-        public void SetUserId(string id) => Add($"user id {id ?? "(cleared)"}");
+        public void SetUserId(string id)
+        {
+        }
     }
 }

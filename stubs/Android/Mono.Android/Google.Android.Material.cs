@@ -71,11 +71,7 @@ namespace Google.Android.Material.Tabs
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
 
-        public int TabCount => tabs.Count;
-
         public int SelectedTabPosition => selected?.Position ?? -1;
-
-        public Tab GetTabAt(int index) => index >= 0 && index < tabs.Count ? tabs[index] : null;
 
         public Tab NewTab() => new Tab(this);
 
