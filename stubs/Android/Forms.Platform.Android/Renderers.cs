@@ -85,8 +85,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public AView View => this;
 
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element)
         {
             if (element != null && !(element is TElement))
@@ -116,7 +114,9 @@ namespace Xamarin.Forms.Platform.Android
                 AttachEffects(element);
         }
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) => ElementChanged?.Invoke(this, e);
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -40,9 +40,6 @@ namespace Phone
     {
         static readonly List<PhoneDialog> open = new List<PhoneDialog>();
 
-        // Raised (on the thread that opened it) when a dialog opens.
-        public static event Action<PhoneDialog> Opened;
-
         // The dialog on top (the last opened that is unanswered), or null.
         public static PhoneDialog Pending
         {
@@ -59,7 +56,6 @@ namespace Phone
         {
             var dialog = new PhoneDialog(kind, title, message, buttons ?? Array.Empty<string>());
             lock (open) open.Add(dialog);
-            Opened?.Invoke(dialog);
             return dialog.Answered;
         }
 

@@ -26,10 +26,6 @@ namespace Xamarin.Forms
         }
 
         public double Height { get; set; } = -1;
-
-        public event EventHandler Tapped;
-
-        protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }
 
     public class ViewCell : Cell

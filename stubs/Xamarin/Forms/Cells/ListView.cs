@@ -66,7 +66,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
         public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false,
             propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).RebuildItems());
         public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(ListView), null,
@@ -132,12 +131,6 @@ namespace Xamarin.Forms
         {
             get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty);
             set => SetValue(SeparatorVisibilityProperty, value);
-        }
-
-        public Color SeparatorColor
-        {
-            get => (Color)GetValue(SeparatorColorProperty);
-            set => SetValue(SeparatorColorProperty, value);
         }
 
         public bool IsGroupingEnabled
@@ -238,7 +231,6 @@ namespace Xamarin.Forms
             cell = cell ?? group.Rows[inGroupIndex].Cell;
             var item = cell.BindingContext;
             SetValueCore(SelectedItemProperty, item, ValueSource.Platform);
-            cell.OnTapped();
             var flatIndex = groups.Take(groupIndex).Sum(g => g.Rows.Count) + inGroupIndex;
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(group.Source, item, flatIndex));
         }

@@ -35,10 +35,6 @@ namespace Xamarin.Forms
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public event PropertyChangingEventHandler PropertyChanging;
-
-        public event EventHandler BindingContextChanged;
-
         public object BindingContext
         {
             get => GetValue(BindingContextProperty);
@@ -137,11 +133,7 @@ namespace Xamarin.Forms
                 return;
 
             // (raised once the new value is stored: the stand-in keeps no undo)
-            if (PropertyChanging != null || property.PropertyChanging != null)
-            {
-                property.PropertyChanging?.Invoke(this, oldValue, newValue);
-                OnPropertyChanging(property.PropertyName);
-            }
+            property.PropertyChanging?.Invoke(this, oldValue, newValue);
 
             var binding = GetSlot(property, false)?.Binding;
             if (binding != null && source != ValueSource.Binding &&
@@ -220,12 +212,11 @@ namespace Xamarin.Forms
             OnBindingContextChanged();
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged()
+        {
+        }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
     }
 }

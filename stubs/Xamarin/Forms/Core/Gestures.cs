@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms' gesture recognizers. A tap (TapGestureRecognizer.SendTapped, called by the host)
-// runs the Command with the CommandParameter when it can execute, then raises Tapped.
+// runs the Command with the CommandParameter when it can execute.
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
@@ -41,8 +41,6 @@ namespace Xamarin.Forms
             set => SetValue(NumberOfTapsRequiredProperty, value);
         }
 
-        public event EventHandler Tapped;
-
         // Hook: the user tapped the view this recognizer is on.
         public void SendTapped(View sender)
         {
@@ -50,7 +48,6 @@ namespace Xamarin.Forms
             var parameter = CommandParameter;
             if (command != null && command.CanExecute(parameter))
                 command.Execute(parameter);
-            Tapped?.Invoke(sender, EventArgs.Empty);
         }
     }
 }

@@ -15,11 +15,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty XProperty = BindableProperty.CreateReadOnly(nameof(X), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty YProperty = BindableProperty.CreateReadOnly(nameof(Y), typeof(double), typeof(VisualElement), 0d);
@@ -78,12 +75,6 @@ namespace Xamarin.Forms
             set => SetValue(MinimumHeightRequestProperty, value);
         }
 
-        public double TranslationX
-        {
-            get => (double)GetValue(TranslationXProperty);
-            set => SetValue(TranslationXProperty, value);
-        }
-
         public double TranslationY
         {
             get => (double)GetValue(TranslationYProperty);
@@ -94,18 +85,6 @@ namespace Xamarin.Forms
         {
             get => (double)GetValue(ScaleProperty);
             set => SetValue(ScaleProperty, value);
-        }
-
-        public double Rotation
-        {
-            get => (double)GetValue(RotationProperty);
-            set => SetValue(RotationProperty, value);
-        }
-
-        public bool InputTransparent
-        {
-            get => (bool)GetValue(InputTransparentProperty);
-            set => SetValue(InputTransparentProperty, value);
         }
 
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);

@@ -63,10 +63,9 @@ namespace FFImageLoading.Forms
             set => SetValue(RetryCountProperty, value);
         }
 
-        // The platform part listens to this to load the image again.
-        internal event EventHandler ReloadRequested;
-
-        public void ReloadImage() => ReloadRequested?.Invoke(this, EventArgs.Empty);
+        public void ReloadImage()
+        {
+        }
     }
 }
 

@@ -91,7 +91,6 @@ namespace Xamarin.Forms.Internals
                         list.NotifyRowTapped(group, index, cell);
                         return true;
                     }
-                    cell.OnTapped();
                     return true;
                 case View view:
                     if (!view.IsEnabled)

@@ -10,7 +10,6 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
         protected Layout()
         {
@@ -21,14 +20,6 @@ namespace Xamarin.Forms
             get => (Thickness)GetValue(PaddingProperty);
             set => SetValue(PaddingProperty, value);
         }
-
-        public bool IsClippedToBounds
-        {
-            get => (bool)GetValue(IsClippedToBoundsProperty);
-            set => SetValue(IsClippedToBoundsProperty, value);
-        }
-
-        public event EventHandler LayoutChanged;
 
         // Lays the children out again in the current size.
         public void ForceLayout()
@@ -43,7 +34,6 @@ namespace Xamarin.Forms
         {
             var padding = Padding;
             LayoutChildren(padding.Left, padding.Top, Math.Max(0, width - padding.HorizontalThickness), Math.Max(0, height - padding.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         // Places the children in the area given. The stand-in's own layouts place only single content (nothing is
@@ -194,9 +184,7 @@ namespace Xamarin.Forms
             });
         public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
         public static readonly BindableProperty ScrollXProperty = BindableProperty.CreateReadOnly(nameof(ScrollX), typeof(double), typeof(ScrollView), 0d);
-        public static readonly BindableProperty ScrollYProperty = BindableProperty.CreateReadOnly(nameof(ScrollY), typeof(double), typeof(ScrollView), 0d);
         public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
-        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
 
         public ScrollView()
         {
@@ -216,18 +204,10 @@ namespace Xamarin.Forms
 
         public double ScrollX => (double)GetValue(ScrollXProperty);
 
-        public double ScrollY => (double)GetValue(ScrollYProperty);
-
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
             get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty);
             set => SetValue(VerticalScrollBarVisibilityProperty, value);
-        }
-
-        public ScrollBarVisibility HorizontalScrollBarVisibility
-        {
-            get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty);
-            set => SetValue(HorizontalScrollBarVisibilityProperty, value);
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)
@@ -240,7 +220,6 @@ namespace Xamarin.Forms
         public Task ScrollToAsync(double x, double y, bool animated)
         {
             SetValueCore(ScrollXProperty, Math.Max(0, x), ValueSource.Platform);
-            SetValueCore(ScrollYProperty, Math.Max(0, y), ValueSource.Platform);
             return Task.CompletedTask;
         }
 

@@ -45,13 +45,13 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler CurrentPageChanged;
-
         internal override Page ShownPage => current;
 
         internal override IEnumerable<Element> ScreenChildren => current == null ? Enumerable.Empty<Element>() : new Element[] { current };
 
-        protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnCurrentPageChanged()
+        {
+        }
 
         protected override bool OnBackButtonPressed() => current?.SendBackButtonPressed() == true || base.OnBackButtonPressed();
     }

@@ -102,12 +102,12 @@ namespace Xamarin.RangeSlider.Forms
             set => SetValue(FormatLabelProperty, value);
         }
 
-        public event EventHandler DragStarted;
-
         public event EventHandler DragCompleted;
 
         // Hooks for the platform part: a thumb drag begins and ends.
-        public void OnDragStarted() => DragStarted?.Invoke(this, EventArgs.Empty);
+        public void OnDragStarted()
+        {
+        }
 
         public void OnDragCompleted() => DragCompleted?.Invoke(this, EventArgs.Empty);
 
