@@ -30,8 +30,6 @@ namespace Phone
         // The buttons as the phone shows them (alert: accept then cancel; action sheet: destruction, buttons, cancel).
         public IReadOnlyList<string> Buttons { get; }
 
-        public bool IsAnswered => answer.Task.IsCompleted;
-
         // The button pressed; null when dismissed with Back.
         public Task<string> Answered => answer.Task;
 
@@ -41,9 +39,6 @@ namespace Phone
     public static class Dialogs
     {
         static readonly List<PhoneDialog> open = new List<PhoneDialog>();
-
-        // Raised (on the thread that opened it) when a dialog opens.
-        public static event Action<PhoneDialog> Opened;
 
         // The dialog on top (the last opened that is unanswered), or null.
         public static PhoneDialog Pending
@@ -61,7 +56,6 @@ namespace Phone
         {
             var dialog = new PhoneDialog(kind, title, message, buttons ?? Array.Empty<string>());
             lock (open) open.Add(dialog);
-            Opened?.Invoke(dialog);
             return dialog.Answered;
         }
 

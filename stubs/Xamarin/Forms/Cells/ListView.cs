@@ -66,7 +66,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
         public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false,
             propertyChanged: (bindable, oldValue, newValue) => ((ListView)bindable).RebuildItems());
         public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(ListView), null,
@@ -134,12 +133,6 @@ namespace Xamarin.Forms
             set => SetValue(SeparatorVisibilityProperty, value);
         }
 
-        public Color SeparatorColor
-        {
-            get => (Color)GetValue(SeparatorColorProperty);
-            set => SetValue(SeparatorColorProperty, value);
-        }
-
         public bool IsGroupingEnabled
         {
             get => (bool)GetValue(IsGroupingEnabledProperty);
@@ -194,8 +187,6 @@ namespace Xamarin.Forms
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
-        public event EventHandler Refreshing;
-
         // The item the app last asked to scroll to (nothing scrolls: all cells are "on screen").
         internal object ScrolledTo { get; private set; }
 
@@ -203,22 +194,13 @@ namespace Xamarin.Forms
 
         public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrolledTo = item;
 
-        public void BeginRefresh()
-        {
-            if (RefreshCommand != null && !RefreshCommand.CanExecute(null))
-                return;
-            SetValueCore(IsRefreshingProperty, true, ValueSource.Platform);
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            RefreshCommand?.Execute(null);
-        }
-
-        public void EndRefresh() => SetValueCore(IsRefreshingProperty, false, ValueSource.Platform);
-
         // Hook: the user pulled the list down.
         public void SendRefreshing()
         {
-            if (IsPullToRefreshEnabled && !IsRefreshing)
-                BeginRefresh();
+            if (!IsPullToRefreshEnabled || IsRefreshing || (RefreshCommand != null && !RefreshCommand.CanExecute(null)))
+                return;
+            SetValueCore(IsRefreshingProperty, true, ValueSource.Platform);
+            RefreshCommand?.Execute(null);
         }
 
         // Hook: the user tapped a row (flat index over the rows; with grouping, each group's header counts as a row).
@@ -249,7 +231,6 @@ namespace Xamarin.Forms
             cell = cell ?? group.Rows[inGroupIndex].Cell;
             var item = cell.BindingContext;
             SetValueCore(SelectedItemProperty, item, ValueSource.Platform);
-            cell.OnTapped();
             var flatIndex = groups.Take(groupIndex).Sum(g => g.Rows.Count) + inGroupIndex;
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(group.Source, item, flatIndex));
         }

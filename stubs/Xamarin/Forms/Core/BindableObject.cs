@@ -35,10 +35,6 @@ namespace Xamarin.Forms
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public event PropertyChangingEventHandler PropertyChanging;
-
-        public event EventHandler BindingContextChanged;
-
         public object BindingContext
         {
             get => GetValue(BindingContextProperty);
@@ -83,21 +79,6 @@ namespace Xamarin.Forms
             if (property.IsReadOnly)
                 throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
             SetValueCore(property, value, ValueSource.Local);
-        }
-
-        // Whether a value was set on this object (locally, by a binding or by a style).
-        public bool IsSet(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            return slot != null && (slot.HasLocal || slot.HasStyle);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var slot = GetSlot(property, false);
-            if (slot == null || !slot.HasLocal)
-                return;
-            ChangeValue(property, () => { slot.HasLocal = false; slot.Local = null; slot.Inherited = false; }, ValueSource.Local);
         }
 
         internal void SetValueCore(BindableProperty property, object value, ValueSource source)
@@ -152,11 +133,7 @@ namespace Xamarin.Forms
                 return;
 
             // (raised once the new value is stored: the stand-in keeps no undo)
-            if (PropertyChanging != null || property.PropertyChanging != null)
-            {
-                property.PropertyChanging?.Invoke(this, oldValue, newValue);
-                OnPropertyChanging(property.PropertyName);
-            }
+            property.PropertyChanging?.Invoke(this, oldValue, newValue);
 
             var binding = GetSlot(property, false)?.Binding;
             if (binding != null && source != ValueSource.Binding &&
@@ -213,8 +190,6 @@ namespace Xamarin.Forms
             slot.Binding = null;
         }
 
-        internal BindingExpression GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding;
-
         // The parent hands its BindingContext down; a context set on the object itself is kept.
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
@@ -237,12 +212,11 @@ namespace Xamarin.Forms
             OnBindingContextChanged();
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged()
+        {
+        }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null) =>
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
     }
 }
