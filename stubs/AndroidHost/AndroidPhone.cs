@@ -15,7 +15,8 @@ namespace AndroidHost
     {
         public const string InputHelp =
             "Input lines:\n" +
-            "  tap TEXT              tap what shows TEXT: a button, a tappable label or image, a list row, a tab, a menu item\n" +
+            "  tap TEXT              tap what shows TEXT: a button, a tappable label or image, a list row, a tab, a menu item,\n" +
+            "                        the icon at an entry's end (tap FIELD icon)\n" +
             "  doubletap TEXT        two quick taps on what shows TEXT\n" +
             "  type FIELD = TEXT     type into the entry or editor whose placeholder (or the label before it) is FIELD\n" +
             "  enter FIELD           press the keyboard's action key (Next/Done/Go) in that entry\n" +

@@ -550,7 +550,7 @@ namespace AndroidHost
             if (line.Native != null)
             {
                 for (var i = 0; i < count; i++)
-                    Touch(line.Native);
+                    Touch(line.Native, line.Kind == ShownKind.Icon ? IconX((AEditText)line.Native) : 0);
                 return;
             }
             var element = line.Element;
@@ -586,18 +586,28 @@ namespace AndroidHost
             element is Button || element is MenuItem || (element is Cell cell && (cell.Parent is ListView || cell.Parent is TableView))
             || (element is View view && ScreenReader.HasTaps(view));
 
-        // A finger down and up on a native view; an untouched view passes the touch to the view it sits in.
-        static void Touch(AView view)
+        // A finger down and up on a native view, at x on the screen; an untouched view passes the touch to the view it
+        // sits in.
+        static void Touch(AView view, float x)
         {
             var time = Environment.TickCount64;
             for (var v = view; v != null; v = Parent(v))
             {
-                var down = v.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, 0, 0, MetaKeyStates.None));
-                var up = v.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, 0, 0, MetaKeyStates.None));
+                var down = v.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, x, 0, MetaKeyStates.None));
+                var up = v.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, x, 0, MetaKeyStates.None));
                 if (down || up)
                     return;
             }
             throw new InvalidOperationException("Nothing answers the touch.");
+        }
+
+        // Where on the screen the icon at an edit text's end is: the middle of its end drawable.
+        static float IconX(AEditText edit)
+        {
+            var x = edit.Width - edit.GetCompoundDrawables()[2].Bounds.Width() / 2f;
+            for (AView v = edit; v != null; v = Parent(v))
+                x += v.Left;
+            return x;
         }
 
         static AView Parent(AView view)
@@ -629,7 +639,7 @@ namespace AndroidHost
             return Registrar.GetRendererType(element.GetType()) == null ? null : FindEditText(view);
         }
 
-        static AEditText FindEditText(AView view)
+        internal static AEditText FindEditText(AView view)
         {
             if (view is AEditText edit)
                 return edit;

@@ -1,7 +1,8 @@
 // Stand-in for the phone: the part of Forms' Android platform that lays the shown page out in native views. Each
 // element of the shown page gets its renderer once (the one the app exports for its type, through Registrar), which
-// attaches the element's effects; the renderers' views are nested like the elements and the page's view is the
-// activity's content. Renderers of elements that leave the page, or of pages that leave the app, are disposed.
+// attaches the element's effects; the renderers' views are nested like the elements, the page's view is the
+// activity's content and the window's views are laid out across the screen. Renderers of elements that leave the
+// page, or of pages that leave the app, are disposed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +47,8 @@ namespace AndroidHost
                 shownPage = page;
                 activity.SetContentView(pageRenderer.View);
             }
+            var screen = activity.Resources.DisplayMetrics;
+            activity.Window.DecorView.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
             if (byPage.TryGetValue(page, out var before))
                 foreach (var gone in before.Where(e => !now.Contains(e)).ToList())
                     Release(gone);

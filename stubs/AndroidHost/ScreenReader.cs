@@ -32,6 +32,7 @@ namespace AndroidHost
         Menu,
         Native,
         Image,
+        Icon,
         Other,
         Dialog,
     }
@@ -98,7 +99,13 @@ namespace AndroidHost
                     lines.Add(Item(ShownKind.Button, depth, "[" + caption + "]" + (button.IsEnabled ? "" : " (disabled)"), button, caption));
                     return;
                 case Entry entry:
-                    lines.Add(Item(ShownKind.Entry, depth, InputLine("entry", entry, entry.IsPassword), entry, entry.Placeholder));
+                    var edit = custom ? Handset.FindEditText(renderer.View) : null;
+                    var end = edit?.GetCompoundDrawables()[2];
+                    var endName = end == null ? null : DrawableName(end) ?? "image";
+                    lines.Add(Item(ShownKind.Entry, depth, InputLine("entry", entry, entry.IsPassword) + (end == null ? "" : " (icon " + endName + ")"), entry, entry.Placeholder));
+                    // The icon at the entry's end (its edit text's end drawable): "FIELD icon" or its name.
+                    if (end != null)
+                        lines.Add(new Shown { Depth = depth + 1, Kind = ShownKind.Icon, Line = null, Element = entry, Native = edit, Texts = { (entry.Placeholder + " icon").Trim(), endName } });
                     return;
                 case Editor editor:
                     lines.Add(Item(ShownKind.Editor, depth, InputLine("editor", editor, false), editor, editor.Placeholder));

@@ -1,6 +1,7 @@
 // Stand-in for Android.Views and Android.Views.InputMethods of Mono.Android (not served here): a view tree that
-// holds values (ids, visibility, bounds, listeners) and draws nothing, the window, touch events, the layout
-// inflater (it reads the app's Resources/layout/*.xml) and the soft keyboard's state.
+// holds values (ids, visibility, bounds, listeners) and draws nothing, a layout pass that measures nothing (each child
+// fills its group), the window, touch events, the layout inflater (it reads the app's Resources/layout/*.xml) and the
+// soft keyboard's state.
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
@@ -97,6 +98,11 @@ namespace Android.Views
             Right = r;
             Bottom = b;
             IsLayoutRequested = false;
+            OnLayout(true, l, t, r, b);
+        }
+
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
         }
 
         public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
@@ -226,6 +232,13 @@ namespace Android.Views
         {
             foreach (var child in children.ToArray())
                 RemoveView(child);
+        }
+
+        // Nothing is measured: each child fills the group, as a match_parent child does.
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+            foreach (var child in children.ToArray())
+                child.Layout(0, 0, right - left, bottom - top);
         }
 
         internal override View FindViewTraversal(int id)

@@ -184,6 +184,9 @@ namespace Android.Widget
         {
             InputType = InputTypes.ClassText;
         }
+
+        // A touch its listener leaves is the edit text's own (it takes the focus there): it is consumed.
+        public override bool DispatchTouchEvent(MotionEvent e) => base.DispatchTouchEvent(e) || Enabled;
     }
 
     public class Button : TextView

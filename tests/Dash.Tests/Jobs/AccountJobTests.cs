@@ -61,6 +61,17 @@ namespace Dash.Tests.Jobs
             {
                 FillRegistration(app, "casey.new@example.com", "Casey");
                 app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
+                app.Type(LocalizedStrings.ConfirmPassword, "Secret-2025");
+                app.Tap(LocalizedStrings.Register);
+                app.WaitFor(string.Format(LocalizedStrings.FieldsMustMatchFormat, LocalizedStrings.Password, LocalizedStrings.ConfirmPassword));
+                app.Answer(LocalizedStrings.OK);
+                app.Type(LocalizedStrings.ConfirmPassword, "Secret-2024");
+
+                app.Tap(LocalizedStrings.RecordLocator + " icon");
+                app.WaitFor("== RecordLocatorPage ==");
+                app.Back();
+                Assert.Contains("\"KX4T9Q\"", app.WaitFor("== RegisterUserPage =="));
+
                 app.Tap(LocalizedStrings.Register);
                 app.WaitFor("Welcome, Casey. Your account has been created");
                 app.Answer(LocalizedStrings.OK);

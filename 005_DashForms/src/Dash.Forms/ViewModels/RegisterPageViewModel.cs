@@ -281,8 +281,7 @@ namespace Dash.Forms.ViewModels
 		{
 			if (!string.Equals(value1, value2, StringComparison.Ordinal))
 			{
-				string fieldNames = $"{name1}, {name2}";
-				validationMessages.Add(string.Format(RLResources.FieldsMustMatchFormat, fieldNames));
+				validationMessages.Add(string.Format(RLResources.FieldsMustMatchFormat, name1, name2));
 			}
 		}
 
