@@ -284,7 +284,7 @@ namespace AndroidHost
                     .Select(p => (Picker: p, Index: IndexOf(p.Items, item)))
                     .FirstOrDefault(p => p.Index >= 0);
                 if (found.Picker == null)
-                    throw new InvalidOperationException($"No picker on screen offers \"{item}\".");
+                    throw new NotShownException($"No picker on screen offers \"{item}\".");
                 if (!found.Picker.IsEnabled)
                     throw new InvalidOperationException("That picker is disabled.");
                 UserActions.Pick(found.Picker, found.Index);
@@ -295,7 +295,7 @@ namespace AndroidHost
         {
             Act(() =>
             {
-                var dialog = Dialogs.Pending ?? throw new InvalidOperationException("No dialog is open.");
+                var dialog = Dialogs.Pending ?? throw new NotShownException("No dialog is open.");
                 if (!Dialogs.Answer(button))
                     throw new InvalidOperationException($"The dialog has no button \"{button}\"; its buttons are {string.Join(", ", dialog.Buttons)}.");
             });
@@ -445,11 +445,25 @@ namespace AndroidHost
 
         // ---- helpers ----
 
+        // What an input acts on and doesn't find may be on its way (a dialog, the next page): as a person does, the input
+        // waits a few seconds for it while the app works, and fails only then.
         void Act(Action work)
         {
+            var until = DateTime.UtcNow.AddSeconds(5);
             try
             {
-                looper.Invoke(work);
+                while (true)
+                {
+                    try
+                    {
+                        looper.Invoke(work);
+                        break;
+                    }
+                    catch (NotShownException) when (DateTime.UtcNow < until)
+                    {
+                        quiet.Wait(until - DateTime.UtcNow);
+                    }
+                }
             }
             catch (Exception e) when (!(e is InvalidOperationException || e is ArgumentException || e is TimeoutException))
             {
@@ -457,6 +471,15 @@ namespace AndroidHost
                 Crash(e);
             }
             Settle();
+        }
+
+        // The input's target isn't on the screen.
+        sealed class NotShownException : InvalidOperationException
+        {
+            public NotShownException(string message)
+                : base(message)
+            {
+            }
         }
 
         MainActivity RequireActivity() =>
@@ -487,7 +510,7 @@ namespace AndroidHost
                 if (hit != null)
                     return hit;
             }
-            throw new InvalidOperationException($"Nothing {what} says \"{text}\" on the screen.");
+            throw new NotShownException($"Nothing {what} says \"{text}\" on the screen.");
         }
 
         // An input by its placeholder (or title), else by the label shown just before it.
@@ -526,7 +549,7 @@ namespace AndroidHost
                 if (inside != null)
                     return inside;
             }
-            throw new InvalidOperationException($"No {what} \"{name}\" on the screen.");
+            throw new NotShownException($"No {what} \"{name}\" on the screen.");
         }
 
         static bool Matches(string shown, string wanted) =>
