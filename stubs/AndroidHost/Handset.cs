@@ -284,7 +284,7 @@ namespace AndroidHost
                     .Select(p => (Picker: p, Index: IndexOf(p.Items, item)))
                     .FirstOrDefault(p => p.Index >= 0);
                 if (found.Picker == null)
-                    throw new InvalidOperationException($"No picker on screen offers \"{item}\".");
+                    throw new NotShownException($"No picker on screen offers \"{item}\".");
                 if (!found.Picker.IsEnabled)
                     throw new InvalidOperationException("That picker is disabled.");
                 UserActions.Pick(found.Picker, found.Index);
@@ -295,7 +295,7 @@ namespace AndroidHost
         {
             Act(() =>
             {
-                var dialog = Dialogs.Pending ?? throw new InvalidOperationException("No dialog is open.");
+                var dialog = Dialogs.Pending ?? throw new NotShownException("No dialog is open.");
                 if (!Dialogs.Answer(button))
                     throw new InvalidOperationException($"The dialog has no button \"{button}\"; its buttons are {string.Join(", ", dialog.Buttons)}.");
             });
@@ -445,11 +445,25 @@ namespace AndroidHost
 
         // ---- helpers ----
 
+        // What an input acts on and doesn't find may be on its way (a dialog, the next page): as a person does, the input
+        // waits a few seconds for it while the app works, and fails only then.
         void Act(Action work)
         {
+            var until = DateTime.UtcNow.AddSeconds(5);
             try
             {
-                looper.Invoke(work);
+                while (true)
+                {
+                    try
+                    {
+                        looper.Invoke(work);
+                        break;
+                    }
+                    catch (NotShownException) when (DateTime.UtcNow < until)
+                    {
+                        quiet.Wait(until - DateTime.UtcNow);
+                    }
+                }
             }
             catch (Exception e) when (!(e is InvalidOperationException || e is ArgumentException || e is TimeoutException))
             {
@@ -457,6 +471,15 @@ namespace AndroidHost
                 Crash(e);
             }
             Settle();
+        }
+
+        // The input's target isn't on the screen.
+        sealed class NotShownException : InvalidOperationException
+        {
+            public NotShownException(string message)
+                : base(message)
+            {
+            }
         }
 
         MainActivity RequireActivity() =>
@@ -487,7 +510,7 @@ namespace AndroidHost
                 if (hit != null)
                     return hit;
             }
-            throw new InvalidOperationException($"Nothing {what} says \"{text}\" on the screen.");
+            throw new NotShownException($"Nothing {what} says \"{text}\" on the screen.");
         }
 
         // An input by its placeholder (or title), else by the label shown just before it.
@@ -526,7 +549,7 @@ namespace AndroidHost
                 if (inside != null)
                     return inside;
             }
-            throw new InvalidOperationException($"No {what} \"{name}\" on the screen.");
+            throw new NotShownException($"No {what} \"{name}\" on the screen.");
         }
 
         static bool Matches(string shown, string wanted) =>
@@ -550,7 +573,7 @@ namespace AndroidHost
             if (line.Native != null)
             {
                 for (var i = 0; i < count; i++)
-                    Touch(line.Native);
+                    Touch(line.Native, line.Kind == ShownKind.Icon ? IconX((AEditText)line.Native) : 0);
                 return;
             }
             var element = line.Element;
@@ -586,18 +609,28 @@ namespace AndroidHost
             element is Button || element is MenuItem || (element is Cell cell && (cell.Parent is ListView || cell.Parent is TableView))
             || (element is View view && ScreenReader.HasTaps(view));
 
-        // A finger down and up on a native view; an untouched view passes the touch to the view it sits in.
-        static void Touch(AView view)
+        // A finger down and up on a native view, at x on the screen; an untouched view passes the touch to the view it
+        // sits in.
+        static void Touch(AView view, float x)
         {
             var time = Environment.TickCount64;
             for (var v = view; v != null; v = Parent(v))
             {
-                var down = v.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, 0, 0, MetaKeyStates.None));
-                var up = v.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, 0, 0, MetaKeyStates.None));
+                var down = v.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, x, 0, MetaKeyStates.None));
+                var up = v.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, x, 0, MetaKeyStates.None));
                 if (down || up)
                     return;
             }
             throw new InvalidOperationException("Nothing answers the touch.");
+        }
+
+        // Where on the screen the icon at an edit text's end is: the middle of its end drawable.
+        static float IconX(AEditText edit)
+        {
+            var x = edit.Width - edit.GetCompoundDrawables()[2].Bounds.Width() / 2f;
+            for (AView v = edit; v != null; v = Parent(v))
+                x += v.Left;
+            return x;
         }
 
         static AView Parent(AView view)
@@ -629,7 +662,7 @@ namespace AndroidHost
             return Registrar.GetRendererType(element.GetType()) == null ? null : FindEditText(view);
         }
 
-        static AEditText FindEditText(AView view)
+        internal static AEditText FindEditText(AView view)
         {
             if (view is AEditText edit)
                 return edit;
