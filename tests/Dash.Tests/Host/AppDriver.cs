@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AndroidHost;
 using Dash.Common.Localization.Resources;
+using DashServer;
 using Xunit;
 
 namespace Dash.Tests.Host
@@ -16,6 +18,7 @@ namespace Dash.Tests.Host
     {
         private readonly string _assets;
         private readonly List<string> _folders = new List<string>();
+        private StringWriter _requests;
 
         private AppDriver(string serverBaseUrl)
         {
@@ -34,6 +37,9 @@ namespace Dash.Tests.Host
 
         public AndroidPhone Phone { get; private set; }
 
+        // The stand-in backend started with the driver (StartWithBackend), or null.
+        public RunningServer Server { get; private set; }
+
         // Starts Dash on a fresh data folder; serverBaseUrl replaces the backend address of its appSettings.json.
         // args are further host arguments (--link PATH?QUERY, --push "TITLE|BODY").
         public static AppDriver Start(string serverBaseUrl = null, params string[] args)
@@ -41,6 +47,32 @@ namespace Dash.Tests.Host
             var driver = new AppDriver(serverBaseUrl);
             driver.Launch(driver.NewFolder("dash-phone-"), args);
             return driver;
+        }
+
+        // Starts the stand-in backend on a free port with its sample data (stubs/DashServer/data.json) and Dash against
+        // it; the backend stops with the driver. signIn signs in as Alex Morgan of the sample data.
+        public static AppDriver StartWithBackend(bool signIn, params string[] args)
+        {
+            var requests = new StringWriter();
+            var server = DashServer.Server.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), requests);
+            var driver = Start(server.BaseUrl, args);
+            driver.Server = server;
+            driver._requests = requests;
+            if (signIn)
+            {
+                driver.SignIn();
+            }
+
+            return driver;
+        }
+
+        // How many times the backend was asked for the path with GET (the client writes /api//…).
+        public int Requests(string path)
+        {
+            lock (_requests)
+            {
+                return Regex.Matches(_requests.ToString(), "^GET " + Regex.Escape(path) + "[ ?]", RegexOptions.Multiline).Count;
+            }
         }
 
         // Ends the app's process and starts it again on the same data folder.
@@ -94,6 +126,7 @@ namespace Dash.Tests.Host
         public void Dispose()
         {
             Phone?.Close();
+            Server?.Dispose();
             foreach (var folder in _folders)
             {
                 try

@@ -2,9 +2,7 @@ using Dash.Common.Localization.Resources;
 using Dash.Data.Models.DataAudit;
 using Dash.Tests.Data;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
 using Xunit;
-using Backend = DashServer.Server;
 
 namespace Dash.Tests.Jobs
 {
@@ -17,8 +15,7 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void J1_SignInShowsTheServersRefusalThenOpensTheTabsAndRegistersThePushToken()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 app.Phone.Token("fcm-token-j1");
 
@@ -32,15 +29,14 @@ namespace Dash.Tests.Jobs
                 app.SignIn();
 
                 Assert.Contains($"tab bar: [{LocalizedStrings.MyTrip}]", app.Screen());
-                Assert.Equal("fcm-token-j1", server.Store.FindByEmail(Alex).PushToken);
+                Assert.Equal("fcm-token-j1", app.Server.Store.FindByEmail(Alex).PushToken);
             }
         }
 
         [Fact]
         public void J2_ForgotPasswordSendsTheResetAndClosesThePage()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 app.Tap(LocalizedStrings.ForgotUsernamePassword);
                 app.Type(LocalizedStrings.EmailAddress, Alex);
@@ -49,15 +45,14 @@ namespace Dash.Tests.Jobs
                 app.Answer(LocalizedStrings.OK);
 
                 Assert.StartsWith("== LoginPage ==", app.WaitFor("== LoginPage =="));
-                Assert.Contains(Alex, server.Store.PasswordResets);
+                Assert.Contains(Alex, app.Server.Store.PasswordResets);
             }
         }
 
         [Fact]
         public void J3_RegisteringCreatesAnAccountTheNewUserSignsInWith()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 FillRegistration(app, "casey.new@example.com", "Casey");
                 app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
@@ -78,52 +73,49 @@ namespace Dash.Tests.Jobs
 
                 app.SignIn("casey.new@example.com", "Secret-2024");
 
-                Assert.Equal("CA", server.Store.FindByEmail("casey.new@example.com").WorkCountry);
+                Assert.Equal("CA", app.Server.Store.FindByEmail("casey.new@example.com").WorkCountry);
             }
         }
 
         [Fact]
         public void J7_DataTermsOpenFromTheLinkAndOnlyAnAcceptedAuditLetsTheRegistrationThrough()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 app.Tap(LocalizedStrings.Register);
                 app.Tap(LocalizedStrings.DataAcceptance_LinkLabel);
-                Assert.Contains($"web page: {server.BaseUrl}data/terms?event={(int)EventId.PPRegister}", app.WaitFor("GDPR"));
+                Assert.Contains($"web page: {app.Server.BaseUrl}data/terms?event={(int)EventId.PPRegister}", app.WaitFor("GDPR"));
                 app.Back();
 
                 FillRegistration(app, "drew.new@example.com", "Drew", openPage: false);
                 app.Tap(LocalizedStrings.Register);
                 app.WaitFor(LocalizedStrings.DataAcceptance_MustApproveAlert);
                 app.Answer(LocalizedStrings.OK);
-                Assert.Empty(server.Store.Audits);
+                Assert.Empty(app.Server.Store.Audits);
 
                 app.Toggle(LocalizedStrings.DataAcceptance_LinkLabel);
                 app.Tap(LocalizedStrings.Register);
                 app.WaitFor("Your account has been created");
 
-                var audit = Assert.Single(server.Store.Audits);
+                var audit = Assert.Single(app.Server.Store.Audits);
                 Assert.Equal((int)EventId.PPRegister, audit.EventId);
                 Assert.Equal("drew.new@example.com", audit.Email);
-                Assert.NotNull(server.Store.FindByEmail("drew.new@example.com"));
+                Assert.NotNull(app.Server.Store.FindByEmail("drew.new@example.com"));
             }
         }
 
         [Fact]
         public void J4_SignOutUnregistersThePushTokenAndTheNextStartShowsTheLoginPage()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             {
-                app.SignIn();
-                Assert.NotNull(server.Store.FindByEmail(Alex).PushToken);
+                Assert.NotNull(app.Server.Store.FindByEmail(Alex).PushToken);
 
                 app.Tap(LocalizedStrings.More);
                 app.Tap(LocalizedStrings.SignOut);
                 app.Answer(LocalizedStrings.Yes);
                 app.WaitFor("== LoginPage ==");
-                Assert.Null(server.Store.FindByEmail(Alex).PushToken);
+                Assert.Null(app.Server.Store.FindByEmail(Alex).PushToken);
 
                 app.Restart();
                 Assert.StartsWith("== LoginPage ==", app.Screen());
@@ -133,8 +125,7 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void J5_MasqueradeLinkShowsTheUsersTripUntilStoppedAndAFailedOneSaysWhy()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 app.SignIn("support@example.com", "Support-2024");
 
@@ -160,14 +151,12 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void J6_PrivacyPolicyOpensThePolicyUrlInTheBrowser()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             {
-                app.SignIn();
                 app.Tap(LocalizedStrings.More);
                 app.Tap(LocalizedStrings.PrivacyPolicy);
 
-                Assert.Contains($"[url] {server.BaseUrl}privacy", app.Shown);
+                Assert.Contains($"[url] {app.Server.BaseUrl}privacy", app.Shown);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
 using DashServer;
 using Xunit;
 using TestData = Dash.Tests.Data.DataStore;
@@ -15,27 +14,17 @@ namespace Dash.Tests.Jobs
     [Collection(TestData.Name)]
     public sealed class AlertJobTests : IDisposable
     {
-        private readonly RunningServer _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile);
-        private readonly AppDriver _app;
+        private readonly AppDriver _app = AppDriver.StartWithBackend(false);
 
-        public AlertJobTests()
-        {
-            _app = AppDriver.Start(_server.BaseUrl);
-        }
+        public void Dispose() => _app.Dispose();
 
-        public void Dispose()
-        {
-            _app.Dispose();
-            _server.Dispose();
-        }
-
-        private UserAccount Alex => _server.Store.Users.Single(u => u.Email == "alex.morgan@example.com");
+        private UserAccount Alex => _app.Server.Store.Users.Single(u => u.Email == "alex.morgan@example.com");
 
         [Fact]
         public void TheAlertsTabShowsTheAlertsWithTheirButtonsMarksThemReadAndDeletesThem()
         {
             Alerts.Add(Alex, "Advisory", "info", "Lounge closed", "The JFK lounge is closed today.", DateTimeOffset.UtcNow,
-                data: _server.BaseUrl + "web/lounges +1 212-555-0147");
+                data: _app.Server.BaseUrl + "web/lounges +1 212-555-0147");
             _app.SignIn();
             _app.WaitFor(LocalizedStrings.Alerts + " (4)");
 
@@ -53,7 +42,7 @@ namespace Dash.Tests.Jobs
             _app.WaitFor("gate F12");
 
             _app.Tap(LocalizedStrings.View);
-            _app.WaitFor("web page: " + _server.BaseUrl + "web/lounges");
+            _app.WaitFor("web page: " + _app.Server.BaseUrl + "web/lounges");
             _app.Back();
 
             // Back on the tab, it follows the data again: a declined invitation goes, a pull to refresh ends.
@@ -80,12 +69,12 @@ namespace Dash.Tests.Jobs
             Assert.Contains("Hotel rate caps have been updated for our top ten cities.", item);
             Assert.DoesNotContain("<p>", item);
             _app.Tap("hotel-rate-caps.pdf");
-            Assert.Contains("[url] " + _server.BaseUrl + "content/hotel-rate-caps.pdf", _app.Shown);
+            Assert.Contains("[url] " + _app.Server.BaseUrl + "content/hotel-rate-caps.pdf", _app.Shown);
 
             _app.Back();
             _app.WaitFor("Winter storms in the Midwest");
             _app.Tap("Winter storms in the Midwest");
-            Assert.Contains("[url] " + _server.BaseUrl + "web/news/winter-storms", _app.Shown);
+            Assert.Contains("[url] " + _app.Server.BaseUrl + "web/news/winter-storms", _app.Shown);
         }
 
         [Fact]

@@ -4,10 +4,8 @@ using System.Net.Http;
 using System.Threading;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using Backend = DashServer.Server;
 using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
@@ -19,15 +17,13 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void J39_TheAdvisorGetsTheMessageAndAnswersAndTheHubFollowsSleepEndAndSignOut()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleBackend.DataFile))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             using (var http = new HttpClient())
             {
-                JObject Session() => (JObject)server.Chat.ToJson(false).SingleOrDefault();
+                JObject Session() => (JObject)app.Server.Chat.ToJson(false).SingleOrDefault();
                 void Until(Func<JObject, bool> test) =>
                     Assert.True(SpinWait.SpinUntil(() => Session() is JObject s && test(s), 15000), "The hub never saw it: " + Session());
 
-                app.SignIn();
                 app.Tap(LocalizedStrings.More);
                 app.Tap(LocalizedStrings.TravelAdvisorChat);
                 app.WaitFor("== ChatPage ==");
@@ -35,7 +31,7 @@ namespace Dash.Tests.Jobs
                 app.Tap(LocalizedStrings.Send);
                 Until(s => (string)s["messages"].Last?["text"] == "Can I fly home on Friday instead?");
 
-                var answer = $"{server.BaseUrl}advisor/answer?session={Session()["sessionId"]}&text={Uri.EscapeDataString("Yes, on the 5 PM flight.")}";
+                var answer = $"{app.Server.BaseUrl}advisor/answer?session={Session()["sessionId"]}&text={Uri.EscapeDataString("Yes, on the 5 PM flight.")}";
                 http.PostAsync(answer, null).Result.EnsureSuccessStatusCode();
                 app.WaitFor("Yes, on the 5 PM flight.");
 

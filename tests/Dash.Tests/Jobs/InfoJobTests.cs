@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
 using DashServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,21 +16,11 @@ namespace Dash.Tests.Jobs
     [Collection(TestData.Name)]
     public sealed class InfoJobTests : IDisposable
     {
-        private readonly RunningServer _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile);
-        private readonly AppDriver _app;
+        private readonly AppDriver _app = AppDriver.StartWithBackend(false);
 
-        public InfoJobTests()
-        {
-            _app = AppDriver.Start(_server.BaseUrl);
-        }
+        public void Dispose() => _app.Dispose();
 
-        public void Dispose()
-        {
-            _app.Dispose();
-            _server.Dispose();
-        }
-
-        private UserAccount Alex => _server.Store.Users.Single(u => u.Email == "alex.morgan@example.com");
+        private UserAccount Alex => _app.Server.Store.Users.Single(u => u.Email == "alex.morgan@example.com");
 
         private void OpenTool(string tool)
         {
@@ -96,7 +85,7 @@ namespace Dash.Tests.Jobs
         public void J38_CallAdvisorOffersOnlyTheNumbersOpenNowInTheirTimeZoneAndDialsTheChosenOne()
         {
             var tomorrowInTokyo = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Asia/Tokyo").AddDays(1).DayOfWeek;
-            lock (_server.Store.Sync)
+            lock (_app.Server.Store.Sync)
             {
                 Alex.Profile["phoneNumbers"] = JArray.FromObject(new[]
                 {

@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -6,7 +5,6 @@ using Dash.Common.Localization.Resources;
 using Dash.Tests.Data;
 using Dash.Tests.Host;
 using Xunit;
-using Backend = DashServer.Server;
 
 namespace Dash.Tests.Jobs
 {
@@ -15,15 +13,11 @@ namespace Dash.Tests.Jobs
     [Collection(DataStore.Name)]
     public class ProfileJobTests
     {
-        private static string SampleData => Path.Combine(AppContext.BaseDirectory, "data.json");
-
         [Fact]
         public void AnInvoicePdfIsSavedOpenedAndMailed()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             {
-                app.SignIn();
                 app.Tap("More");
                 app.Tap(LocalizedStrings.Invoices);
                 app.WaitFor("KX4T9Q");
@@ -41,10 +35,8 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void MembershipNumbersAreCopiedDeletedAndAdded()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             {
-                app.SignIn();
                 app.Tap("More");
                 app.Tap(LocalizedStrings.MembershipNumbers);
                 app.WaitFor("UA4829317");
@@ -61,9 +53,9 @@ namespace Dash.Tests.Jobs
 
                 Assert.Contains("[clipboard] UA4829317", app.Shown);
                 Assert.DoesNotContain("UA4829317", screen);
-                lock (server.Store.Sync)
+                lock (app.Server.Store.Sync)
                 {
-                    var saved = server.Store.Users.Single(u => u.Email == "alex.morgan@example.com").Memberships;
+                    var saved = app.Server.Store.Users.Single(u => u.Email == "alex.morgan@example.com").Memberships;
                     Assert.Empty(saved["airlineMemberships"]);
                     Assert.Contains(saved["hotelMemberships"], m => (string)m["vendor"] == "MC" && (string)m["memberNumber"] == "MR123456");
                 }
@@ -73,10 +65,8 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void TheChosenLanguageAndCultureIsKeptForTheNextStart()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
-            using (var app = AppDriver.Start(server.BaseUrl, "--locale", "de-DE"))
+            using (var app = AppDriver.StartWithBackend(true, "--locale", "de-DE"))
             {
-                app.SignIn();
                 app.Tap("More");
                 app.Tap(LocalizedStrings.Invoices);
                 Assert.Matches(@"""\d{2}\.\d{2}\.\d{4}""", app.WaitFor("KX4T9Q"));
@@ -97,20 +87,12 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void TheTourFollowsTheFirstSignInAndGetStartedClosesIt()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(false))
             {
                 app.Type(LocalizedStrings.Username, "alex.morgan@example.com");
                 app.Type(LocalizedStrings.Password, "Travel-2024");
                 app.Tap(LocalizedStrings.Login);
-                // The first sign-in's tour races with the app's own loading page (MyTripViewModel shows and hides it
-                // on timers); when the loading page wins, the tour is opened from More as a user would.
-                if (!app.Phone.WaitFor(LocalizedStrings.Tour_Page1Title, 20000))
-                {
-                    app.Tap("More");
-                    app.Tap(LocalizedStrings.DashMobileTour);
-                    app.WaitFor(LocalizedStrings.Tour_Page1Title);
-                }
+                app.WaitFor(LocalizedStrings.Tour_Page1Title);
 
                 for (var page = 1; page < 4; page++)
                 {
@@ -130,10 +112,8 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void TheDeveloperPageOpensOnADoubleTapAndItsTestCrashIsReported()
         {
-            using (var server = Backend.Start("http://127.0.0.1:0", SampleData))
-            using (var app = AppDriver.Start(server.BaseUrl))
+            using (var app = AppDriver.StartWithBackend(true))
             {
-                app.SignIn();
                 app.Tap("More");
                 app.Phone.DoubleTap(LocalizedStrings.DashMobile + " v");
                 app.WaitFor("\"Developer\"");

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
 using DashServer;
 using Xunit;
 using TestData = Dash.Tests.Data.DataStore;
@@ -17,22 +16,11 @@ namespace Dash.Tests.Jobs
     {
         private const string Events = "content://com.android.calendar/events";
 
-        private readonly RunningServer _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile);
-        private readonly AppDriver _app;
+        private readonly AppDriver _app = AppDriver.StartWithBackend(true);
 
-        public SharingJobTests()
-        {
-            _app = AppDriver.Start(_server.BaseUrl);
-            _app.SignIn();
-        }
+        public void Dispose() => _app.Dispose();
 
-        public void Dispose()
-        {
-            _app.Dispose();
-            _server.Dispose();
-        }
-
-        private UserAccount User(string email) => _server.Store.Users.Single(u => u.Email == email);
+        private UserAccount User(string email) => _app.Server.Store.Users.Single(u => u.Email == email);
 
         // The Boston trip's detail page with its floating menu open.
         private void OpenBostonTripMenu()
@@ -116,7 +104,7 @@ namespace Dash.Tests.Jobs
             _app.Answer(LocalizedStrings.OK);
 
             var alex = User("alex.morgan@example.com");
-            var jordan = _server.Store.Shares.Single(s => s.Owner == alex && s.Viewer?.Email == "jordan.lee@example.com");
+            var jordan = _app.Server.Store.Shares.Single(s => s.Owner == alex && s.Viewer?.Email == "jordan.lee@example.com");
             Assert.Equal("BT7M2R", jordan.TripId);
             Assert.False(jordan.ShareAlerts);
 
@@ -128,17 +116,17 @@ namespace Dash.Tests.Jobs
             Assert.True(jordan.ShareAlerts);
 
             // Delete: Sam's trips, shared with Alex, are the first in the list.
-            var sams = _server.Store.Shares.Single(s => s.Owner.Email == "sam.rivera@example.com" && s.Viewer == alex);
+            var sams = _app.Server.Store.Shares.Single(s => s.Owner.Email == "sam.rivera@example.com" && s.Viewer == alex);
             _app.Tap("ic_trash.png");
             _app.Answer(LocalizedStrings.Yes);
             _app.WaitFor(LocalizedStrings.ShareDeleted);
             _app.Answer(LocalizedStrings.OK);
-            Assert.DoesNotContain(sams, _server.Store.Shares);
+            Assert.DoesNotContain(sams, _app.Server.Store.Shares);
 
             // Answer Taylor's request to share her trip.
             _app.Tap(LocalizedStrings.Accept);
             _app.WaitFor("Taylor Kim");
-            Assert.Equal(ShareState.Accepted, _server.Store.Shares.Single(s => s.Owner.Email == "taylor.kim@example.com").State);
+            Assert.Equal(ShareState.Accepted, _app.Server.Store.Shares.Single(s => s.Owner.Email == "taylor.kim@example.com").State);
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
-using DashServer;
 using Xunit;
 using TestData = Dash.Tests.Data.DataStore;
 
@@ -16,20 +14,9 @@ namespace Dash.Tests.Jobs
     {
         private const string Downtown = "37.7879,-122.4075";
 
-        private readonly RunningServer _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile);
-        private readonly AppDriver _app;
+        private readonly AppDriver _app = AppDriver.StartWithBackend(true, "--location", Downtown);
 
-        public ToolJobTests()
-        {
-            _app = AppDriver.Start(_server.BaseUrl, "--location", Downtown);
-            _app.SignIn();
-        }
-
-        public void Dispose()
-        {
-            _app.Dispose();
-            _server.Dispose();
-        }
+        public void Dispose() => _app.Dispose();
 
         // A segment of the current trip (My Trip), with the floating menu of its page open.
         private void OpenSegmentMenu(string segment, string page)
@@ -79,7 +66,7 @@ namespace Dash.Tests.Jobs
             _app.Tap(LocalizedStrings.CheckIn);
 
             var screen = _app.WaitFor("== WebViewPage ==");
-            Assert.Contains($"web page: {_server.BaseUrl}web/checkin/UA?pnr=KX4T9Q \"Dash stand-in page: checkin/UA\"", screen);
+            Assert.Contains($"web page: {_app.Server.BaseUrl}web/checkin/UA?pnr=KX4T9Q \"Dash stand-in page: checkin/UA\"", screen);
         }
 
         [Fact]
@@ -103,7 +90,7 @@ namespace Dash.Tests.Jobs
             _app.Answer(LocalizedStrings.Yes);
 
             _app.WaitFor(LocalizedStrings.CancelTrip_Success);
-            Assert.Contains("BT7M2R", _server.Store.Users.Single(u => u.Email == "alex.morgan@example.com").CancellationRequests);
+            Assert.Contains("BT7M2R", _app.Server.Store.Users.Single(u => u.Email == "alex.morgan@example.com").CancellationRequests);
         }
 
         [Fact]
@@ -115,7 +102,7 @@ namespace Dash.Tests.Jobs
             _app.Tap("Corporate booking (SSO)");
 
             var screen = _app.WaitFor("Booking for Alex Morgan");
-            Assert.Contains($"web page: {_server.BaseUrl}sso/Booking?apiKey=", screen);
+            Assert.Contains($"web page: {_app.Server.BaseUrl}sso/Booking?apiKey=", screen);
             Assert.Contains("&sig=", screen);
         }
 
@@ -148,7 +135,7 @@ namespace Dash.Tests.Jobs
             Assert.DoesNotContain("SFO terminal maps", _app.Screen());
             _app.Tap("ORD terminal maps");
 
-            _app.WaitFor($"web page: {_server.BaseUrl}web/airports/ORD");
+            _app.WaitFor($"web page: {_app.Server.BaseUrl}web/airports/ORD");
         }
 
         [Fact]

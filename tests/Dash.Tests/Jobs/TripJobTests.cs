@@ -1,14 +1,9 @@
 using System;
-using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
-using Dash.Tests.Server;
-using DashServer;
 using Xunit;
 using TestData = Dash.Tests.Data.DataStore;
 
@@ -19,31 +14,14 @@ namespace Dash.Tests.Jobs
     [Collection(TestData.Name)]
     public sealed class TripJobTests : IDisposable
     {
-        private readonly StringWriter _requests = new StringWriter();
-        private readonly RunningServer _server;
-        private readonly AppDriver _app;
+        private readonly AppDriver _app = AppDriver.StartWithBackend(true);
 
         public TripJobTests()
         {
-            _server = DashServer.Server.Start("http://127.0.0.1:0", SampleBackend.DataFile, _requests);
-            _app = AppDriver.Start(_server.BaseUrl);
-            _app.SignIn();
             _app.WaitFor(string.Format(LocalizedStrings.HiTravelerFormat, "Alex"));
         }
 
-        public void Dispose()
-        {
-            _app.Dispose();
-            _server.Dispose();
-        }
-
-        private int Requests(string path)
-        {
-            lock (_requests)
-            {
-                return Regex.Matches(_requests.ToString(), "^GET " + Regex.Escape(path) + "[ ?]", RegexOptions.Multiline).Count;
-            }
-        }
+        public void Dispose() => _app.Dispose();
 
         [Fact]
         public void J8_MyTripShowsTheCurrentTripWithWeatherRefreshesOpensASegmentAndSaysWhenThereIsNone()
@@ -53,9 +31,9 @@ namespace Dash.Tests.Jobs
             Assert.Matches("\"New York \\(JFK\\) to Chicago \\(ORD\\)\" · \"United Airlines 1423\" · \"Chicago, IL\" · \"\\d+°F / \\d+°F\"", screen);
             Assert.Contains("\"Capitol Corridor 527\"", screen);
 
-            var before = Requests("/api//trip/current");
+            var before = _app.Requests("/api//trip/current");
             _app.Phone.Refresh();
-            Assert.True(Requests("/api//trip/current") > before);
+            Assert.True(_app.Requests("/api//trip/current") > before);
 
             _app.Tap("Capitol Corridor 527");
             Assert.Contains("== TrainDetailPage ==", _app.WaitFor(LocalizedStrings.TrainDetails));
@@ -123,9 +101,9 @@ namespace Dash.Tests.Jobs
             Assert.StartsWith("== TripDetailPage ==", screen);
             Assert.Contains("\"Union Square Hotel\"", screen);
 
-            var before = Requests("/api//trip/current");
+            var before = _app.Requests("/api//trip/current");
             _app.Phone.Refresh();
-            Assert.True(Requests("/api//trip/current") > before);
+            Assert.True(_app.Requests("/api//trip/current") > before);
         }
 
         [Fact]
@@ -156,7 +134,7 @@ namespace Dash.Tests.Jobs
             _app.Tap("222 Mason Street San Francisco");
             var map = _app.WaitFor("== MapPage ==");
             Assert.Contains("pin \"Union Square Hotel\"", map);
-            Assert.Equal(1, Requests("/maps/api/geocode/json"));
+            Assert.Equal(1, _app.Requests("/maps/api/geocode/json"));
         }
 
         [Fact]
@@ -188,7 +166,7 @@ namespace Dash.Tests.Jobs
         {
             var badge = $"{LocalizedStrings.Alerts} (";
             _app.WaitFor(badge + "3)");
-            var (users, trips) = (Requests("/api//user"), Requests("/api//trip/current"));
+            var (users, trips) = (_app.Requests("/api//user"), _app.Requests("/api//trip/current"));
 
             // Jordan invites Alex to his trips; with no input on the phone, the 30-s sync brings the alert once the
             // user (cached a minute) is stale.
@@ -196,21 +174,21 @@ namespace Dash.Tests.Jobs
             {
                 http.DefaultRequestHeaders.Add("x-user-id", "u-jordan-lee");
                 var invite = new StringContent("{\"email\":\"alex.morgan@example.com\"}", Encoding.UTF8, "application/json");
-                Assert.True(http.PostAsync(_server.BaseUrl + "api/share", invite).Result.IsSuccessStatusCode);
+                Assert.True(http.PostAsync(_app.Server.BaseUrl + "api/share", invite).Result.IsSuccessStatusCode);
             }
 
             _app.WaitFor(badge + "4)", 100000);
-            Assert.True(Requests("/api//user") > users && Requests("/api//trip/current") > trips);
+            Assert.True(_app.Requests("/api//user") > users && _app.Requests("/api//trip/current") > trips);
 
             // Asleep, the timers stop: two sync periods pass without the trips (cached 45 s) being fetched again.
             _app.Phone.Sleep();
-            var asleep = Requests("/api//trip/current");
+            var asleep = _app.Requests("/api//trip/current");
             Thread.Sleep(TimeSpan.FromSeconds(62));
-            Assert.Equal(asleep, Requests("/api//trip/current"));
+            Assert.Equal(asleep, _app.Requests("/api//trip/current"));
 
             // Back in the foreground the app syncs at once.
             _app.Phone.Resume();
-            Assert.True(SpinWait.SpinUntil(() => Requests("/api//trip/current") > asleep, 10000));
+            Assert.True(SpinWait.SpinUntil(() => _app.Requests("/api//trip/current") > asleep, 10000));
             Assert.Empty(_app.Crashes);
         }
     }

@@ -10,7 +10,7 @@ using TestData = Dash.Tests.Data.DataStore;
 namespace Dash.Tests.Server
 {
     // The stand-in backend with its sample data (stubs/DashServer/data.json), started in-process on a free port,
-    // and WebApi wired to it as App.InitializeWebApi does, with the tokens a test sets.
+    // and WebApi wired to it as App.InitializeWebApi does, with the token a test sets.
     internal sealed class SampleBackend : IDisposable
     {
         public static string DataFile => Path.Combine(AppContext.BaseDirectory, "data.json");
@@ -19,13 +19,11 @@ namespace Dash.Tests.Server
 
         public string UserToken { get; set; } = string.Empty;
 
-        public string AuditToken { get; set; }
-
         public SampleBackend()
         {
             TestData.UseServer(Server.BaseUrl);
             WebApi.CreateInstance(DispatchProxy.Create<IDevice, TestData.Device>(), Server.BaseUrl,
-                () => UserToken, () => string.IsNullOrEmpty(AuditToken) ? UserToken : AuditToken);
+                () => UserToken, () => UserToken);
         }
 
         public void Dispose() => Server.Dispose();
