@@ -35,8 +35,11 @@ namespace Xamarin.Essentials
                 else
                     granted.Remove(Name);
                 PhoneScreen.Show("permission", $"{Name}: {answer}");
-                // The answer comes back later, as from the system's permission dialog.
-                return Task.Run(() => answer);
+                // The answer comes back later on the main thread, after the work running there now, as Android hands
+                // the system's permission dialog's answer to the activity.
+                var answered = new TaskCompletionSource<PermissionStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
+                MainQueue.Post(() => answered.SetResult(answer));
+                return answered.Task;
             }
         }
 

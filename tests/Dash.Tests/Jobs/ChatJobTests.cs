@@ -24,6 +24,8 @@ namespace Dash.Tests.Jobs
                 void Until(Func<JObject, bool> test) =>
                     Assert.True(SpinWait.SpinUntil(() => Session() is JObject s && test(s), 15000), "The hub never saw it: " + Session());
 
+                // The chat is offered once the user's trips are loaded.
+                app.WaitFor(string.Format(LocalizedStrings.HiTravelerFormat, "Alex"));
                 app.Tap(LocalizedStrings.More);
                 app.Tap(LocalizedStrings.TravelAdvisorChat);
                 app.WaitFor("== ChatPage ==");
