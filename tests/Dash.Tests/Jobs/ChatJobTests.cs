@@ -17,14 +17,24 @@ namespace Dash.Tests.Jobs
         [Fact]
         public void J39_TheAdvisorGetsTheMessageAndAnswersAndTheHubFollowsSleepEndAndSignOut()
         {
-            using (var app = AppDriver.StartWithBackend(true))
+            using (var app = AppDriver.StartWithBackend(false))
             using (var http = new HttpClient())
             {
                 JObject Session() => (JObject)app.Server.Chat.ToJson(false).SingleOrDefault();
                 void Until(Func<JObject, bool> test) =>
                     Assert.True(SpinWait.SpinUntil(() => Session() is JObject s && test(s), 15000), "The hub never saw it: " + Session());
 
-                // The chat is offered once the user's trips are loaded.
+                // The chat is offered while the advisor's Primary line is open (the sample's After Hours line replaces it
+                // from 6 PM in Chicago), once the user's trips are loaded: Alex has the Primary line only.
+                lock (app.Server.Store.Sync)
+                {
+                    app.Server.Store.FindByEmail("alex.morgan@example.com").Profile["phoneNumbers"] = JArray.FromObject(new[]
+                    {
+                        new { number = "+1 800 555 0100", title = "Primary", dayOfWeek = "", timezone = "America/Chicago" },
+                    });
+                }
+
+                app.SignIn();
                 app.WaitFor(string.Format(LocalizedStrings.HiTravelerFormat, "Alex"));
                 app.Tap(LocalizedStrings.More);
                 app.Tap(LocalizedStrings.TravelAdvisorChat);
