@@ -18,46 +18,34 @@ namespace Dash.Tests.Host
     {
         private readonly string _assets;
         private readonly List<string> _folders = new List<string>();
-        private StringWriter _requests;
+        private readonly StringWriter _requests;
 
-        private AppDriver(string serverBaseUrl)
+        private AppDriver(RunningServer server, StringWriter requests)
         {
+            Server = server;
+            _requests = requests;
             _assets = NewFolder("dash-assets-");
             foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Assets")))
             {
-                var text = File.ReadAllText(file);
-                if (serverBaseUrl != null)
-                {
-                    text = text.Replace("http://127.0.0.1:5080/", serverBaseUrl.TrimEnd('/') + "/");
-                }
-
+                var text = File.ReadAllText(file).Replace("http://127.0.0.1:5080/", server.BaseUrl.TrimEnd('/') + "/");
                 File.WriteAllText(Path.Combine(_assets, Path.GetFileName(file)), text);
             }
         }
 
         public AndroidPhone Phone { get; private set; }
 
-        // The stand-in backend started with the driver (StartWithBackend), or null.
-        public RunningServer Server { get; private set; }
-
-        // Starts Dash on a fresh data folder; serverBaseUrl replaces the backend address of its appSettings.json.
-        // args are further host arguments (--link PATH?QUERY, --push "TITLE|BODY").
-        public static AppDriver Start(string serverBaseUrl = null, params string[] args)
-        {
-            var driver = new AppDriver(serverBaseUrl);
-            driver.Launch(driver.NewFolder("dash-phone-"), args);
-            return driver;
-        }
+        // The stand-in backend started with the driver.
+        public RunningServer Server { get; }
 
         // Starts the stand-in backend on a free port with its sample data (stubs/DashServer/data.json) and Dash against
-        // it; the backend stops with the driver. signIn signs in as Alex Morgan of the sample data.
+        // it on a fresh data folder (its appSettings.json pointed at the backend); the backend stops with the driver.
+        // signIn signs in as Alex Morgan of the sample data; args are further host arguments (--link PATH?QUERY,
+        // --push "TITLE|BODY", --locale, --location).
         public static AppDriver StartWithBackend(bool signIn, params string[] args)
         {
             var requests = new StringWriter();
-            var server = DashServer.Server.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), requests);
-            var driver = Start(server.BaseUrl, args);
-            driver.Server = server;
-            driver._requests = requests;
+            var driver = new AppDriver(DashServer.Server.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), requests), requests);
+            driver.Launch(driver.NewFolder("dash-phone-"), args);
             if (signIn)
             {
                 driver.SignIn();
@@ -126,7 +114,7 @@ namespace Dash.Tests.Host
         public void Dispose()
         {
             Phone?.Close();
-            Server?.Dispose();
+            Server.Dispose();
             foreach (var folder in _folders)
             {
                 try
