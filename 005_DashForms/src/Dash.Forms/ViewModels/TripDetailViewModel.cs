@@ -260,7 +260,7 @@ namespace Dash.Forms.ViewModels
 					return;
 				}
 
-				SegmentList.Reset(SegmentList.ToArray());
+				Device.BeginInvokeOnMainThread(() => SegmentList.Reset(SegmentList.ToArray()));
 			}
 			catch (Exception e)
 			{
