@@ -44,7 +44,7 @@ namespace Dash.Tests.Host
         public static AppDriver StartWithBackend(bool signIn, params string[] args)
         {
             var requests = new StringWriter();
-            var driver = new AppDriver(DashServer.Server.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), requests), requests);
+            var driver = new AppDriver(DashServer.Server.Start("http://127.0.0.1:0", Dash.Tests.Server.SampleBackend.DataFile, requests), requests);
             driver.Launch(driver.NewFolder("dash-phone-"), args);
             if (signIn)
             {
