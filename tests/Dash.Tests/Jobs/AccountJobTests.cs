@@ -26,6 +26,16 @@ namespace Dash.Tests.Jobs
                 Assert.Contains(string.Format(LocalizedStrings.UnableToLogin, Alex), refused);
                 app.Answer(LocalizedStrings.OK);
 
+                // Back closes the app from the login page; opened again, it is a new activity that shows the refusal too.
+                app.Back();
+                app.Phone.Resume();
+                app.WaitFor("== LoginPage ==");
+                app.Type(LocalizedStrings.Username, Alex);
+                app.Type(LocalizedStrings.Password, "wrong");
+                app.Tap(LocalizedStrings.Login);
+                app.WaitFor("The user name or password is incorrect.");
+                app.Answer(LocalizedStrings.OK);
+
                 app.SignIn();
 
                 Assert.Contains($"tab bar: [{LocalizedStrings.MyTrip}]", app.Screen());

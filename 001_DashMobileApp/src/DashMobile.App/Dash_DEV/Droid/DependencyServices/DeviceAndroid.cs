@@ -15,7 +15,7 @@ namespace Dash.Droid.DependencyServices
 {
     public class DeviceAndroid : Java.Lang.Object, IDevice
     {
-        static readonly Context _context = CrossCurrentActivity.Current.Activity;
+        static Context _context => CrossCurrentActivity.Current.Activity;
 
         public string Distribution => "Build";
 
