@@ -69,15 +69,15 @@ namespace Dash.Droid.DependencyServices
                     {
                         values.Put("allDay", true);
 
-                        value0 = GetDateTimeInMilliseconds(s0.Year, s0.Month - 1, s0.Day, s0.Hour, s0.Minute);
-                        var value1 = GetDateTimeInMilliseconds(e0.Year, e0.Month - 1, e0.Day, e0.Hour, e0.Minute);
+                        value0 = GetDateTimeInMilliseconds(jUtcTz, s0.Year, s0.Month - 1, s0.Day, s0.Hour, s0.Minute);
+                        var value1 = GetDateTimeInMilliseconds(jUtcTz, e0.Year, e0.Month - 1, e0.Day, e0.Hour, e0.Minute);
                         jDateStart = new Java.Util.Date(value0);
                         jDateEnd = new Java.Util.Date(value1); 
                     }
                     else
                     {
-                        value0 = GetDateTimeInMilliseconds(s1.Year, s1.Month - 1, s1.Day, s1.Hour, s1.Minute);
-                        var value1 = GetDateTimeInMilliseconds(e1.Year, e1.Month - 1, e1.Day, e1.Hour, e1.Minute);
+                        value0 = GetDateTimeInMilliseconds(jCalTz, s1.Year, s1.Month - 1, s1.Day, s1.Hour, s1.Minute);
+                        var value1 = GetDateTimeInMilliseconds(jCalTz, e1.Year, e1.Month - 1, e1.Day, e1.Hour, e1.Minute);
                         var jDateStartUtc = new Java.Util.Date(value0);
                         var jDateEndUtc = new Java.Util.Date(value1);
                         jDateStart = ConvertTimeZone(jDateStartUtc, jUtcTz, jCalTz);
@@ -272,15 +272,16 @@ namespace Dash.Droid.DependencyServices
             return success;
         }
 
-        private static long GetDateTimeInMilliseconds(int yr, int month, int day, int hr, int min, int sec = 0)
+        private static long GetDateTimeInMilliseconds(Java.Util.TimeZone tz, int yr, int month, int day, int hr, int min, int sec = 0)
         {
-            var cal = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default);
+            var cal = Java.Util.Calendar.GetInstance(tz);
             cal.Set(Java.Util.CalendarField.DayOfMonth, day);
             cal.Set(Java.Util.CalendarField.HourOfDay, hr);
             cal.Set(Java.Util.CalendarField.Minute, min);
             cal.Set(Java.Util.CalendarField.Month, month);
             cal.Set(Java.Util.CalendarField.Year, yr);
             cal.Set(Java.Util.CalendarField.Second, sec);
+            cal.Set(Java.Util.CalendarField.Millisecond, 0);
             return cal.TimeInMillis;
         }
     }
