@@ -107,7 +107,7 @@ namespace Dash.Droid.Effects
             _control.SetMaxLines(_effect.MaximumNumberOfLines);
             _control.SetSingleLine(_effect.MaximumNumberOfLines == 1);
 
-            float high = _control.TextSize;
+            float high = _textSizeBeforeAttached;
             float low = (float)_effect.MinimumScaleFactor * high;
             float lineSpacingExtra = _control.LineSpacingExtra;
             float lineSpacingMultiplier = _control.LineSpacingMultiplier;
