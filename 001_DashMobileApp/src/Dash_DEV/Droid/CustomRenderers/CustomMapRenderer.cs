@@ -244,7 +244,10 @@ namespace Dash.Droid.CustomRenderers
                     {
                         if (Math.Abs(marker.Position.Longitude - cp.Pin.Position.Longitude) < 0.05)
                         {
-                            return (marker.Title == cp.Pin.Label) && (marker.Snippet == cp.Pin.Address);
+                            var expectedTitle = !string.IsNullOrWhiteSpace(cp.Pin.Label)
+                                ? cp.Pin.Label
+                                : LocalizedStrings.UnknownLocation;
+                            return (marker.Title == expectedTitle) && (marker.Snippet == cp.Pin.Address);
                         }
                     }
                     return false;
