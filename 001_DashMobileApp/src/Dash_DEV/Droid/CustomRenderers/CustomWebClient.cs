@@ -50,7 +50,8 @@ namespace Dash.Droid.CustomRenderers
         {
             var url = request.Url.ToString();
 
-            if (url.StartsWith(WebApi.Instance.ServerBaseUrl, StringComparison.OrdinalIgnoreCase) && _requestHeaders.Any())
+            if (url.StartsWith(WebApi.Instance.ServerBaseUrl, StringComparison.OrdinalIgnoreCase) && _requestHeaders.Any()
+                && string.Equals(request.Method, "GET", StringComparison.OrdinalIgnoreCase))
             {
                 return ModifyRequestResponse(view, url);
             }
@@ -92,7 +93,7 @@ namespace Dash.Droid.CustomRenderers
         {
             var redirectUrl = redirectResponse.Headers.Get("Location");
 
-            if (!Uri.TryCreate(redirectUrl, UriKind.Absolute, out _))
+            if (!Uri.TryCreate(redirectResponse.ResponseUri, redirectUrl, out var absoluteRedirectUri))
             {
                 var exception = new Exception("Redirect URL is missing or invalid.");
                 exception.Data.Add("RedirectUrl", redirectUrl);
@@ -101,7 +102,7 @@ namespace Dash.Droid.CustomRenderers
                 throw exception;
             }
 
-            MainThread.BeginInvokeOnMainThread(() => view.LoadUrl(redirectUrl));
+            MainThread.BeginInvokeOnMainThread(() => view.LoadUrl(absoluteRedirectUri.ToString()));
         }
 
         private static HttpWebResponse SendHttpWebRequest(WebRequest request)
