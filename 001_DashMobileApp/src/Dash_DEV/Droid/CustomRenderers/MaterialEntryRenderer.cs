@@ -179,7 +179,7 @@ namespace Dash.Droid.CustomRenderers
 
 				if (_customElement.Keyboard == Keyboard.Email)
 				{
-					NativeView.EditText.InputType = InputTypes.TextVariationEmailAddress;
+					NativeView.EditText.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
 				}
 
 				if (_customElement.Keyboard == Keyboard.Numeric)
@@ -336,11 +336,11 @@ namespace Dash.Droid.CustomRenderers
 					return false;
 				}
 
-				var imageStart = _editText.Right - imageWidth;
+				var imageStart = _editText.Width - imageWidth;
 
 				// If the user tapped the entry where the material-entry has the image
 				// execute its command
-				if (e.RawX >= imageStart)
+				if (e.GetX() >= imageStart)
 				{
 					_customElement.ImageClick.Execute(null);
 				}
