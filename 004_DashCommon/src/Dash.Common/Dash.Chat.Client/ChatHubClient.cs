@@ -37,7 +37,7 @@ namespace Dash.Chat.Client
                 .AddNewtonsoftJsonProtocol()
                 .Build();
 
-            _connection.On<IChatMessage>(ChatMethods.Client.OnEventMessage, ExecuteAddChatMessage);
+            _connection.On<EventMessage>(ChatMethods.Client.OnEventMessage, ExecuteAddChatMessage);
             _connection.On<IncomingMessage>(ChatMethods.Client.OnIncomingMessage, ExecuteAddChatMessage);
 
             _connection.On(ChatMethods.Client.OnJoinSession, OnJoinSession);

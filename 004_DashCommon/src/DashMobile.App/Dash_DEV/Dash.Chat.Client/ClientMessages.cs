@@ -93,6 +93,7 @@ namespace Dash.Chat.Client
 
         public string Error { get; }
 
+        [JsonConstructor]
         public EventMessage(string text, DateTime timestamp)
         {
             Text = text;
