@@ -253,6 +253,10 @@ namespace Dash.Forms.ViewModels
                 await FetchVendorDataAsync(dataRequestType);
                 fetched = UpdateMembershipNumbersCollection();
             }
+            else
+            {
+                IsBusy = false;
+            }
             return fetched;
         }
 
