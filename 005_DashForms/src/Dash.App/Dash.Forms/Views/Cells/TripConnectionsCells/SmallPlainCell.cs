@@ -142,7 +142,6 @@ namespace Dash.Forms.Views.Cells.TripConnectionsCells
                 Children =
                 {
                     {backgroundShadow, 0, 0},
-                    {bg,               0, 0},
                     {background,       0, 0},
                 }
             };
