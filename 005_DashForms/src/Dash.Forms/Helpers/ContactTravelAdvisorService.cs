@@ -281,6 +281,11 @@ namespace Dash.Forms.Helpers
                 if (!string.IsNullOrEmpty(countryCode))
                 {
                     result = phoneNumber.StartsWith(countryCode) ? INTERNATIONAL_PHONE_PLUS + phoneNumber : INTERNATIONAL_PHONE_PLUS + countryCode + phoneNumber;
+                    var parsedNumber = ParsePhoneNumber(result, DEFAULT_PHONE_REGION);
+                    if (parsedNumber != null)
+                    {
+                        result = _phoneNumberUtil.Format(parsedNumber, PhoneNumberFormat.E164);
+                    }
                 }
             }
             return result;
