@@ -45,8 +45,15 @@ namespace Dash.Forms.Helpers
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                action();
-                tcs.TrySetResult(true);
+                try
+                {
+                    action();
+                    tcs.TrySetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
+                }
             });
 
             return tcs.Task;
@@ -58,8 +65,15 @@ namespace Dash.Forms.Helpers
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                T returnValue = function();
-                tcs.TrySetResult(returnValue);
+                try
+                {
+                    T returnValue = function();
+                    tcs.TrySetResult(returnValue);
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
+                }
             });
 
             return tcs.Task;
@@ -71,8 +85,15 @@ namespace Dash.Forms.Helpers
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                T returnValue = await function();
-                tcs.TrySetResult(returnValue);
+                try
+                {
+                    T returnValue = await function();
+                    tcs.TrySetResult(returnValue);
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
+                }
             });
 
             return tcs.Task;
