@@ -143,6 +143,7 @@ namespace Dash.Forms.Helpers
                 else if (Device.RuntimePlatform == Device.Android)
                 {
                     result = AppSettings.GetValueOrDefault(string.Empty, "");
+                    AppSettings.Remove(string.Empty);
                 }
 
                 var userNotLoggedInMsg = "Dash Mobile: Failed to persist login or user was not logged in on previous version.";
@@ -322,6 +323,7 @@ namespace Dash.Forms.Helpers
             
             AuditUserToken = resetValue;
             UserToken = resetValue;
+            AppSettings.Remove(string.Empty);
             IsInitialLaunchForUser = true;
             ResetClientSettings();
         }
