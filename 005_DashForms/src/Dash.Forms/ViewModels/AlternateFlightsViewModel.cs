@@ -367,7 +367,7 @@ namespace Dash.Forms.ViewModels
             {
                 IsBusy = false;
                 Visibility = true;
-                _isFlightsRefreshAvailable = false;
+                _isFlightsRefreshAvailable = true;
                 NoFlightsVisibility = true;
                 return;
             }
@@ -418,9 +418,9 @@ namespace Dash.Forms.ViewModels
 
                 UpdateDepartureDateRangeBounds(min, max);
 
-                IEnumerable<FlightCollection> oneStopFlights = flights.Where(x => x.Flights.Length == 1).ToArray();
-                IEnumerable<FlightCollection> twoStopFlights = flights.Where(x => x.Flights.Length == 2).ToArray();
-                IEnumerable<FlightCollection> threeStopFlights = flights.Where(x => x.Flights.Length == 3).ToArray();
+                IEnumerable<FlightCollection> oneStopFlights = flights.Where(x => x.Flights?.Length == 1).ToArray();
+                IEnumerable<FlightCollection> twoStopFlights = flights.Where(x => x.Flights?.Length == 2).ToArray();
+                IEnumerable<FlightCollection> threeStopFlights = flights.Where(x => x.Flights?.Length == 3).ToArray();
                 ContainsNonstopFlights = oneStopFlights.Any();
                 ContainsOneStopFlights = twoStopFlights.Any();
                 ContainsTwoStopFlights = threeStopFlights.Any();
