@@ -95,7 +95,8 @@ namespace Dash.Forms.ViewModels
 
 				var matchesDictionary = new Dictionary<string, string>();
 				foreach (Match m in matches)
-					matchesDictionary.Add(m.Groups[1].Value.ToLowerInvariant(), m.Groups[2].Value);
+					if (!matchesDictionary.ContainsKey(m.Groups[1].Value.ToLowerInvariant()))
+						matchesDictionary.Add(m.Groups[1].Value.ToLowerInvariant(), m.Groups[2].Value);
 
 				if (matchesDictionary.TryGetValue("src", out var source) && !string.IsNullOrWhiteSpace(source))
 				{
