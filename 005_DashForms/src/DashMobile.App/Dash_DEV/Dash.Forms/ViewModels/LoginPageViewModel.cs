@@ -103,7 +103,7 @@ namespace Dash.Forms.ViewModels
                 {
                     Console.WriteLine(e.Message);
                     ExceptionHandler.Instance.SendInBackground(e);
-                    throw;
+                    HeadsUpDisplay.Instance.Hide();
                 }
             }
             else
