@@ -109,6 +109,7 @@ namespace Dash.Forms.ViewModels
 
                 Task getSharedUserSummariesTask = DataSyncManager.GetSharedUserSummariesAsync(token, DataSourceOptions.UpdateFromServer);
                 Task arrangedUserSummariesTask = DataSyncManager.GetArrangedUserSummariesAsync(token, DataSourceOptions.UpdateFromServer);
+                await Task.WhenAll(getSharedUserSummariesTask, arrangedUserSummariesTask);
                 Task tripSummariesTask = DataSyncManager.GetSummariesTripsAsync(token, DataSourceOptions.UpdateFromServer);
                 Task tripsUpdatedTask = DataSyncManager.GetTripsUpdatedAsync(token, DataSourceOptions.UpdateFromServer);
 

@@ -80,6 +80,7 @@ namespace Dash.Forms
             catch (Exception ex)
             {
                 HandleException(ex);
+                Instance.StartSyncDataTask();
             }
         }
 
@@ -91,6 +92,7 @@ namespace Dash.Forms
 
                 var sharedSummaries = GetSharedUserSummariesAsync(token, options);
                 var arrangedSummaries = GetArrangedUserSummariesAsync(token, options);
+                await Task.WhenAll(sharedSummaries, arrangedSummaries);
                 var summaries = GetSummariesTripsAsync(token, options);
                 await Task.WhenAll(sharedSummaries, arrangedSummaries, summaries);
 
@@ -101,6 +103,7 @@ namespace Dash.Forms
             catch (Exception ex)
             {
                 HandleException(ex);
+                Instance.StartSyncDataTask();
             }
         }
 
@@ -119,6 +122,7 @@ namespace Dash.Forms
             catch (Exception ex)
             {
                 HandleException(ex);
+                Instance.StartSyncDataTask();
             }
         }
 
@@ -245,6 +249,7 @@ namespace Dash.Forms
                 // do remaining tasks
                 var getShareUserSummariesAsync = DataSyncManager.GetSharedUserSummariesAsync(syncDataTask, options);
                 var getArrangedUserSummariesAsync = DataSyncManager.GetArrangedUserSummariesAsync(syncDataTask, options);
+                await Task.WhenAll(getShareUserSummariesAsync, getArrangedUserSummariesAsync);
                 var getSummariesTripsAsync = DataSyncManager.GetSummariesTripsAsync(syncDataTask, options);
                 await Task.WhenAll(userTask, getTripsUpdatedAsync, getShareUserSummariesAsync, getArrangedUserSummariesAsync, getSummariesTripsAsync);
 
