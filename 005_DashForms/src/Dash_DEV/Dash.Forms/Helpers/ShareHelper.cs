@@ -241,6 +241,12 @@ namespace Dash.Forms.Helpers
             return BuildItineraryText(segment, sharing).Replace(Environment.NewLine, " ");
         }
 
+        private static string EscapeCalendarText(string value)
+        {
+            return (value ?? string.Empty).Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,")
+                .Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n");
+        }
+
         public static string CreateCalendarStringFile(IEnumerable<ISegment> segments)
         {
             var calendarFileBuilder = new StringBuilder();
@@ -280,8 +286,8 @@ namespace Dash.Forms.Helpers
 
                 if (segment.StartDate.Hour == 0 && segment.StartDate.Minute == 0 && segment.EndDate.Hour == 0 && segment.EndDate.Minute == 0)
                 {
-                    calendarFileBuilder.AppendLine("DTSTART;VALUE=DATE:" + startDate.ToString("yyyyMMdd"));
-                    calendarFileBuilder.AppendLine("DTEND;VALUE=DATE:" + endDate.ToString("yyyyMMdd"));
+                    calendarFileBuilder.AppendLine("DTSTART;VALUE=DATE:" + segment.StartDate.ToString("yyyyMMdd"));
+                    calendarFileBuilder.AppendLine("DTEND;VALUE=DATE:" + segment.EndDate.ToString("yyyyMMdd"));
                 }
                 else
                 {
@@ -289,17 +295,17 @@ namespace Dash.Forms.Helpers
                     calendarFileBuilder.AppendLine("DTEND;TZID=UTC:" + endDateString);
                 }
 
-                calendarFileBuilder.AppendLine("SUMMARY:" + eventSummary);
+                calendarFileBuilder.AppendLine("SUMMARY:" + EscapeCalendarText(eventSummary));
 
                 var location = string.IsNullOrWhiteSpace(segment.CompleteAddress)
                                    ? segment.Start.Description
                                    : segment.CompleteAddress;
                 if (!string.IsNullOrEmpty(location))
                 {
-                    calendarFileBuilder.AppendLine("LOCATION:" + location);
+                    calendarFileBuilder.AppendLine("LOCATION:" + EscapeCalendarText(location));
                 }
 
-                calendarFileBuilder.AppendLine("DESCRIPTION:" + eventDescription);
+                calendarFileBuilder.AppendLine("DESCRIPTION:" + EscapeCalendarText(eventDescription));
 
                 calendarFileBuilder.AppendLine("END:VEVENT");
             }
