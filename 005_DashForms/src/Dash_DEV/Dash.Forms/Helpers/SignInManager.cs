@@ -73,6 +73,7 @@ namespace Dash.Forms.Helpers
             catch (Exception ex)
             {
                 ExceptionHandler.Instance.SendInBackground(ex);
+                HeadsUpDisplay.Instance.Hide();
             }
         }
 
