@@ -27,10 +27,11 @@ namespace Dash.Forms.ViewModels
         private async Task FillListAsync()
         {
             IsBusy = true;
-            _loadCultureNotesCts = new CancellationTokenSource();
-            CultureNotes response = await DataLayer.Instance.GetCultureNotes(_loadCultureNotesCts.Token);
+            var cts = new CancellationTokenSource();
+            _loadCultureNotesCts = cts;
+            CultureNotes response = await DataLayer.Instance.GetCultureNotes(cts.Token);
 
-            if (_loadCultureNotesCts.IsCancellationRequested)
+            if (cts.IsCancellationRequested)
             {
                 IsBusy = false;
                 return;
