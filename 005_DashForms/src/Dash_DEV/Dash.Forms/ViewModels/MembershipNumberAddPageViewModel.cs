@@ -67,7 +67,7 @@ namespace Dash.Forms.ViewModels
 					// Clear the vendor selection.
 					if (SelectedVendor != null)
 					{
-						_selectedVendor = null;
+						SelectedVendor = null;
 					}
 				}
 				catch (Exception)
