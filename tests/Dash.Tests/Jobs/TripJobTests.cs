@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using Dash.Common.Localization.Resources;
 using Dash.Tests.Host;
+using DashServer;
 using Xunit;
 using TestData = Dash.Tests.Data.DataStore;
 
@@ -48,6 +49,25 @@ namespace Dash.Tests.Jobs
             _app.Type(LocalizedStrings.Password, "Travel-2024");
             _app.Tap(LocalizedStrings.Login);
             Assert.Contains($"\"{LocalizedStrings.NoUpcomingTrips} ⏎ {LocalizedStrings.PlanNextTrip}\"", _app.WaitFor(LocalizedStrings.NoUpcomingTrips));
+            Assert.Empty(_app.Crashes);
+        }
+
+        [Fact]
+        public void J8_MyTripShowsTheTripBesideATripAlertWithoutAnId()
+        {
+            lock (_app.Server.Store.Sync)
+            {
+                var alex = _app.Server.Store.FindByEmail("alex.morgan@example.com");
+                Alerts.Add(alex, "Advisory", "info", "Trip notice", "Bring your badge.", DateTimeOffset.UtcNow, "KX4T9Q").Remove("alertId");
+            }
+
+            _app.Tap(LocalizedStrings.More);
+            _app.Tap(LocalizedStrings.SignOut);
+            _app.Answer(LocalizedStrings.Yes);
+            _app.WaitFor("== LoginPage ==");
+            _app.SignIn();
+
+            _app.WaitFor("Capitol Corridor 527");
             Assert.Empty(_app.Crashes);
         }
 

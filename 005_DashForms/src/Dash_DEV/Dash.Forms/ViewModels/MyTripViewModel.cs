@@ -276,6 +276,7 @@ namespace Dash.Forms.ViewModels
             catch (Exception e)
             {
                 CancelLoadingToken();
+                IsBusy = false;
                 ExceptionHandler.Instance.SendInBackground(e);
             }
         }
@@ -499,11 +500,11 @@ namespace Dash.Forms.ViewModels
             ResetLoadingToken();
             var token = _loadSegmentsTask.Token;
 
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 ChatVisibility = ContactTravelAdvisorService.IsTravelAdvisorChatAvailable();
                 await LoadSegmentsAsync(token);
-            }, token);
+            });
         }
 
         /// <summary> Loads the list of segments </summary>
@@ -638,7 +639,7 @@ namespace Dash.Forms.ViewModels
             Alert alert = null;
             if (DataCache.Instance.User?.Alerts != null && CurrentTrip != null)
             {
-                 alert = DataCache.Instance.User.Alerts.OrderBy(a => a.SeverityOrder).ThenBy(a => a.SqlId).FirstOrDefault(a => a.TripId == CurrentTrip.TripId && !a.Segment.HasValue && a.AlertId.Contains('_'));
+                 alert = DataCache.Instance.User.Alerts.OrderBy(a => a.SeverityOrder).ThenBy(a => a.SqlId).FirstOrDefault(a => a.TripId == CurrentTrip.TripId && !a.Segment.HasValue && !string.IsNullOrEmpty(a.AlertId) && a.AlertId.Contains('_'));
             }
 
             if (alert != null)
