@@ -158,6 +158,7 @@ namespace Dash.Forms.Views
                 return;
             }
 
+            _isBusy = true;
             PageDelay = Task.Delay(minimumDisplayTime);
 
             Device.BeginInvokeOnMainThread(async () =>
