@@ -136,6 +136,12 @@ namespace Dash.Tests.Jobs
             _app.Tap(LocalizedStrings.Settings);
             _app.Tap(LocalizedStrings.SharedCalendars);
             _app.WaitFor("alex.morgan@example.com");
+
+            // A pull reloads the list and its spinner stops.
+            var loads = _app.Requests("/api//calendar/settings");
+            _app.Phone.Refresh();
+            _app.WaitFor("list:");
+            Assert.True(_app.Requests("/api//calendar/settings") > loads);
             _app.Tap(LocalizedStrings.CalendarSubscription_Add_PageTitle);
             _app.Tap("ic_add.png");
             _app.Answer("Jordan Lee");

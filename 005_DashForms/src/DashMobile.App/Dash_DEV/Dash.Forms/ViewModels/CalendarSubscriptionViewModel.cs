@@ -140,6 +140,7 @@ namespace Dash.Forms.ViewModels
             else
             {
                 await AlertAdapter.DisplayAlertAsync(LocalizedStrings.AnUnknownErrorOccurred, LocalizedStrings.Dismiss, LocalizedStrings.Error);
+                IsRefreshing = false;
             }
 
             IsBusy = false;

@@ -95,6 +95,7 @@ namespace Dash.Forms.Views
             MainView.Content = mainStack;
 
             subscriptionList.SetBinding(ListView.ItemsSourceProperty, nameof(CalendarSubscriptionViewModel.Settings));
+            subscriptionList.SetBinding(ListView.IsRefreshingProperty, nameof(CalendarSubscriptionViewModel.IsRefreshing), BindingMode.TwoWay);
             addTripsBtn.SetBinding(IsVisibleProperty, nameof(CalendarSubscriptionViewModel.SubscribeIsVisible), BindingMode.OneWay);
 
             subscriptionList.ItemSelected += SubscriptionList_ItemSelected;
