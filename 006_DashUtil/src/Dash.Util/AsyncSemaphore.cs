@@ -66,9 +66,9 @@ namespace Dash.Util
         {
             var waitTask = _semaphore.WaitAsync(_timeout, cancellationToken);
 
-            return !waitTask.IsCompleted ?
+            return !(waitTask.Status == TaskStatus.RanToCompletion && waitTask.Result) ?
 
-                waitTask.ContinueWith((_, state) => new Releaser((AsyncSemaphore)state), this, cancellationToken,
+                waitTask.ContinueWith((t, state) => t.GetAwaiter().GetResult() ? new Releaser((AsyncSemaphore)state) : default(Releaser), this, CancellationToken.None,
                     TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default) :
 
                Task.FromResult(_releaser);
