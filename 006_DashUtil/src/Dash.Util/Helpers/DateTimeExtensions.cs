@@ -30,6 +30,11 @@ namespace Dash.Util.Helpers
                 if (indexOfPoTimeZone == -1)
                 {
                     indexOfPoTimeZone = self.LastIndexOf('-');
+                    var indexOfTime = self.IndexOf(':');
+                    if (indexOfTime == -1 || indexOfPoTimeZone < indexOfTime)
+                    {
+                        indexOfPoTimeZone = self.TrimEnd('Z', 'z').Length;
+                    }
                 }
                 return Convert.ToDateTime(self.Substring(0, indexOfPoTimeZone));
             }
