@@ -56,6 +56,13 @@ namespace Dash.Tests.Jobs
 
                 Assert.StartsWith("== LoginPage ==", app.WaitFor("== LoginPage =="));
                 Assert.Contains(Alex, app.Server.Store.PasswordResets);
+
+                // An address whose top-level domain has more than four letters is valid too.
+                app.Tap(LocalizedStrings.ForgotUsernamePassword);
+                app.Type(LocalizedStrings.EmailAddress, "robin@globex.example");
+                app.Tap(LocalizedStrings.SendEmail);
+                app.WaitFor("We sent instructions to reset your password to robin@globex.example.");
+                Assert.Contains("robin@globex.example", app.Server.Store.PasswordResets);
             }
         }
 

@@ -29,7 +29,7 @@ namespace Dash.Util.Helpers
                 //User
                 "@" +
                     //Domain
-                    "((([\\-\\w]+\\.)+[a-zA-Z]{2,4})" + "|" +
+                    "((([\\-\\w]+\\.)+[a-zA-Z]{2,})" + "|" +
                     //if the text after the @ symbol is an ip address
                     "(([0-9]{1,3}" +
                     "\\.){3}[0-9]{1,3}))" + "$";
