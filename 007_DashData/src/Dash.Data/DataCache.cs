@@ -107,7 +107,7 @@ namespace Dash.Data
         {
             return (Trips?.Trips?.Any(t => t.TripId == tripId) == true || Trips?.CurrentTrip?.TripId == tripId ?
                 User?.Alerts.Cast<BaseAlert>() :
-                SharedUserSummaries?.UserSummary?.SelectMany(s => s.Alerts)) ?? Enumerable.Empty<BaseAlert>();
+                SharedUserSummaries?.UserSummary?.SelectMany(s => s.Alerts?.Cast<BaseAlert>() ?? Enumerable.Empty<BaseAlert>())) ?? Enumerable.Empty<BaseAlert>();
         }
     }
 }
