@@ -89,7 +89,7 @@ namespace Dash.Data
                 {
                     if (officeLocations.Any())
                     {
-                        foreach (var location in officeLocations)
+                        foreach (var location in officeLocations.Where(ol => ol.LocationType == "companyLocation"))
                         {
                             await _database.DeleteRecursivelyAsync(location, token);
 
@@ -146,7 +146,7 @@ namespace Dash.Data
                 {
                     if (locationResponses.Any())
                     {
-                        foreach (var location in locationResponses)
+                        foreach (var location in locationResponses.Where(ol => ol.LocationType == "preferredHotel"))
                         {
                             await _database.DeleteRecursivelyAsync(location, token);
 
@@ -264,6 +264,9 @@ namespace Dash.Data
                 do
                 {
                     var result = await WebApi.Instance.GetInvoices(page, token);
+
+                    if (result == null)
+                        return cachedInvoiceResults;
 
                     if (token.IsCancellationRequested)
                         return cachedInvoiceResults;

@@ -67,5 +67,23 @@ namespace Dash.Tests.Data
             Assert.Equal(Images.Weather.Snow, later.WeatherIcon);
             Assert.Contains("/weather/ORD?train=False", _server.Requests.Single());
         }
+
+        [Fact]
+        public async Task CachedInvoicesStayWhenTheServerFails()
+        {
+            var file = await FreshDataLayerAsync();
+            _server.Answer = _ => "{\"total\":1,\"page\":0,\"last\":1,\"invoices\":[{\"uid\":\"9a7b5c3d-1e2f-4a6b-8c0d-2e4f6a8b0c1d\",\"pnrLocator\":\"KX4T9Q\"}]}";
+            Assert.Single(await DataLayer.Instance.GetInvoicesAsync(default, DataSourceOptions.Default));
+
+            using (var connection = new SQLiteConnection(file))
+            {
+                connection.Execute("update InvoiceSearchResult set LastUpdate = ?", DateTime.UtcNow.AddDays(-2));
+            }
+
+            _server.Answer = _ => "<html>Bad gateway</html>";
+            Assert.Equal("KX4T9Q", (await DataLayer.Instance.GetInvoicesAsync(default, DataSourceOptions.Default)).Single().PnrLocator);
+            Assert.Equal(2, _server.Requests.Count);
+            Assert.Single(await DataLayer.Instance.GetInvoicesAsync(default, DataSourceOptions.ForceCache));
+        }
     }
 }

@@ -1839,10 +1839,7 @@ namespace Dash.Data
 
         public async Task<InvoiceSearchResultsPage> GetInvoices(int page, CancellationToken cancellationToken)
         {
-            var invoices = new InvoiceSearchResultsPage
-            {
-                Invoices = new InvoiceSearchResult[0]
-            };
+            InvoiceSearchResultsPage invoices = null;
 
             try
             {
