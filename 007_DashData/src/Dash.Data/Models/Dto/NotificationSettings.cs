@@ -42,7 +42,7 @@ namespace Dash.Data.Models.Dto
 
         private async Task UpdateSettingAsync()
         {
-            var oldValue = _enabled;
+            var oldValue = !_enabled;
 
             try
             {
@@ -50,7 +50,7 @@ namespace Dash.Data.Models.Dto
 
                 if (CancellationToken.IsCancellationRequested)
                 {
-                    SetProperty(ref _enabled, !oldValue, nameof(UpdateSettingAsync));
+                    SetProperty(ref _enabled, oldValue, nameof(Enabled));
                     _isUpdating = false;
                     return;
                 }
@@ -58,11 +58,11 @@ namespace Dash.Data.Models.Dto
                 var success = await EditSettingAsync();
 
                 if (!success)
-                    SetProperty(ref _enabled, oldValue, nameof(UpdateSettingAsync));
+                    SetProperty(ref _enabled, oldValue, nameof(Enabled));
             }
             catch (Exception)
             {
-                SetProperty(ref _enabled, oldValue, nameof(UpdateSettingAsync));
+                SetProperty(ref _enabled, oldValue, nameof(Enabled));
             }
             finally
             {
