@@ -22,9 +22,12 @@ namespace Dash.Data.Models.Dto
             get { return _trips; }
             set
             {
-                foreach (var trip in value)
+                if (value != null)
                 {
-                    trip.Parent = this;
+                    foreach (var trip in value)
+                    {
+                        trip.Parent = this;
+                    }
                 }
 
                 _trips = value;
