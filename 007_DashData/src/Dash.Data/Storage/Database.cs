@@ -126,6 +126,8 @@ namespace Dash.Data
         {
             try
             {
+                await _openConnectionTaskCompletionSource.Task;
+
                 using (await _semaphore.LockAsync(token))
                 {
                     if (token.IsCancellationRequested)
@@ -143,8 +145,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
+                // Do not retry when Constraint
+                if (ex.Result == SQLite3.Result.Busy)
                 {
                     await DeleteItemsRecursivelyAsync(items, token);
                 }
@@ -165,6 +167,8 @@ namespace Dash.Data
         {
             try
             {
+                await _openConnectionTaskCompletionSource.Task;
+
                 using (await _semaphore.LockAsync(token))
                 {
                     if (token.IsCancellationRequested)
@@ -182,8 +186,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
+                // Do not retry when Constraint
+                if (ex.Result == SQLite3.Result.Busy)
                 {
                     await DeleteRecursivelyAsync(item, token);
                 }
@@ -238,8 +242,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
+                // Do not retry when Constraint
+                if (ex.Result == SQLite3.Result.Busy)
                 {
                     await InsertOrReplaceItemsRecursivelyAsync(items, token);
                 }
@@ -279,8 +283,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
+                // Do not retry when Constraint
+                if (ex.Result == SQLite3.Result.Busy)
                 {
                     await InsertOrReplaceRecursivelyAsync(item, token);
                 }
@@ -314,7 +318,7 @@ namespace Dash.Data
             catch (Exception ex)
             {
                 _openConnectionTaskCompletionSource.SetException(ex);
-                _openConnectionTaskCompletionSource.SetResult(false);
+                _openConnectionTaskCompletionSource.TrySetResult(false);
                 HandleException(ex);
             }
         }
@@ -366,8 +370,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
+                // Do not retry when Constraint
+                if (ex.Result == SQLite3.Result.Busy)
                 {
                     await UpdateAsync(item, token);
                 }
@@ -468,8 +472,8 @@ namespace Dash.Data
             {
                 // https://www.sqlite.org/rescode.html
                 // Retry when Busy
-                // Retry when Constraint
-                bool retryNeeded = ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint; 
+                // Do not retry when Constraint
+                bool retryNeeded = ex.Result == SQLite3.Result.Busy; 
                 if (retryNeeded)
                 {
                     await DropTableAsync(tableToDrop);
