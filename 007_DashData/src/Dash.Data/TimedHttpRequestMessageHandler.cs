@@ -79,7 +79,15 @@ namespace Dash.Data
                 ex.Data.Add("cancelled", isCancellationRequested);
                 if (request.Content != null)
                 {
-                    var requestData = await request.Content.ReadAsStringAsync();
+                    string requestData = null;
+                    try
+                    {
+                        requestData = await request.Content.ReadAsStringAsync();
+                    }
+                    catch (Exception)
+                    {
+                        // the content may no longer be readable; the original exception is kept as it is
+                    }
                     if (!string.IsNullOrEmpty(requestData))
                     {
                         ex.Data.Add("request content", requestData);
