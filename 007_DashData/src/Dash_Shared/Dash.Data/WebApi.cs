@@ -273,7 +273,7 @@ namespace Dash.Data
                         return null;
                     }
 
-                    string start = flightSegment.StartDate.ToString("yyyy-MM-ddThh:mm");
+                    string start = flightSegment.StartDate.ToString("yyyy-MM-ddTHH:mm");
                     //if airline is known send it. Else send empty value to get alternate flights from all airlines.
                     string airline = allAirlines ? string.Empty : flightSegment.VendorCode;
                     string userId = flightSegment.Parent?.Parent?.UserId ?? string.Empty;
@@ -426,7 +426,7 @@ namespace Dash.Data
 
                 var responseDeserialized = JsonConvert.DeserializeObject<RegisterUserModel>(result);
 
-                return new TextResponse(response.IsSuccessStatusCode, responseDeserialized.Message);
+                return new TextResponse(response.IsSuccessStatusCode, responseDeserialized?.Message ?? string.Empty);
             }
         }
 
@@ -1903,6 +1903,11 @@ namespace Dash.Data
                         if (cancellationToken.IsCancellationRequested)
                         {
                             return null;
+                        }
+
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            throw CreateExceptionWithResponseData(response);
                         }
 
                         fileContents = await response.Content.ReadAsByteArrayAsync();                        
