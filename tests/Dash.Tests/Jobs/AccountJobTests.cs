@@ -26,6 +26,16 @@ namespace Dash.Tests.Jobs
                 Assert.Contains(string.Format(LocalizedStrings.UnableToLogin, Alex), refused);
                 app.Answer(LocalizedStrings.OK);
 
+                // Back closes the app from the login page; opened again, it is a new activity that shows the refusal too.
+                app.Back();
+                app.Phone.Resume();
+                app.WaitFor("== LoginPage ==");
+                app.Type(LocalizedStrings.Username, Alex);
+                app.Type(LocalizedStrings.Password, "wrong");
+                app.Tap(LocalizedStrings.Login);
+                app.WaitFor("The user name or password is incorrect.");
+                app.Answer(LocalizedStrings.OK);
+
                 app.SignIn();
 
                 Assert.Contains($"tab bar: [{LocalizedStrings.MyTrip}]", app.Screen());
@@ -46,6 +56,13 @@ namespace Dash.Tests.Jobs
 
                 Assert.StartsWith("== LoginPage ==", app.WaitFor("== LoginPage =="));
                 Assert.Contains(Alex, app.Server.Store.PasswordResets);
+
+                // An address whose top-level domain has more than four letters is valid too.
+                app.Tap(LocalizedStrings.ForgotUsernamePassword);
+                app.Type(LocalizedStrings.EmailAddress, "robin@globex.example");
+                app.Tap(LocalizedStrings.SendEmail);
+                app.WaitFor("We sent instructions to reset your password to robin@globex.example.");
+                Assert.Contains("robin@globex.example", app.Server.Store.PasswordResets);
             }
         }
 
