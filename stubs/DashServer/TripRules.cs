@@ -10,7 +10,7 @@ namespace DashServer
 {
     public static class TripRules
     {
-        // Keys the client maps onto int foreign keys or onto types it can't create (notes/server.md §0).
+        // Keys the client maps onto int foreign keys or onto types it can't create.
         private static readonly string[] ForbiddenInSegment = { "tripId", "alert", "parent", "weatherData", "collectionId" };
         private static readonly string[] ForbiddenInPlace = { "tripId", "segmentId", "currentTripId" };
         private static readonly string[] ForbiddenInTool = { "tripId", "segmentId" };

@@ -6,18 +6,18 @@ using Xunit;
 
 namespace Dash.Tests.Jobs
 {
-    // The account jobs (J1–J7) run on the phone stand-in against the stand-in backend, as a user does them.
+    // The account jobs run on the phone stand-in against the stand-in backend, as a user does them.
     [Collection(DataStore.Name)]
     public class AccountJobTests
     {
         private const string Alex = "alex.morgan@example.com";
 
         [Fact]
-        public void J1_SignInShowsTheServersRefusalThenOpensTheTabsAndRegistersThePushToken()
+        public void SignInShowsTheServersRefusalThenOpensTheTabsAndRegistersThePushToken()
         {
             using (var app = AppDriver.StartWithBackend(false))
             {
-                app.Phone.Token("fcm-token-j1");
+                app.Phone.Token("fcm-token-alex");
 
                 app.Type(LocalizedStrings.Username, Alex);
                 app.Type(LocalizedStrings.Password, "wrong");
@@ -39,12 +39,12 @@ namespace Dash.Tests.Jobs
                 app.SignIn();
 
                 Assert.Contains($"tab bar: [{LocalizedStrings.MyTrip}]", app.Screen());
-                Assert.Equal("fcm-token-j1", app.Server.Store.FindByEmail(Alex).PushToken);
+                Assert.Equal("fcm-token-alex", app.Server.Store.FindByEmail(Alex).PushToken);
             }
         }
 
         [Fact]
-        public void J2_ForgotPasswordSendsTheResetAndClosesThePage()
+        public void ForgotPasswordSendsTheResetAndClosesThePage()
         {
             using (var app = AppDriver.StartWithBackend(false))
             {
@@ -67,7 +67,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J3_RegisteringCreatesAnAccountTheNewUserSignsInWith()
+        public void RegisteringCreatesAnAccountTheNewUserSignsInWith()
         {
             using (var app = AppDriver.StartWithBackend(false))
             {
@@ -95,7 +95,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J7_DataTermsOpenFromTheLinkAndOnlyAnAcceptedAuditLetsTheRegistrationThrough()
+        public void DataTermsOpenFromTheLinkAndOnlyAnAcceptedAuditLetsTheRegistrationThrough()
         {
             using (var app = AppDriver.StartWithBackend(false))
             {
@@ -122,7 +122,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J4_SignOutUnregistersThePushTokenAndTheNextStartShowsTheLoginPage()
+        public void SignOutUnregistersThePushTokenAndTheNextStartShowsTheLoginPage()
         {
             using (var app = AppDriver.StartWithBackend(true))
             {
@@ -140,7 +140,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J5_MasqueradeLinkShowsTheUsersTripUntilStoppedAndAFailedOneSaysWhy()
+        public void MasqueradeLinkShowsTheUsersTripUntilStoppedAndAFailedOneSaysWhy()
         {
             using (var app = AppDriver.StartWithBackend(false))
             {
@@ -166,7 +166,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J6_PrivacyPolicyOpensThePolicyUrlInTheBrowser()
+        public void PrivacyPolicyOpensThePolicyUrlInTheBrowser()
         {
             using (var app = AppDriver.StartWithBackend(true))
             {

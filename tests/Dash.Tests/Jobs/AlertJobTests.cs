@@ -9,7 +9,7 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J30–J33: the Alerts and News tabs, push messages and notification settings; Alex of the sample data,
+    // The Alerts and News tabs, push messages and notification settings; Alex of the sample data,
     // through the phone and the stand-in backend.
     [Collection(TestData.Name)]
     public sealed class AlertJobTests : IDisposable

@@ -10,12 +10,12 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J39: chatting with the travel advisor over the stand-in backend's hub; the advisor answers through its HTTP side.
+    // Chatting with the travel advisor over the stand-in backend's hub; the advisor answers through its HTTP side.
     [Collection(TestData.Name)]
     public sealed class ChatJobTests
     {
         [Fact]
-        public void J39_TheAdvisorGetsTheMessageAndAnswersAndTheHubFollowsSleepEndAndSignOut()
+        public void TheAdvisorGetsTheMessageAndAnswersAndTheHubFollowsSleepEndAndSignOut()
         {
             using (var app = AppDriver.StartWithBackend(false))
             using (var http = new HttpClient())

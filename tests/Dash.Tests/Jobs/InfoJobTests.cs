@@ -11,7 +11,7 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J35–J38, J40: language phrases, culture notes, office locations, calling the advisor and contacting the travel
+    // Language phrases, culture notes, office locations, calling the advisor and contacting the travel
     // company; Alex of the sample data, through the phone and the stand-in backend.
     [Collection(TestData.Name)]
     public sealed class InfoJobTests : IDisposable
@@ -32,7 +32,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J35_APhrasesRecordingIsDownloadedFromTheServerAndPlayedAndDownloadAllFetchesTheRest()
+        public void APhrasesRecordingIsDownloadedFromTheServerAndPlayedAndDownloadAllFetchesTheRest()
         {
             OpenTool(LocalizedStrings.LanguagePhrases);
             _app.WaitFor("German");
@@ -51,7 +51,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J36_ACountrysCultureNotesOpenAsItsPage()
+        public void ACountrysCultureNotesOpenAsItsPage()
         {
             OpenTool(LocalizedStrings.CultureNotes);
             _app.WaitFor("Japan");
@@ -61,7 +61,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J37_AnOfficeWithoutCoordinatesIsGeocodedAndMappedWithTheHotelsNearItAndItsPhoneDials()
+        public void AnOfficeWithoutCoordinatesIsGeocodedAndMappedWithTheHotelsNearItAndItsPhoneDials()
         {
             _app.SignIn();
             _app.Tap(LocalizedStrings.More);
@@ -82,7 +82,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J38_CallAdvisorOffersOnlyTheNumbersOpenNowInTheirTimeZoneAndDialsTheChosenOne()
+        public void CallAdvisorOffersOnlyTheNumbersOpenNowInTheirTimeZoneAndDialsTheChosenOne()
         {
             var tomorrowInTokyo = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Asia/Tokyo").AddDays(1).DayOfWeek;
             lock (_app.Server.Store.Sync)
@@ -104,7 +104,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J40_FeedbackReachesTheServerAndRateDashOpensTheStorePage()
+        public void FeedbackReachesTheServerAndRateDashOpensTheStorePage()
         {
             _app.SignIn();
             _app.Tap(LocalizedStrings.More);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Dash.Tests.Jobs
 {
-    // J29 invoices, J41 membership numbers, J42 language and culture, J43 the tour, J44 the developer page: each done
+    // Invoices, membership numbers, language and culture, the tour, the developer page: each done
     // as a user does it on the phone stand-in, against the stand-in backend with its sample data (user Alex Morgan).
     [Collection(DataStore.Name)]
     public class ProfileJobTests

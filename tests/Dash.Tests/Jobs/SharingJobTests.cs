@@ -9,7 +9,7 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J26, J27, J28, J34: adding a trip to the phone's calendar, sharing it, sharing trips with people, calendar
+    // Adding a trip to the phone's calendar, sharing it, sharing trips with people, calendar
     // subscriptions; Alex of the sample data, through the phone and the stand-in backend.
     [Collection(TestData.Name)]
     public sealed class SharingJobTests : IDisposable

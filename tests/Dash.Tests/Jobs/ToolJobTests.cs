@@ -7,7 +7,7 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J17–J25, J45: the tools of a trip (its floating menu, the Tools page) and the app links; Alex of the sample data,
+    // The tools of a trip (its floating menu, the Tools page) and the app links; Alex of the sample data,
     // with the phone in downtown San Francisco, through the phone and the stand-in backend.
     [Collection(TestData.Name)]
     public sealed class ToolJobTests : System.IDisposable

@@ -10,7 +10,7 @@ using TestData = Dash.Tests.Data.DataStore;
 
 namespace Dash.Tests.Jobs
 {
-    // J8–J16 and J46: Alex of the sample data, signed in on the phone stand-in, looks at the trips and their segments;
+    // Alex of the sample data, signed in on the phone stand-in, looks at the trips and their segments;
     // the stand-in backend logs the requests the app makes.
     [Collection(TestData.Name)]
     public sealed class TripJobTests : IDisposable
@@ -25,7 +25,7 @@ namespace Dash.Tests.Jobs
         public void Dispose() => _app.Dispose();
 
         [Fact]
-        public void J8_MyTripShowsTheCurrentTripWithWeatherRefreshesOpensASegmentAndSaysWhenThereIsNone()
+        public void MyTripShowsTheCurrentTripWithWeatherRefreshesOpensASegmentAndSaysWhenThereIsNone()
         {
             var screen = _app.WaitFor("°F / ");
             Assert.Contains("\"Sales kickoff and customer visits\"", screen);
@@ -53,7 +53,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J8_MyTripShowsTheTripBesideATripAlertWithoutAnId()
+        public void MyTripShowsTheTripBesideATripAlertWithoutAnId()
         {
             lock (_app.Server.Store.Sync)
             {
@@ -72,7 +72,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J9_AllTripsListsTheUpcomingTripsAndOpensOne()
+        public void AllTripsListsTheUpcomingTripsAndOpensOne()
         {
             _app.Tap(LocalizedStrings.AllTrips);
             var screen = _app.WaitFor("Boston client workshop");
@@ -86,7 +86,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J10_ViewMyTravelersShowsTheChosenTravelersTrips()
+        public void ViewMyTravelersShowsTheChosenTravelersTrips()
         {
             _app.Tap(LocalizedStrings.AllTrips);
             _app.Tap("Alex Morgan");
@@ -100,7 +100,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J11_PreviousTripsOpenAsTheUsersOwnTrip()
+        public void PreviousTripsOpenAsTheUsersOwnTrip()
         {
             _app.Tap(LocalizedStrings.AllTrips);
             _app.Tap(LocalizedStrings.PreviousTrips);
@@ -113,7 +113,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J12_TripDetailsShowTheSegmentAlertsAndRefresh()
+        public void TripDetailsShowTheSegmentAlertsAndRefresh()
         {
             _app.Tap(LocalizedStrings.AllTrips);
             _app.Tap("Chicago and San Francisco");
@@ -127,7 +127,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J13_FlightDetailsCopyTheNumbersAndOpenTheConnectingFlight()
+        public void FlightDetailsCopyTheNumbersAndOpenTheConnectingFlight()
         {
             _app.Tap("New York (JFK) to Chicago (ORD)");
             _app.WaitFor(LocalizedStrings.FlightDetails);
@@ -143,7 +143,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J14_HotelDetailsCallTheHotelAndMapItFromTheGeocodedAddress()
+        public void HotelDetailsCallTheHotelAndMapItFromTheGeocodedAddress()
         {
             _app.Tap("Union Square Hotel");
             _app.WaitFor(LocalizedStrings.HotelDetails);
@@ -158,7 +158,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J15_TrainDetailsShowTheTrainAndCopyTheConfirmation()
+        public void TrainDetailsShowTheTrainAndCopyTheConfirmation()
         {
             _app.Tap("Capitol Corridor 527");
             var screen = _app.WaitFor(LocalizedStrings.TrainDetails);
@@ -169,7 +169,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J16_CarRentalDetailsShowPickUpDropOffAndCopyTheLoyaltyNumber()
+        public void CarRentalDetailsShowPickUpDropOffAndCopyTheLoyaltyNumber()
         {
             _app.Tap("Hertz at San Francisco International");
             var screen = _app.WaitFor(LocalizedStrings.CarRentalDetails);
@@ -182,7 +182,7 @@ namespace Dash.Tests.Jobs
         }
 
         [Fact]
-        public void J46_TheSyncTimerBringsANewAlertToTheTabBadgeAndPausesWhileAsleep()
+        public void TheSyncTimerBringsANewAlertToTheTabBadgeAndPausesWhileAsleep()
         {
             var badge = $"{LocalizedStrings.Alerts} (";
             _app.WaitFor(badge + "3)");
