@@ -24,7 +24,7 @@ namespace Dash.Forms.Views
             BindingContext = registerPageVm;
             BackgroundColor = Styles.PearlColor;
             ConfigureNavigationBarText();
-            var anomalousOperation = new DataAcceptanceView(EventId.PPRegister, registerPageVm.RegisterUserCommand);
+            var dataAcceptanceView = new DataAcceptanceView(EventId.PPRegister, registerPageVm.RegisterUserCommand);
             var contentStackLayout = new StackLayout
             {
                 BackgroundColor = Styles.PearlColor
@@ -127,7 +127,7 @@ namespace Dash.Forms.Views
             {
                 Text = LocalizedStrings.Register,
                 Style = Styles.ActionButtonStyle,
-                Command = registerPageVm.CreateRegistrationCommand(anomalousOperation.AuditedOperationCommand),
+                Command = registerPageVm.CreateRegistrationCommand(dataAcceptanceView.AuditedOperationCommand),
             };
 
             var useByInfo = new Label
@@ -177,7 +177,7 @@ namespace Dash.Forms.Views
                 nameRequirementInfo.Margin = iosElementThickness;
                 registerNow.Margin = iosElementThickness;
 
-                anomalousOperation.DisableAcceptanceWhenFocused(emailEntry, confirmEmailEntry, passwordEntry, confirmPasswordEntry, firstNameEntry, lastNameEntry, _recordLocatorTxt);
+                dataAcceptanceView.DisableAcceptanceWhenFocused(emailEntry, confirmEmailEntry, passwordEntry, confirmPasswordEntry, firstNameEntry, lastNameEntry, _recordLocatorTxt);
             }
             contentStackLayout.Children.Add(titleLabel);
             contentStackLayout.Children.Add(emailEntry);
@@ -190,7 +190,7 @@ namespace Dash.Forms.Views
             contentStackLayout.Children.Add(nameRequirementInfo);
             contentStackLayout.Children.Add(_recordLocatorTxt);
             contentStackLayout.Children.Add(selectCountryOfEmployment);
-            contentStackLayout.Children.Add(anomalousOperation);
+            contentStackLayout.Children.Add(dataAcceptanceView);
             contentStackLayout.Children.Add(registerNow);
             contentStackLayout.Children.Add(useByInfo);
             contentStackLayout.Children.Add(privacyPolicyLabel);
