@@ -43,13 +43,13 @@ namespace Dash.Forms.Views.Cells.TripConnectionsCells
             DateLbl = new Label() { TextColor = Styles.BlackTextColor, FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), FontFamily = Styles.DefaultFontFamily };
             var alertDetails = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 5, Children = { StartTimeLbl, new Label { Text = " - ", Style = Styles.TimeLabelStyle }, EndTimeLbl } };
             var titleDetailsStack = new StackLayout { Spacing = 1, Children = { DateLbl, alertDetails, TitleLbl, DetailLbl } };
-            var hotelStack = new CachedImage { WidthRequest = 30, HeightRequest = 30 };
-            var hotelNameLbl = new Label { TextColor = Styles.BlackTextColor, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), FontFamily = Styles.DefaultFontFamily };
-            var hotelWeatherLbl = new Label { TextColor = Styles.Gray3, FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), FontFamily = Styles.DefaultFontFamily };
-            var hotelImage = new StackLayout { Spacing = 1, Children = { hotelNameLbl, hotelWeatherLbl } };
+            var weatherIcon = new CachedImage { WidthRequest = 30, HeightRequest = 30 };
+            var cityLbl = new Label { TextColor = Styles.BlackTextColor, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), FontFamily = Styles.DefaultFontFamily };
+            var temperatureLbl = new Label { TextColor = Styles.Gray3, FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), FontFamily = Styles.DefaultFontFamily };
+            var cityAndWeatherStack = new StackLayout { Spacing = 1, Children = { cityLbl, temperatureLbl } };
 
             var firstRow = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(0, 12, 0, 0), Spacing = 15, Children = { Icon, titleDetailsStack } };
-            var secondRow = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 15, Children = { hotelStack, hotelImage } };
+            var secondRow = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 15, Children = { weatherIcon, cityAndWeatherStack } };
 
             var tbdLink = new Label { Text = AlternateFlights.ToUpper(), Style = Styles.LinkLabelStyle, HeightRequest = 35 };
             var checkInLink = new Label { Text = CheckIn.ToUpper(), Style = Styles.LinkLabelStyle, HeightRequest = 35 };
@@ -90,9 +90,9 @@ namespace Dash.Forms.Views.Cells.TripConnectionsCells
             bgEmptyGreen.SetBinding(MarginProperty, ".", BindingMode.OneWay, _bgMarginConverter);
             bgGreenMargin.SetBinding(MarginProperty, ".", BindingMode.OneWay, _bgAlertMarginConverter);
             bgGrey.SetBinding(MarginProperty, ".", BindingMode.OneWay, _bgShadowMarginConverter);
-            hotelNameLbl.SetBinding(Label.TextProperty, "CityAndState");
-            hotelWeatherLbl.SetBinding(Label.TextProperty, "Weather");
-            hotelStack.SetBinding(CachedImage.SourceProperty, "WeatherIcon");
+            cityLbl.SetBinding(Label.TextProperty, "CityAndState");
+            temperatureLbl.SetBinding(Label.TextProperty, "Weather");
+            weatherIcon.SetBinding(CachedImage.SourceProperty, "WeatherIcon");
             alertSummaryLbl.SetBinding(Label.TextProperty, "Alert.Summary");
             alertSummaryImg.SetBinding(Image.SourceProperty, "Alert.Icon");
 
