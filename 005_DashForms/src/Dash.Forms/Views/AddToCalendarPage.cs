@@ -144,18 +144,18 @@ namespace Dash.Forms.Views
 
         private Cell CreateHeaderCell()
         {
-            var statement = new DateSeparatorHeader
+            var header = new DateSeparatorHeader
             {
                 BindingContext = _calendarVm.Segments
             };
 
-            statement.Text.SetBinding(Label.TextProperty, new Binding
+            header.Text.SetBinding(Label.TextProperty, new Binding
             {
                 Path = "Key",
                 StringFormat = "{0:dddd. MMMM dd, yyyy}"
             });
 
-            return statement;
+            return header;
         }
 
         private Cell CreateTripCell()
