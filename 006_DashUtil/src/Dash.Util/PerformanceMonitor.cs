@@ -17,15 +17,15 @@ namespace Dash.Util
         /// <summary>
         /// Firebase performance monitor.
         /// </summary>
-        private readonly IFirebasePerformanceMonitor _performanceMonitorMonitor;
+        private readonly IFirebasePerformanceMonitor _firebasePerformanceMonitor;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="PerformanceMonitor"/> class.
         /// </summary>
-        /// <param name="performanceMonitorMonitor">Firebase performance monitor.</param>
-        public PerformanceMonitor(IFirebasePerformanceMonitor performanceMonitorMonitor)
+        /// <param name="firebasePerformanceMonitor">Firebase performance monitor.</param>
+        public PerformanceMonitor(IFirebasePerformanceMonitor firebasePerformanceMonitor)
         {
-            _performanceMonitorMonitor = performanceMonitorMonitor;
+            _firebasePerformanceMonitor = firebasePerformanceMonitor;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Dash.Util
         /// <param name="name">Name.</param>
         public Guid StartPerformanceTrace(string name)
         {
-            return _performanceMonitorMonitor?.StartPerformanceTrace(name) ?? Guid.Empty;
+            return _firebasePerformanceMonitor?.StartPerformanceTrace(name) ?? Guid.Empty;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Dash.Util
         /// <param name="by">By.</param>
         public void IncrementPerformanceMetric(Guid id, string named, int by)
         {
-            _performanceMonitorMonitor?.IncrementPerformanceTraceMetric(id, named, by);
+            _firebasePerformanceMonitor?.IncrementPerformanceTraceMetric(id, named, by);
         }
 
         /// <summary>
@@ -55,12 +55,12 @@ namespace Dash.Util
         /// <param name="id">Identifier.</param>
         public void StopPerformanceTrace(Guid id)
         {
-            _performanceMonitorMonitor?.StopPerformanceTrace(id);
+            _firebasePerformanceMonitor?.StopPerformanceTrace(id);
         }
 
-        public static void CreateInstance(IFirebasePerformanceMonitor performanceMonitorMonitor)
+        public static void CreateInstance(IFirebasePerformanceMonitor firebasePerformanceMonitor)
         {
-            Instance = new PerformanceMonitor(performanceMonitorMonitor);
+            Instance = new PerformanceMonitor(firebasePerformanceMonitor);
         }
     }
 }
