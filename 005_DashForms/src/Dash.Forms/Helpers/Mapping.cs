@@ -70,44 +70,44 @@ namespace Dash.Forms.Helpers
             {
                 List<GooglePlace> googlePlaces = new List<GooglePlace>();
                 Position position = new Position(leg.end_location.lat, leg.end_location.lng);
-                int num = leg.distance.value / 3;
+                int searchSpacing = leg.distance.value / 3;
                 GoogleRoute.Step[] steps = leg.steps;
                 foreach (GoogleRoute.Step step in steps)
                 {
-                    int num2 = step.distance.value;
-                    int num3 = (int)Math.Round((double)num2 / (double)num / 2.0);
+                    int stepLength = step.distance.value;
+                    int searchCount = (int)Math.Round((double)stepLength / (double)searchSpacing / 2.0);
                     double lat = step.start_location.lat;
                     double lng = step.start_location.lng;
                     double lat2 = step.end_location.lat;
                     double lng2 = step.end_location.lng;
                     double bearing = CalculateBearing(lat, lng, lat2, lng2);
-                    Position position2 = new Position(step.start_location.lat, step.start_location.lng);
-                    for (int j = 0; j < num3; j++)
+                    Position searchPosition = new Position(step.start_location.lat, step.start_location.lng);
+                    for (int j = 0; j < searchCount; j++)
                     {
-                        double num5 = ((num2 > num) ? ((double)num) : num2);
-                        (double, double) tuple = CalculatePoint(position2.Latitude, position2.Longitude, num5, bearing);
+                        double searchDistance = ((stepLength > searchSpacing) ? ((double)searchSpacing) : stepLength);
+                        (double, double) tuple = CalculatePoint(searchPosition.Latitude, searchPosition.Longitude, searchDistance, bearing);
                         double item = tuple.Item1;
                         double item2 = tuple.Item2;
-                        position2 = new Position(item, item2);
-                        GooglePlace[] array = (await GoogleMapsApi.Instance.NearbyPlacesSearch(position2.Latitude, position2.Longitude, "gas_station", (double)num / 2.0)).ToArray();
-                        if (array.Length != 0)
+                        searchPosition = new Position(item, item2);
+                        GooglePlace[] stations = (await GoogleMapsApi.Instance.NearbyPlacesSearch(searchPosition.Latitude, searchPosition.Longitude, "gas_station", (double)searchSpacing / 2.0)).ToArray();
+                        if (stations.Length != 0)
                         {
-                            googlePlaces.AddRange(array);
+                            googlePlaces.AddRange(stations);
                         }
                     }
                 }
-                Place place = new Place(origin, LocalizedStrings.StartLocation, CustomPin.Type.Origin);
-                Place place2 = new Place(position, destinationAddress, destinationTitle, CustomPin.Type.Destination);
-                List<Position> list = new List<Position>();
-                string[] values = (from s in route.legs.SelectMany((GoogleRoute.Leg l) => l.steps)
-                                   select s.polyline.points).ToArray();
-                foreach (string polyline in values)
+                Place originPlace = new Place(origin, LocalizedStrings.StartLocation, CustomPin.Type.Origin);
+                Place destinationPlace = new Place(position, destinationAddress, destinationTitle, CustomPin.Type.Destination);
+                List<Position> routeCoordinates = new List<Position>();
+                string[] polylines = (from s in route.legs.SelectMany((GoogleRoute.Leg l) => l.steps)
+                                      select s.polyline.points).ToArray();
+                foreach (string polyline in polylines)
                 {
-                    list.AddRange(DecodeGooglePolyline(polyline));
+                    routeCoordinates.AddRange(DecodeGooglePolyline(polyline));
                 }
                 Place[] places = (from r in googlePlaces.Distinct(new GooglePlaceComparer())
                                   select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, tmp)).ToArray();
-                return new MapPage(LocalizedStrings.FindFuel, place, place2, list, places);
+                return new MapPage(LocalizedStrings.FindFuel, originPlace, destinationPlace, routeCoordinates, places);
             }
             return await MapNearbyPlaces(origin, title, placeType, tmp);
         }
@@ -140,10 +140,10 @@ namespace Dash.Forms.Helpers
                     {
                         return new GeolocationResult(GeolocationResultStatus.Success, new Position(location.Latitude, location.Longitude));
                     }
-                    Xamarin.Essentials.Location location2 = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Default, timeout), cancellationToken);
-                    if (location2 != null)
+                    Xamarin.Essentials.Location currentLocation = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Default, timeout), cancellationToken);
+                    if (currentLocation != null)
                     {
-                        return new GeolocationResult(GeolocationResultStatus.Success, new Position(location2.Latitude, location2.Longitude));
+                        return new GeolocationResult(GeolocationResultStatus.Success, new Position(currentLocation.Latitude, currentLocation.Longitude));
                     }
                 }
             }
@@ -164,11 +164,11 @@ namespace Dash.Forms.Helpers
                 result = new GeolocationResult(GeolocationResultStatus.Unavailable);
                 await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.UnavailableFormat, LocalizedStrings.LocationServices));
             }
-            catch (Exception exception3)
+            catch (Exception ex)
             {
                 if (!DependencyService.Get<Dash.Util.Interfaces.IDevice>().IsSimulator)
                 {
-                    ExceptionHandler.Instance.SendInBackground(exception3);
+                    ExceptionHandler.Instance.SendInBackground(ex);
                 }
             }
             return result ?? new GeolocationResult(GeolocationResultStatus.Failed);
@@ -222,19 +222,19 @@ namespace Dash.Forms.Helpers
         private static (double, double) CalculatePoint(double lat1, double lon1, double distance, double bearing)
         {
             bearing = ConvertToRadians(bearing);
-            double num = ConvertToRadians(lat1);
-            double num2 = ConvertToRadians(lon1);
-            double num3 = Math.Asin(Math.Sin(num) * Math.Cos(distance / 6371000.0) + Math.Cos(num) * Math.Sin(distance / 6371000.0) * Math.Cos(bearing));
-            double num4 = num2 + Math.Atan2(Math.Sin(bearing) * Math.Sin(distance / 6371000.0) * Math.Cos(num), Math.Cos(distance / 6371000.0) - Math.Sin(num) * Math.Sin(num3));
-            return (ConvertToDegrees(num3), ConvertToDegrees(num4));
+            double lat1Radians = ConvertToRadians(lat1);
+            double lon1Radians = ConvertToRadians(lon1);
+            double lat2Radians = Math.Asin(Math.Sin(lat1Radians) * Math.Cos(distance / 6371000.0) + Math.Cos(lat1Radians) * Math.Sin(distance / 6371000.0) * Math.Cos(bearing));
+            double lon2Radians = lon1Radians + Math.Atan2(Math.Sin(bearing) * Math.Sin(distance / 6371000.0) * Math.Cos(lat1Radians), Math.Cos(distance / 6371000.0) - Math.Sin(lat1Radians) * Math.Sin(lat2Radians));
+            return (ConvertToDegrees(lat2Radians), ConvertToDegrees(lon2Radians));
         }
 
         private static double DistanceBetweenPoints(double lat1, double lon1, double lat2, double lon2)
         {
-            double num = ConvertToRadians(lon2 - lon1);
-            double num2 = ConvertToRadians(lat1);
-            double num3 = ConvertToRadians(lat2);
-            return Math.Acos(Math.Sin(num2) * Math.Sin(num3) + Math.Cos(num2) * Math.Cos(num3) * Math.Cos(num)) * 6371000.0;
+            double deltaLonRadians = ConvertToRadians(lon2 - lon1);
+            double lat1Radians = ConvertToRadians(lat1);
+            double lat2Radians = ConvertToRadians(lat2);
+            return Math.Acos(Math.Sin(lat1Radians) * Math.Sin(lat2Radians) + Math.Cos(lat1Radians) * Math.Cos(lat2Radians) * Math.Cos(deltaLonRadians)) * 6371000.0;
         }
 
         private static double CalculateBearing(double lat1, double lon1, double lat2, double lon2)
@@ -244,22 +244,22 @@ namespace Dash.Forms.Helpers
             lon1 = ConvertToRadians(lon1);
             lon2 = ConvertToRadians(lon2);
             double y = Math.Sin(lon2 - lon1) * Math.Cos(lat2);
-            double y2 = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1);
-            double radians = Math.Atan2(y, y2);
+            double x = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1);
+            double radians = Math.Atan2(y, x);
             return ConvertToDegrees(radians);
         }
 
         private static Position GetMidpoint(double lat1, double lon1, double lat2, double lon2)
         {
-            double num = ConvertToRadians(lon2 - lon1);
-            double num2 = ConvertToRadians(lat1);
-            double num3 = ConvertToRadians(lat2);
-            double num4 = ConvertToRadians(lon1);
-            double num5 = Math.Cos(num3) * Math.Cos(num);
-            double num6 = Math.Cos(num3) * Math.Sin(num);
-            double num7 = Math.Atan2(Math.Sin(num2) + Math.Sin(num3), Math.Sqrt((Math.Cos(num2) + num5) * (Math.Cos(num2) + num5) + num6 * num6));
-            double num8 = num4 + Math.Atan2(num6, Math.Cos(num2) + num5);
-            return new Position(ConvertToDegrees(num7), ConvertToDegrees(num8));
+            double deltaLonRadians = ConvertToRadians(lon2 - lon1);
+            double lat1Radians = ConvertToRadians(lat1);
+            double lat2Radians = ConvertToRadians(lat2);
+            double lon1Radians = ConvertToRadians(lon1);
+            double bx = Math.Cos(lat2Radians) * Math.Cos(deltaLonRadians);
+            double by = Math.Cos(lat2Radians) * Math.Sin(deltaLonRadians);
+            double midLatRadians = Math.Atan2(Math.Sin(lat1Radians) + Math.Sin(lat2Radians), Math.Sqrt((Math.Cos(lat1Radians) + bx) * (Math.Cos(lat1Radians) + bx) + by * by));
+            double midLonRadians = lon1Radians + Math.Atan2(by, Math.Cos(lat1Radians) + bx);
+            return new Position(ConvertToDegrees(midLatRadians), ConvertToDegrees(midLonRadians));
         }
 
         public static Position GetMidpoint(Position position1, Position position2)
@@ -289,35 +289,35 @@ namespace Dash.Forms.Helpers
             int currentLng = 0;
             while (index < polylineChars.Length)
             {
-                int num2 = 0;
-                int num3 = 0;
-                int num4;
+                int result = 0;
+                int shift = 0;
+                int chunk;
                 do
                 {
-                    num4 = polylineChars[index++] - 63;
-                    num2 |= (num4 & 0x1F) << num3;
-                    num3 += 5;
+                    chunk = polylineChars[index++] - 63;
+                    result |= (chunk & 0x1F) << shift;
+                    shift += 5;
                 }
-                while (num4 >= 32 && index < polylineChars.Length);
+                while (chunk >= 32 && index < polylineChars.Length);
                 if (index >= polylineChars.Length)
                 {
                     break;
                 }
-                currentLat += ((num2 & 1) == 1) ? (~(num2 >> 1)) : (num2 >> 1);
-                num2 = 0;
-                num3 = 0;
+                currentLat += ((result & 1) == 1) ? (~(result >> 1)) : (result >> 1);
+                result = 0;
+                shift = 0;
                 do
                 {
-                    num4 = polylineChars[index++] - 63;
-                    num2 |= (num4 & 0x1F) << num3;
-                    num3 += 5;
+                    chunk = polylineChars[index++] - 63;
+                    result |= (chunk & 0x1F) << shift;
+                    shift += 5;
                 }
-                while (num4 >= 32 && index < polylineChars.Length);
-                if (index >= polylineChars.Length && num4 >= 32)
+                while (chunk >= 32 && index < polylineChars.Length);
+                if (index >= polylineChars.Length && chunk >= 32)
                 {
                     break;
                 }
-                currentLng += ((num2 & 1) == 1) ? (~(num2 >> 1)) : (num2 >> 1);
+                currentLng += ((result & 1) == 1) ? (~(result >> 1)) : (result >> 1);
                 yield return new Position(Convert.ToDouble(currentLat) / 100000.0, Convert.ToDouble(currentLng) / 100000.0);
             }
         }
