@@ -124,7 +124,7 @@ namespace Dash.Forms.Helpers
 
         public static Task<GeolocationResult> GeolocateCurrentPosition(CancellationToken cancellationToken = default(CancellationToken))
         {
-            return GeolocateCurrentPosition(TimeSpan.FromMilliseconds(10000.0), cancellationToken);
+            return GeolocateCurrentPosition(TimeSpan.FromMilliseconds(GEOLOCATION_DEFAULT_TIMEOUT_IN_MS), cancellationToken);
         }
 
         private static async Task<GeolocationResult> GeolocateCurrentPosition(TimeSpan timeout, CancellationToken cancellationToken = default(CancellationToken))
@@ -201,7 +201,7 @@ namespace Dash.Forms.Helpers
                     }
                     GoogleMapsResponse googleMapsResponse = await GoogleMapsApi.Instance.GeocodeAddress(text);
                     GoogleLocation googleLocation = googleMapsResponse?.results?.Any() == true ? googleMapsResponse.results.First().geometry?.location : null;
-                    if (googleLocation != null && Math.Abs(googleLocation.lat) > 0.01 && Math.Abs(googleLocation.lng) > 0.01)
+                    if (googleLocation != null && Math.Abs(googleLocation.lat) > LAT_LONG_TOLERANCE && Math.Abs(googleLocation.lng) > LAT_LONG_TOLERANCE)
                     {
                         return new GeolocationResult(GeolocationResultStatus.Success, new Position(googleLocation.lat, googleLocation.lng));
                     }
@@ -224,8 +224,8 @@ namespace Dash.Forms.Helpers
             bearing = ConvertToRadians(bearing);
             double lat1Radians = ConvertToRadians(lat1);
             double lon1Radians = ConvertToRadians(lon1);
-            double lat2Radians = Math.Asin(Math.Sin(lat1Radians) * Math.Cos(distance / 6371000.0) + Math.Cos(lat1Radians) * Math.Sin(distance / 6371000.0) * Math.Cos(bearing));
-            double lon2Radians = lon1Radians + Math.Atan2(Math.Sin(bearing) * Math.Sin(distance / 6371000.0) * Math.Cos(lat1Radians), Math.Cos(distance / 6371000.0) - Math.Sin(lat1Radians) * Math.Sin(lat2Radians));
+            double lat2Radians = Math.Asin(Math.Sin(lat1Radians) * Math.Cos(distance / RADIUS_OF_EARTH_IN_METERS) + Math.Cos(lat1Radians) * Math.Sin(distance / RADIUS_OF_EARTH_IN_METERS) * Math.Cos(bearing));
+            double lon2Radians = lon1Radians + Math.Atan2(Math.Sin(bearing) * Math.Sin(distance / RADIUS_OF_EARTH_IN_METERS) * Math.Cos(lat1Radians), Math.Cos(distance / RADIUS_OF_EARTH_IN_METERS) - Math.Sin(lat1Radians) * Math.Sin(lat2Radians));
             return (ConvertToDegrees(lat2Radians), ConvertToDegrees(lon2Radians));
         }
 
@@ -234,7 +234,7 @@ namespace Dash.Forms.Helpers
             double deltaLonRadians = ConvertToRadians(lon2 - lon1);
             double lat1Radians = ConvertToRadians(lat1);
             double lat2Radians = ConvertToRadians(lat2);
-            return Math.Acos(Math.Sin(lat1Radians) * Math.Sin(lat2Radians) + Math.Cos(lat1Radians) * Math.Cos(lat2Radians) * Math.Cos(deltaLonRadians)) * 6371000.0;
+            return Math.Acos(Math.Sin(lat1Radians) * Math.Sin(lat2Radians) + Math.Cos(lat1Radians) * Math.Cos(lat2Radians) * Math.Cos(deltaLonRadians)) * RADIUS_OF_EARTH_IN_METERS;
         }
 
         private static double CalculateBearing(double lat1, double lon1, double lat2, double lon2)
