@@ -75,7 +75,7 @@ namespace Dash.Forms.Helpers
                 foreach (GoogleRoute.Step step in steps)
                 {
                     int stepLength = step.distance.value;
-                    int searchCount = (int)Math.Round((double)stepLength / (double)searchSpacing / 2.0);
+                    int searchCount = (int)Math.Round((double)stepLength / searchSpacing / 2.0);
                     double lat = step.start_location.lat;
                     double lng = step.start_location.lng;
                     double lat2 = step.end_location.lat;
@@ -84,12 +84,12 @@ namespace Dash.Forms.Helpers
                     Position searchPosition = new Position(step.start_location.lat, step.start_location.lng);
                     for (int j = 0; j < searchCount; j++)
                     {
-                        double searchDistance = ((stepLength > searchSpacing) ? ((double)searchSpacing) : stepLength);
+                        double searchDistance = ((stepLength > searchSpacing) ? searchSpacing : stepLength);
                         (double, double) tuple = CalculatePoint(searchPosition.Latitude, searchPosition.Longitude, searchDistance, bearing);
                         double item = tuple.Item1;
                         double item2 = tuple.Item2;
                         searchPosition = new Position(item, item2);
-                        GooglePlace[] stations = (await GoogleMapsApi.Instance.NearbyPlacesSearch(searchPosition.Latitude, searchPosition.Longitude, "gas_station", (double)searchSpacing / 2.0)).ToArray();
+                        GooglePlace[] stations = (await GoogleMapsApi.Instance.NearbyPlacesSearch(searchPosition.Latitude, searchPosition.Longitude, "gas_station", searchSpacing / 2.0)).ToArray();
                         if (stations.Length != 0)
                         {
                             googlePlaces.AddRange(stations);
