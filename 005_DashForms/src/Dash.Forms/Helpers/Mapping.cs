@@ -51,20 +51,17 @@ namespace Dash.Forms.Helpers
 
         public static async Task<MapPage> MapNearbyPlaces(Position position, string title, string placeType, CustomPin.Type pinType = CustomPin.Type.Unknown)
         {
-            CustomPin.Type tmp = pinType;
             Place origin = new Place(position, LocalizedStrings.StartLocation, CustomPin.Type.Origin, clickable: false);
             IEnumerable<GooglePlace> responses = await GoogleMapsApi.Instance.NearbyPlacesSearch(position.Latitude, position.Longitude, placeType);
             Place[] places = ((responses != null) ? (from r in responses
-                                                     select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, tmp)).ToArray() : null) ?? new Place[0];
+                                                     select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, pinType)).ToArray() : null) ?? new Place[0];
             return new MapPage(title, origin, places);
         }
 
         public static async Task<MapPage> MapPlacesAlongRoute(Position origin, string destinationTitle, string destinationAddress, string title, string placeType, CustomPin.Type pinType = CustomPin.Type.Unknown)
         {
-            CustomPin.Type tmp = pinType;
             GoogleDirectionsResponse googleDirectionsResponse = await GoogleMapsApi.Instance.Directions(origin.ToCommaSeparatedString(), WebUtility.UrlEncode(destinationAddress));
-            GoogleRoute googleRoute = googleDirectionsResponse?.routes.FirstOrDefault();
-            GoogleRoute route = googleRoute;
+            GoogleRoute route = googleDirectionsResponse?.routes.FirstOrDefault();
             GoogleRoute.Leg leg = route?.legs.FirstOrDefault();
             if (leg != null)
             {
@@ -85,10 +82,8 @@ namespace Dash.Forms.Helpers
                     for (int j = 0; j < searchCount; j++)
                     {
                         double searchDistance = ((stepLength > searchSpacing) ? searchSpacing : stepLength);
-                        (double, double) tuple = CalculatePoint(searchPosition.Latitude, searchPosition.Longitude, searchDistance, bearing);
-                        double item = tuple.Item1;
-                        double item2 = tuple.Item2;
-                        searchPosition = new Position(item, item2);
+                        (double latitude, double longitude) = CalculatePoint(searchPosition.Latitude, searchPosition.Longitude, searchDistance, bearing);
+                        searchPosition = new Position(latitude, longitude);
                         GooglePlace[] stations = (await GoogleMapsApi.Instance.NearbyPlacesSearch(searchPosition.Latitude, searchPosition.Longitude, "gas_station", searchSpacing / 2.0)).ToArray();
                         if (stations.Length != 0)
                         {
@@ -106,10 +101,10 @@ namespace Dash.Forms.Helpers
                     routeCoordinates.AddRange(DecodeGooglePolyline(polyline));
                 }
                 Place[] places = (from r in googlePlaces.Distinct(new GooglePlaceComparer())
-                                  select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, tmp)).ToArray();
+                                  select new Place(new Position(r.geometry.location.lat, r.geometry.location.lng), r.name, r.formatted_address, r.place_id, pinType)).ToArray();
                 return new MapPage(LocalizedStrings.FindFuel, originPlace, destinationPlace, routeCoordinates, places);
             }
-            return await MapNearbyPlaces(origin, title, placeType, tmp);
+            return await MapNearbyPlaces(origin, title, placeType, pinType);
         }
 
         public static async Task<PermissionStatus> ObtainLocationPermissionStatusAsync()
