@@ -5,7 +5,7 @@ using Dash.Forms.Views.Cells;
 using Dash.Util;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using SoundItemViewModel = Dash.Data.Models.Dto.Phrase;
+using Phrase = Dash.Data.Models.Dto.Phrase;
 
 namespace Dash.Forms.Views
 {
@@ -102,10 +102,10 @@ namespace Dash.Forms.Views
 		Cell CreateSoundCell()
 		{
 			var cell = new SoundCell { BindingContext = _languagePhrasesVm.SoundsList };
-			cell.EnglishLabel.SetBinding(Label.TextProperty, nameof(SoundItemViewModel.English));
-			cell.TranslationLabel.SetBinding(Label.TextProperty, nameof(SoundItemViewModel.Foreign));
-			cell.PronunciationLabel.SetBinding(Label.TextProperty, nameof(SoundItemViewModel.Script));
-			cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(SoundItemViewModel.Icon), BindingMode.TwoWay);
+			cell.EnglishLabel.SetBinding(Label.TextProperty, nameof(Phrase.English));
+			cell.TranslationLabel.SetBinding(Label.TextProperty, nameof(Phrase.Foreign));
+			cell.PronunciationLabel.SetBinding(Label.TextProperty, nameof(Phrase.Script));
+			cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(Phrase.Icon), BindingMode.TwoWay);
 			return cell;
 		}
 

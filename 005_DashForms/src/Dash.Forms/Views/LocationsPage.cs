@@ -8,7 +8,6 @@ using Dash.Util;
 using System;
 using Xamarin.Forms;
 using ListView = Xamarin.Forms.ListView;
-using LocationViewModel = Dash.Data.Models.Dto.BaseLocation;
 
 namespace Dash.Forms.Views
 {
@@ -92,12 +91,12 @@ namespace Dash.Forms.Views
                 BindingContext = _viewModel.LocationsList
             };
 
-            cell.NameLabel.SetBinding(Label.TextProperty, nameof(LocationViewModel.Name), BindingMode.TwoWay);
-            cell.AddressLabel.SetBinding(Label.TextProperty, nameof(LocationViewModel.FullAddress), BindingMode.TwoWay);
-            cell.AddressLabel.SetBinding(Label.IsVisibleProperty, nameof(LocationViewModel.FullAddress), BindingMode.TwoWay, _stringIsNotNullOrEmptyConverter);
+            cell.NameLabel.SetBinding(Label.TextProperty, nameof(BaseLocation.Name), BindingMode.TwoWay);
+            cell.AddressLabel.SetBinding(Label.TextProperty, nameof(BaseLocation.FullAddress), BindingMode.TwoWay);
+            cell.AddressLabel.SetBinding(Label.IsVisibleProperty, nameof(BaseLocation.FullAddress), BindingMode.TwoWay, _stringIsNotNullOrEmptyConverter);
 
             cell.PhoneLabel.SetBinding(Label.TextProperty, Binding.SelfPath, BindingMode.TwoWay, _phoneFormatterConverter);
-            cell.PhoneLabel.SetBinding(Label.IsVisibleProperty, nameof(LocationViewModel.Phone), BindingMode.TwoWay, _stringIsNotNullOrEmptyConverter);
+            cell.PhoneLabel.SetBinding(Label.IsVisibleProperty, nameof(BaseLocation.Phone), BindingMode.TwoWay, _stringIsNotNullOrEmptyConverter);
 
             return cell;
         }

@@ -4,7 +4,7 @@ using Dash.Forms.ViewModels;
 using Dash.Forms.Views.Cells;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using Triplookup = Dash.Data.Models.Dto.Trip;
+using Trip = Dash.Data.Models.Dto.Trip;
 
 namespace Dash.Forms.Views
 {
@@ -65,10 +65,10 @@ namespace Dash.Forms.Views
             {
                 BindingContext = _previousTripsVm.TripsList
             };
-            cell.DetailLbl.SetBinding(Label.TextProperty, nameof(Triplookup.Description));
-            cell.TitleLbl.SetBinding(Label.TextProperty, nameof(Triplookup.Title));
-            cell.DateLbl.SetBinding(Label.TextProperty, nameof(Triplookup.FormattedDate));
-            cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(Triplookup.Icon));
+            cell.DetailLbl.SetBinding(Label.TextProperty, nameof(Trip.Description));
+            cell.TitleLbl.SetBinding(Label.TextProperty, nameof(Trip.Title));
+            cell.DateLbl.SetBinding(Label.TextProperty, nameof(Trip.FormattedDate));
+            cell.Icon.SetBinding(CachedImage.SourceProperty, nameof(Trip.Icon));
 
             return cell;
         }

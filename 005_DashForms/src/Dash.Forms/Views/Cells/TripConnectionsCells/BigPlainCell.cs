@@ -7,7 +7,6 @@ using System;
 using System.Collections;
 using Xamarin.Forms;
 using Resources=Dash.Common.Localization.Resources;
-using TripConnectionsView = Dash.Data.Models.Dto.TripSegment;
 
 namespace Dash.Forms.Views.Cells.TripConnectionsCells
 {
@@ -277,12 +276,12 @@ namespace Dash.Forms.Views.Cells.TripConnectionsCells
 
             bkgImage.SetBinding(Image.SourceProperty, "CellBackground");
 
-            DetailLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.Description));
-            TitleLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.Title));
-            StartTimeLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.StartTime));
-            EndTimeLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.EndTime));
-            DateLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.FormattedDate));
-            Icon.SetBinding(CachedImage.SourceProperty, nameof(TripConnectionsView.Icon));
+            DetailLbl.SetBinding(Label.TextProperty, nameof(TripSegment.Description));
+            TitleLbl.SetBinding(Label.TextProperty, nameof(TripSegment.Title));
+            StartTimeLbl.SetBinding(Label.TextProperty, nameof(TripSegment.StartTime));
+            EndTimeLbl.SetBinding(Label.TextProperty, nameof(TripSegment.EndTime));
+            DateLbl.SetBinding(Label.TextProperty, nameof(TripSegment.FormattedDate));
+            Icon.SetBinding(CachedImage.SourceProperty, nameof(TripSegment.Icon));
 
             var converter = new FuncConverter<ISegment, LayoutOptions>(segment =>
                 segment.BrothersCount != segment.Position ? LayoutOptions.Center : LayoutOptions.Start);
@@ -292,17 +291,17 @@ namespace Dash.Forms.Views.Cells.TripConnectionsCells
             bkgImage.SetBinding(View.VerticalOptionsProperty, ".", converter: converter);
             innerBkgBoxView.SetBinding(View.VerticalOptionsProperty, ".", converter: converter2);
             outerBkgBoxView.SetBinding(View.VerticalOptionsProperty, ".", converter: converter2);
-            alternativeFlightsLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripConnectionsView.AlternateFlightsVisibility));
-            checkInLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripConnectionsView.CheckInVisibility));
-            amenitiesLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripConnectionsView.HotelAmenities),
+            alternativeFlightsLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripSegment.AlternateFlightsVisibility));
+            checkInLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripSegment.CheckInVisibility));
+            amenitiesLbl.SetBinding(VisualElement.IsVisibleProperty, nameof(TripSegment.HotelAmenities),
                 converter: new FuncConverter<IList, bool>(l => l != null && l.Count > 0));
-            timeLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(TripConnectionsView.IsAllDay), converter: InverseBooleanConverter);
+            timeLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(TripSegment.IsAllDay), converter: InverseBooleanConverter);
             innerBkgBoxView.SetBinding(View.MarginProperty, ".", BindingMode.TwoWay, _bgMarginConverter);
             outerBkgBoxView.SetBinding(View.MarginProperty, ".", BindingMode.TwoWay, _bgShadowMarginConverter);
             mainStackLayout.SetBinding(Layout.PaddingProperty, ".", BindingMode.TwoWay, _mainStackLayoutPaddingConverter);
-            cityLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.CityAndState));
-            temperatureLbl.SetBinding(Label.TextProperty, nameof(TripConnectionsView.Weather));
-            cityWithStarsImage.SetBinding(CachedImage.SourceProperty, nameof(TripConnectionsView.WeatherIcon));
+            cityLbl.SetBinding(Label.TextProperty, nameof(TripSegment.CityAndState));
+            temperatureLbl.SetBinding(Label.TextProperty, nameof(TripSegment.Weather));
+            cityWithStarsImage.SetBinding(CachedImage.SourceProperty, nameof(TripSegment.WeatherIcon));
 
             alternativeFlightsLbl.GestureRecognizers.Add(new TapGestureRecognizer
             {
