@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 using Java.Lang;
 using Xamarin.Forms;
 using Plugin.CurrentActivity;
-using AWT = Android.Widget.Toast;
-using WTC = Android.Widget.ToastLength;
+using Toast = Android.Widget.Toast;
+using ToastLength = Android.Widget.ToastLength;
 using CalendarContract = Android.Provider.CalendarContract;
 using Localization = Dash.Common.Localization;
 
@@ -108,14 +108,14 @@ namespace Dash.Droid.DependencyServices
                     jDateEnd.Dispose();
                 }
 
-                AWT.MakeText(CrossCurrentActivity.Current.Activity, Localization.Resources.LocalizedStrings.CalendarEventsAdded, WTC.Long)?.Show();
+                Toast.MakeText(CrossCurrentActivity.Current.Activity, Localization.Resources.LocalizedStrings.CalendarEventsAdded, ToastLength.Long)?.Show();
 
                 await navigation.PopAsync();
                 return true;
             }
             else
             {
-                AWT.MakeText(CrossCurrentActivity.Current.Activity, Localization.Resources.LocalizedStrings.NoCalendars, WTC.Long)?.Show();
+                Toast.MakeText(CrossCurrentActivity.Current.Activity, Localization.Resources.LocalizedStrings.NoCalendars, ToastLength.Long)?.Show();
 
                 await navigation.PopAsync();
                 return false;
@@ -237,24 +237,24 @@ namespace Dash.Droid.DependencyServices
                     var emailComposer = new DroidEmailComposer();
                     if (DroidEmailComposer.CanSendEmail())
                     {
-                        var x = new Email.Attachment(result.FileName, result.FilePath, "text/v-calendar");
+                        var attachment = new Email.Attachment(result.FileName, result.FilePath, "text/v-calendar");
                         var emailMessage = new Email
                         {
                             Attachments = new []
                             {
-                                x
+                                attachment
                             }
                         };
                         emailComposer.ComposeEmail(emailMessage);
                     }
                     else
                     {
-                        var stub = string.Format(Localization.Resources.LocalizedStrings.UnavailableFormat, Localization.Resources.LocalizedStrings.Email);
+                        var title = string.Format(Localization.Resources.LocalizedStrings.UnavailableFormat, Localization.Resources.LocalizedStrings.Email);
 
                         await AlertAdapter.DisplayAlertAsync(
                             Localization.Resources.LocalizedStrings.ServiceUnavailable, 
                             Localization.Resources.LocalizedStrings.OK, 
-                            stub);
+                            title);
                     }
                 }
             }
