@@ -16,7 +16,7 @@ using Dash.Forms.Views;
 using Dash.Util;
 using Dash.Util.Helpers;
 
-using RLResources = global::Dash.Common.Localization.Resources.LocalizedStrings;
+using LocalizedStrings = global::Dash.Common.Localization.Resources.LocalizedStrings;
 
 namespace Dash.Forms.ViewModels
 {
@@ -111,7 +111,7 @@ namespace Dash.Forms.ViewModels
 
 		public bool RequireCountryOfEmployment => Client != null && Client.Countries.Any();
 
-		public string CountryOfEmploymentName => CountryOfEmployment == null ? RLResources.CountryOfEmployment : CountryOfEmployment.Name ?? CountryOfEmployment.Code;
+		public string CountryOfEmploymentName => CountryOfEmployment == null ? LocalizedStrings.CountryOfEmployment : CountryOfEmployment.Name ?? CountryOfEmployment.Code;
 
 		public ICommand RegisterUserCommand { get; }
 
@@ -125,14 +125,14 @@ namespace Dash.Forms.ViewModels
 			if (!WebApi.CheckActiveInternetConnection())
 			{
 				HeadsUpDisplay.Instance.Hide();
-				await AlertAdapter.DisplayAlertAsync(RLResources.ConnectionError);
+				await AlertAdapter.DisplayAlertAsync(LocalizedStrings.ConnectionError);
 				return;
 			}
 
 			if(Client != null && !Client.EnableRegistration)
 			{
 				HeadsUpDisplay.Instance.Hide();
-				await AlertAdapter.DisplayAlertAsync(RLResources.RegistrationNotEnabledForCompany);
+				await AlertAdapter.DisplayAlertAsync(LocalizedStrings.RegistrationNotEnabledForCompany);
 				return;
 			}
 
@@ -205,10 +205,10 @@ namespace Dash.Forms.ViewModels
 			if (!string.IsNullOrEmpty(clientSummary.DefaultCountryCode))
 			{
 				Country defaultCountry = countries.FirstOrDefault(c => c.Code == clientSummary.DefaultCountryCode);
-				var defaultCountryValue = $"{RLResources.Default}: {(defaultCountry?.DisplayName ?? clientSummary.DefaultCountryCode)}";
+				var defaultCountryValue = $"{LocalizedStrings.Default}: {(defaultCountry?.DisplayName ?? clientSummary.DefaultCountryCode)}";
 				countries.Insert(0, new Country(clientSummary.DefaultCountryCode, defaultCountryValue));
 			}
-			var pickerPage = new PickerPage<Country>(RLResources.CountryOfEmployment, 4, countries, "{0}", new[] { nameof(Country.DisplayName) }, onSelectedCommand);
+			var pickerPage = new PickerPage<Country>(LocalizedStrings.CountryOfEmployment, 4, countries, "{0}", new[] { nameof(Country.DisplayName) }, onSelectedCommand);
 			HeadsUpDisplay.Instance.Hide();
 			await Navigator.PushPageAsync(_navigation, pickerPage);
 		}
@@ -233,18 +233,18 @@ namespace Dash.Forms.ViewModels
 		{
 			var formIsValid = true;
 			var validationMessages = new List<string>();
-			ValidateRequiredField(Email, RLResources.EmailAddress, validationMessages);
-			ValidateRequiredField(ConfirmEmail, RLResources.ConfirmEmail, validationMessages);
-			ValidateRequiredField(Password, RLResources.Password, validationMessages);
-			ValidateRequiredField(ConfirmPassword, RLResources.ConfirmPassword, validationMessages);
-			ValidateRequiredField(FirstName, RLResources.FirstName, validationMessages);
-			ValidateRequiredField(LastName, RLResources.LastName, validationMessages);
-			ValidateRequiredField(RecordLocator, RLResources.RecordLocator, validationMessages);
-			ValidateConfirmationFields(Email, ConfirmEmail, RLResources.EmailAddress, RLResources.ConfirmEmail, validationMessages);
-			ValidateConfirmationFields(Password, ConfirmPassword, RLResources.Password, RLResources.ConfirmPassword, validationMessages);
+			ValidateRequiredField(Email, LocalizedStrings.EmailAddress, validationMessages);
+			ValidateRequiredField(ConfirmEmail, LocalizedStrings.ConfirmEmail, validationMessages);
+			ValidateRequiredField(Password, LocalizedStrings.Password, validationMessages);
+			ValidateRequiredField(ConfirmPassword, LocalizedStrings.ConfirmPassword, validationMessages);
+			ValidateRequiredField(FirstName, LocalizedStrings.FirstName, validationMessages);
+			ValidateRequiredField(LastName, LocalizedStrings.LastName, validationMessages);
+			ValidateRequiredField(RecordLocator, LocalizedStrings.RecordLocator, validationMessages);
+			ValidateConfirmationFields(Email, ConfirmEmail, LocalizedStrings.EmailAddress, LocalizedStrings.ConfirmEmail, validationMessages);
+			ValidateConfirmationFields(Password, ConfirmPassword, LocalizedStrings.Password, LocalizedStrings.ConfirmPassword, validationMessages);
             if (!string.IsNullOrWhiteSpace(Email) && !Email.IsValidEmailAddress())
 		    {
-				validationMessages.Add(string.Format(RLResources.InvalidEmailAddressFormat, Email));
+				validationMessages.Add(string.Format(LocalizedStrings.InvalidEmailAddressFormat, Email));
 			}
 			if(_getClientTask != null)
 			{
@@ -252,13 +252,13 @@ namespace Dash.Forms.ViewModels
 			}
 			if (RequireCountryOfEmployment && CountryOfEmployment == null)
 			{
-				validationMessages.Add(string.Format(RLResources.FieldIsRequiredFormat, RLResources.CountryOfEmployment));
+				validationMessages.Add(string.Format(LocalizedStrings.FieldIsRequiredFormat, LocalizedStrings.CountryOfEmployment));
 			}
 			if (validationMessages.Any())
 			{
 				formIsValid = false;
 				string displayText = $"• {string.Join($"{Environment.NewLine}• ", validationMessages.ToArray())}";
-				await AlertAdapter.DisplayAlertAsync(displayText, RLResources.Dismiss);
+				await AlertAdapter.DisplayAlertAsync(displayText, LocalizedStrings.Dismiss);
 			}
 
 			return formIsValid;
@@ -268,7 +268,7 @@ namespace Dash.Forms.ViewModels
 		{
 			if (string.IsNullOrWhiteSpace(value))
 			{
-				validationMessages.Add(string.Format(RLResources.FieldIsRequiredFormat, name));
+				validationMessages.Add(string.Format(LocalizedStrings.FieldIsRequiredFormat, name));
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace Dash.Forms.ViewModels
 		{
 			if (!string.Equals(value1, value2, StringComparison.Ordinal))
 			{
-				validationMessages.Add(string.Format(RLResources.FieldsMustMatchFormat, name1, name2));
+				validationMessages.Add(string.Format(LocalizedStrings.FieldsMustMatchFormat, name1, name2));
 			}
 		}
 

@@ -2,7 +2,7 @@ using System.Windows.Input;
 
 using Xamarin.Forms;
 
-using RLResources = Dash.Common.Localization.Resources.LocalizedStrings;
+using LocalizedStrings = Dash.Common.Localization.Resources.LocalizedStrings;
 
 using Dash.Data;
 using Dash.Forms.Helpers;
@@ -39,14 +39,14 @@ namespace Dash.Forms.ViewModels
 			
 			if (string.IsNullOrEmpty(_email))
 			{
-				await AlertAdapter.DisplayAlertAsync(string.Format(RLResources.FieldIsRequiredFormat, RLResources.EmailAddress));
+				await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.FieldIsRequiredFormat, LocalizedStrings.EmailAddress));
 				return;
 			}
 
 		    if (!_email.IsValidEmailAddress())
 		    {
-		        await AlertAdapter.DisplayAlertAsync(string.Format(RLResources.InvalidEmailAddressFormat, _email),
-		            RLResources.OK, RLResources.Error);
+		        await AlertAdapter.DisplayAlertAsync(string.Format(LocalizedStrings.InvalidEmailAddressFormat, _email),
+		            LocalizedStrings.OK, LocalizedStrings.Error);
 		        return;
 		    }
 
@@ -55,7 +55,7 @@ namespace Dash.Forms.ViewModels
 			if (!WebApi.CheckActiveInternetConnection())
 			{
 				HeadsUpDisplay.Instance.Hide();
-				await AlertAdapter.DisplayAlertAsync(RLResources.ConnectionError);
+				await AlertAdapter.DisplayAlertAsync(LocalizedStrings.ConnectionError);
 				return;
 			}
 

@@ -6,7 +6,7 @@ using Dash.Common.Localization;
 using Dash.Forms.Helpers;
 using Dash.Util.Helpers;
 using Xamarin.Forms;
-using RLResources = Dash.Common.Localization.Resources.LocalizedStrings;
+using LocalizedStrings = Dash.Common.Localization.Resources.LocalizedStrings;
 using Command = Xamarin.Forms.Command;
 using TabbedPage = Xamarin.Forms.TabbedPage;
 
@@ -51,7 +51,7 @@ namespace Dash.Forms.ViewModels
         private async void ExecuteOpenLanguageSelectionPage()
         {
             var languagesPage =
-                new Views.PickerPage<SupportedLocalization>(RLResources.LanguageAndCulture, 4,
+                new Views.PickerPage<SupportedLocalization>(LocalizedStrings.LanguageAndCulture, 4,
                     _supportedLocalizations,
                             "{0}",
                     new[] { nameof(SupportedLocalization.DisplayName) },
@@ -62,15 +62,15 @@ namespace Dash.Forms.ViewModels
 
         private async void ExecuteOpenEmailNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.EmailNotificationsPage(RLResources.EmailNotifications, 4));
+                new Views.EmailNotificationsPage(LocalizedStrings.EmailNotifications, 4));
 
         private async void ExecuteOpenPushNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.NotificationsPage(RLResources.PushNotifications, 4));
+                new Views.NotificationsPage(LocalizedStrings.PushNotifications, 4));
 
         private async void ExecuteOpenCalendarSubscriptions() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.CalendarSubscriptionPage(RLResources.SharedCalendars, 4));
+                new Views.CalendarSubscriptionPage(LocalizedStrings.SharedCalendars, 4));
 
         private void ExecuteSetLocalization(object parameter)
         {
