@@ -167,12 +167,12 @@ namespace Dash.Forms.Views
             if (Xamarin.Forms.Device.RuntimePlatform == "Android")
             {
                 var baseView = Views.Navigation.MainPage.Instance;
-                StackLayout Stacklayout1 = new StackLayout { Spacing = 0 };
-                Stacklayout1.Children.Add(Views.Navigation.MainPage.Instance.NavigationBar);
-                Stacklayout1.Children.Add(this);
-                Stacklayout1.Children.Add(Views.Navigation.MainPage.Instance.BottomNavigationBar);
+                StackLayout verticalStackLayout = new StackLayout { Spacing = 0 };
+                verticalStackLayout.Children.Add(Views.Navigation.MainPage.Instance.NavigationBar);
+                verticalStackLayout.Children.Add(this);
+                verticalStackLayout.Children.Add(Views.Navigation.MainPage.Instance.BottomNavigationBar);
 
-                baseView.Content = Stacklayout1;
+                baseView.Content = verticalStackLayout;
             }
 
             itemList.ItemTapped += TripCellTapped;
