@@ -34,7 +34,7 @@ namespace Dash.Forms.Views
             var user = DataCache.Instance.User;
             var fullName = ($"Dash - {user?.FirstName ?? LocalizedStrings.Unknown} {user?.LastName}").Trim();
 
-            var inst1 = new Label
+            var instructionsParagraph1Label = new Label
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 Text = string.Format(LocalizedStrings.CalendarSubscription_Add_Instructions_Paragraph1, fullName),
@@ -42,7 +42,7 @@ namespace Dash.Forms.Views
             };
 
 
-            var inst2 = new Label
+            var instructionsParagraph2Label = new Label
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 Text = LocalizedStrings.CalendarSubscription_Add_Instructions_Paragraph2,
@@ -90,8 +90,8 @@ namespace Dash.Forms.Views
                 Padding = 0,
                 Children =
                 {
-                    inst1,
-                    inst2,
+                    instructionsParagraph1Label,
+                    instructionsParagraph2Label,
                     label,
                     emailAddressStack
                 }
