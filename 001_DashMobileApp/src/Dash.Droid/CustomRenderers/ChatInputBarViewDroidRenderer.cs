@@ -1,4 +1,4 @@
-using AAView = Android.Views.View;
+using AView = Android.Views.View;
 using AActivity = Android.App.Activity;
 using ASoftInput = Android.Views.SoftInput;
 using Xamarin.Forms.Platform.Android;
@@ -9,7 +9,7 @@ using Plugin.CurrentActivity;
 
 namespace Dash.Droid.CustomRenderers
 {
-    public sealed class ChatInputBarViewDroidRenderer : ViewRenderer<DViews.ChatInputBarView, AAView>
+    public sealed class ChatInputBarViewDroidRenderer : ViewRenderer<DViews.ChatInputBarView, AView>
     {
         private readonly AActivity _activity;
 
