@@ -20,7 +20,7 @@ namespace Dash.Forms
         public static DataSyncManager Instance { get; } =
             new DataSyncManager();
 
-        private CancellationTokenSource _syncDataTask;
+        private CancellationTokenSource _syncDataCts;
         private bool _isCheckingConnection;
 	    private bool _isCheckingConnectionBack;
 
@@ -39,7 +39,7 @@ namespace Dash.Forms
 
 	    public void StopSyncDataTask()
 	    {
-	        if (_syncDataTask != null)
+	        if (_syncDataCts != null)
 	        {
                 CancelSync();
             }
@@ -205,13 +205,13 @@ namespace Dash.Forms
                     {
                         _syncingData = true;
 
-                        if (_syncDataTask != null)
+                        if (_syncDataCts != null)
                         {
                             CancelSync();
                         }
 
-                        _syncDataTask = new CancellationTokenSource();
-                        var cancellationToken = _syncDataTask.Token;
+                        _syncDataCts = new CancellationTokenSource();
+                        var cancellationToken = _syncDataCts.Token;
 
                         Task.Run(async () =>
                         {
@@ -230,14 +230,14 @@ namespace Dash.Forms
                 }
             }
         
-	    public async Task SetDataCache(DataSourceOptions options, CancellationToken syncDataTask = default, bool updateUiInStages = false)
+	    public async Task SetDataCache(DataSourceOptions options, CancellationToken cancellationToken = default, bool updateUiInStages = false)
         {
             try
             {
                 var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_SetDataCache");
 
-                var userTask = GetUserAsync(syncDataTask, options);
-                var getTripsUpdatedAsync = DataSyncManager.GetTripsUpdatedAsync(syncDataTask, options);
+                var userTask = GetUserAsync(cancellationToken, options);
+                var getTripsUpdatedAsync = DataSyncManager.GetTripsUpdatedAsync(cancellationToken, options);
 
                 if (updateUiInStages)
                 {
@@ -247,13 +247,13 @@ namespace Dash.Forms
                 }
                 
                 // do remaining tasks
-                var getShareUserSummariesAsync = DataSyncManager.GetSharedUserSummariesAsync(syncDataTask, options);
-                var getArrangedUserSummariesAsync = DataSyncManager.GetArrangedUserSummariesAsync(syncDataTask, options);
+                var getShareUserSummariesAsync = DataSyncManager.GetSharedUserSummariesAsync(cancellationToken, options);
+                var getArrangedUserSummariesAsync = DataSyncManager.GetArrangedUserSummariesAsync(cancellationToken, options);
                 await Task.WhenAll(getShareUserSummariesAsync, getArrangedUserSummariesAsync);
-                var getSummariesTripsAsync = DataSyncManager.GetSummariesTripsAsync(syncDataTask, options);
+                var getSummariesTripsAsync = DataSyncManager.GetSummariesTripsAsync(cancellationToken, options);
                 await Task.WhenAll(userTask, getTripsUpdatedAsync, getShareUserSummariesAsync, getArrangedUserSummariesAsync, getSummariesTripsAsync);
 
-                if (syncDataTask.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     _syncingData = false;
                     return;
@@ -283,9 +283,9 @@ namespace Dash.Forms
             MessagingCenter.Send("Updated", "OnDataRefresh");
         }
 
-        public static async Task GetTripsUpdatedAsync(CancellationToken syncDataTask, DataSourceOptions options = default)
+        public static async Task GetTripsUpdatedAsync(CancellationToken cancellationToken, DataSourceOptions options = default)
         {
-            if (syncDataTask.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
                 return;
             }
@@ -295,14 +295,14 @@ namespace Dash.Forms
             TripCollection tripCollection;
             try
             {
-                tripCollection = await DataLayer.Instance.GetTripsAsync(syncDataTask, options);
+                tripCollection = await DataLayer.Instance.GetTripsAsync(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
             
-            if (syncDataTask.IsCancellationRequested || tripCollection == null)
+            if (cancellationToken.IsCancellationRequested || tripCollection == null)
             {
                 return;
             }
@@ -310,9 +310,9 @@ namespace Dash.Forms
             DataCache.Instance.Trips = tripCollection;
         }
 
-        public static async Task GetUserAsync(CancellationToken syncDataTask, DataSourceOptions options)
+        public static async Task GetUserAsync(CancellationToken cancellationToken, DataSourceOptions options)
         {
-            if (syncDataTask.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
                 return;
             }
@@ -322,14 +322,14 @@ namespace Dash.Forms
             User user;
             try
             {
-                user = await DataLayer.Instance.GetUserAsync(syncDataTask, options);
+                user = await DataLayer.Instance.GetUserAsync(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
            
-            if (syncDataTask.IsCancellationRequested || user == null)
+            if (cancellationToken.IsCancellationRequested || user == null)
             {
                 return;
             }
@@ -343,15 +343,15 @@ namespace Dash.Forms
             DataCache.Instance.User = user;
         }
         
-        public static async Task GetClientAsync(CancellationToken syncDataTask = default, DataSourceOptions options = default)
+        public static async Task GetClientAsync(CancellationToken cancellationToken = default, DataSourceOptions options = default)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetClientAsync");
 
             ClientSummary client;
             try
             {
-                client = await DataLayer.Instance.GetClientAsync(ScreenHelper.Instance.Scale, syncDataTask, options);
-                if (!syncDataTask.IsCancellationRequested)
+                client = await DataLayer.Instance.GetClientAsync(ScreenHelper.Instance.Scale, cancellationToken, options);
+                if (!cancellationToken.IsCancellationRequested)
                 {
                     // check for loading screen / override resources before replacing client
                     if (client != null)
@@ -371,7 +371,7 @@ namespace Dash.Forms
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
 
-            if (syncDataTask.IsCancellationRequested || client == null)
+            if (cancellationToken.IsCancellationRequested || client == null)
             {
                 return;
             }
@@ -431,21 +431,21 @@ namespace Dash.Forms
             MessagingCenter.Send("Updated", "OnDataRefresh");
         }
         
-        public static async Task GetMembershipsAsync(CancellationToken syncDataTask, DataSourceOptions options)
+        public static async Task GetMembershipsAsync(CancellationToken cancellationToken, DataSourceOptions options)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetMembershipsAsync");
 
             Memberships memberships;
             try
             {
-                memberships = await DataLayer.Instance.GetMembershipsAsync(syncDataTask, options);
+                memberships = await DataLayer.Instance.GetMembershipsAsync(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
 
-            if (syncDataTask.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
                 return;
             }
@@ -454,21 +454,21 @@ namespace Dash.Forms
             MessagingCenter.Send("Updated", "OnDataRefresh");
         }
 
-        public static async Task GetVendorsAsync(CancellationToken syncDataTask, DataSourceOptions options)
+        public static async Task GetVendorsAsync(CancellationToken cancellationToken, DataSourceOptions options)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetVendorsAsync");
 
             Vendors vendors;
             try
             {
-                vendors = await DataLayer.Instance.GetVendorsAsync(syncDataTask, options);
+                vendors = await DataLayer.Instance.GetVendorsAsync(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
 
-            if (syncDataTask.IsCancellationRequested || vendors == null)
+            if (cancellationToken.IsCancellationRequested || vendors == null)
             {
                 return;
             }
@@ -478,21 +478,21 @@ namespace Dash.Forms
         }
 
         public static async Task GetSharedUserSummariesAsync(
-            CancellationToken syncDataTask = default, DataSourceOptions options = default)
+            CancellationToken cancellationToken = default, DataSourceOptions options = default)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetSharedUserSummariesAsync");
 
             SharedUserSummariesResponse sharedUserSummaries;
             try
             {
-                sharedUserSummaries = await DataLayer.Instance.GetSharedUserSummaries(syncDataTask, options);
+                sharedUserSummaries = await DataLayer.Instance.GetSharedUserSummaries(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
 
-            if (syncDataTask.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
                 return;
             }
@@ -501,21 +501,21 @@ namespace Dash.Forms
         }
         
         public static async Task GetArrangedUserSummariesAsync(
-            CancellationToken syncDataTask = default, DataSourceOptions options = default)
+            CancellationToken cancellationToken = default, DataSourceOptions options = default)
         {
             var traceId = PerformanceMonitor.Instance.StartPerformanceTrace("DataSyncManager_GetArrangedUserSummariesAsync");
 
             ArrangedUserSummariesResponse arrangedUserSummaries;
             try
             {
-                arrangedUserSummaries = await DataLayer.Instance.GetArrangedUserSummaries(syncDataTask, options);
+                arrangedUserSummaries = await DataLayer.Instance.GetArrangedUserSummaries(cancellationToken, options);
             }
             finally
             {
                 PerformanceMonitor.Instance.StopPerformanceTrace(traceId);
             }
 
-            if (syncDataTask.IsCancellationRequested || arrangedUserSummaries == null)
+            if (cancellationToken.IsCancellationRequested || arrangedUserSummaries == null)
             {
                 return;
             }
@@ -597,14 +597,14 @@ namespace Dash.Forms
 
         private void CancelSync()
         {
-            if (_syncDataTask == null)
+            if (_syncDataCts == null)
             {
                 return;
             }
 
-            _syncDataTask.Cancel();
-            _syncDataTask.Dispose();
-            _syncDataTask = null;
+            _syncDataCts.Cancel();
+            _syncDataCts.Dispose();
+            _syncDataCts = null;
         }
 
         private bool _disposedValue;
@@ -614,7 +614,7 @@ namespace Dash.Forms
             {
                 if (disposing)
                 {
-                    _syncDataTask?.Dispose();
+                    _syncDataCts?.Dispose();
                     _timerCheckConnection?.Dispose();
                     _timerData?.Dispose();
                     _timerValidateIfConnectionIsBack?.Dispose();
