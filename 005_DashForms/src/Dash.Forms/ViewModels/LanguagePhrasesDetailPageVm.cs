@@ -13,7 +13,7 @@ namespace Dash.Forms.ViewModels
 
     public sealed class LanguagePhrasesDetailPageVm : BaseViewModel, IDisposable
     {
-        private CancellationTokenSource _cancellationToken;
+        private CancellationTokenSource _downloadPhrasesCts;
         private readonly Language _language;
         private bool _disposedValue;
 
@@ -22,7 +22,7 @@ namespace Dash.Forms.ViewModels
         public LanguagePhrasesDetailPageVm(Language language)
         {
             _language = language;
-            _cancellationToken = new CancellationTokenSource();
+            _downloadPhrasesCts = new CancellationTokenSource();
             FillList(_language);
         }
 
@@ -43,10 +43,10 @@ namespace Dash.Forms.ViewModels
 
             HeadsUpDisplay.Instance.ShowLoadingMessage();
 
-            if (_cancellationToken == null)
-                _cancellationToken = new CancellationTokenSource();
+            if (_downloadPhrasesCts == null)
+                _downloadPhrasesCts = new CancellationTokenSource();
 
-            var cancellationToken = _cancellationToken.Token;
+            var cancellationToken = _downloadPhrasesCts.Token;
 
             await DataLayer.Instance.DownloadPhrases(_language.Phrases, cancellationToken);
 
@@ -68,7 +68,7 @@ namespace Dash.Forms.ViewModels
             {
                 if (disposing)
                 {
-                    _cancellationToken?.Dispose();
+                    _downloadPhrasesCts?.Dispose();
                 }
 
                 _disposedValue = true;

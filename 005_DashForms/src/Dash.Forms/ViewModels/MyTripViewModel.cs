@@ -24,7 +24,7 @@ namespace Dash.Forms.ViewModels
 
         readonly INavigation _navigation;
 
-        CancellationTokenSource _loadSegmentsTask;
+        CancellationTokenSource _loadSegmentsCts;
 
         bool _isUpdatingList;
 
@@ -244,7 +244,7 @@ namespace Dash.Forms.ViewModels
             _navigation = navigation;
 
             IsInitialAppearance = true;
-            _loadSegmentsTask = new CancellationTokenSource();
+            _loadSegmentsCts = new CancellationTokenSource();
 
             BookATripCommand = new Command(() => { Navigator.NavigateToBookingTools(_navigation); });
 
@@ -267,8 +267,8 @@ namespace Dash.Forms.ViewModels
             try
             {
                 ResetLoadingToken();
-                var segmentsTask = DataSyncManager.GetTripsUpdatedAsync(_loadSegmentsTask.Token, DataSourceOptions.WebService);
-                var userTask = DataSyncManager.GetUserAsync(_loadSegmentsTask.Token, DataSourceOptions.WebService);
+                var segmentsTask = DataSyncManager.GetTripsUpdatedAsync(_loadSegmentsCts.Token, DataSourceOptions.WebService);
+                var userTask = DataSyncManager.GetUserAsync(_loadSegmentsCts.Token, DataSourceOptions.WebService);
                 await Task.WhenAll(segmentsTask, userTask);
 
                 OnDataRefresh();
@@ -385,7 +385,7 @@ namespace Dash.Forms.ViewModels
                 }
 
                 ResetLoadingToken();
-                await LoadSegmentsAsync(_loadSegmentsTask.Token);
+                await LoadSegmentsAsync(_loadSegmentsCts.Token);
             }
             catch (Exception ex)
             {
@@ -422,23 +422,23 @@ namespace Dash.Forms.ViewModels
         {
             try
             {
-                _loadSegmentsTask?.Cancel();
-                _loadSegmentsTask?.Dispose();
+                _loadSegmentsCts?.Cancel();
+                _loadSegmentsCts?.Dispose();
             }
             catch (ObjectDisposedException)
             {
-                _loadSegmentsTask = null;
+                _loadSegmentsCts = null;
             }
             finally
             {
-                _loadSegmentsTask = null;
+                _loadSegmentsCts = null;
             }
         }
 
         private void ResetLoadingToken()
         {
             CancelLoadingToken();
-            _loadSegmentsTask = new CancellationTokenSource();
+            _loadSegmentsCts = new CancellationTokenSource();
         }
 
         private bool _disposedValue;
@@ -498,7 +498,7 @@ namespace Dash.Forms.ViewModels
         private void OnDataRefresh(string message = null)
         {
             ResetLoadingToken();
-            var token = _loadSegmentsTask.Token;
+            var token = _loadSegmentsCts.Token;
 
             Device.BeginInvokeOnMainThread(async () =>
             {

@@ -20,18 +20,18 @@ namespace Dash.Forms.ViewModels
         {
             _navigation = navigation;
             _userId = userId;
-            _loadPreviousTripsTask = new CancellationTokenSource();
+            _loadPreviousTripsCts = new CancellationTokenSource();
             NavigateToDetailCommand = new Command(NavigateToDetailPage);
 
             Task.Run(async () =>
               {
-                  await LoadPreviousTripsAsync(_loadPreviousTripsTask.Token);
-              }, _loadPreviousTripsTask.Token);
+                  await LoadPreviousTripsAsync(_loadPreviousTripsCts.Token);
+              }, _loadPreviousTripsCts.Token);
         }
 
         private readonly INavigation _navigation;
         private readonly string _userId;
-        private CancellationTokenSource _loadPreviousTripsTask;
+        private CancellationTokenSource _loadPreviousTripsCts;
         public ICommand NavigateToDetailCommand { get; }
 
         private async void NavigateToDetailPage(object sender)
@@ -101,11 +101,11 @@ namespace Dash.Forms.ViewModels
         }
         public void OnDisappearing()
         {
-            if (_loadPreviousTripsTask != null)
+            if (_loadPreviousTripsCts != null)
             {
-                _loadPreviousTripsTask.Cancel();
-                _loadPreviousTripsTask.Dispose();
-                _loadPreviousTripsTask = null;
+                _loadPreviousTripsCts.Cancel();
+                _loadPreviousTripsCts.Dispose();
+                _loadPreviousTripsCts = null;
             }
         }
 
@@ -117,7 +117,7 @@ namespace Dash.Forms.ViewModels
             {
                 if (disposing)
                 {
-                    _loadPreviousTripsTask?.Dispose();
+                    _loadPreviousTripsCts?.Dispose();
                 }
 
                 _disposedValue = true;
