@@ -69,7 +69,7 @@ namespace Dash.Forms.Views
                 emailNotificationsListView.SelectedItem = null;
             };
 
-            NotificationSetting.CancellationToken = new CancellationTokenSource();
+            NotificationSetting.EditSettingsCts = new CancellationTokenSource();
 
             activityIndicator.BindingContext = _emailNotificationsViewModel;
             emailNotificationsListView.BindingContext = _emailNotificationsViewModel;
@@ -111,11 +111,11 @@ namespace Dash.Forms.Views
 
             _emailNotificationsViewModel?.OnDisappearing();
 
-            if (NotificationSetting.CancellationToken != null)
+            if (NotificationSetting.EditSettingsCts != null)
             {
-                NotificationSetting.CancellationToken.Cancel();
-                NotificationSetting.CancellationToken.Dispose();
-                NotificationSetting.CancellationToken = null;
+                NotificationSetting.EditSettingsCts.Cancel();
+                NotificationSetting.EditSettingsCts.Dispose();
+                NotificationSetting.EditSettingsCts = null;
             }
         }
 

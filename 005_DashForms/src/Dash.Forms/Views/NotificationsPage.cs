@@ -51,7 +51,7 @@ namespace Dash.Forms.Views
                 notificationsListView.SelectedItem = null; //If we don't do this it will be forever selected
             };
 
-            NotificationSetting.CancellationToken = new CancellationTokenSource();
+            NotificationSetting.EditSettingsCts = new CancellationTokenSource();
 
             activityIndicator.BindingContext = notificationsListView.BindingContext = _notificationsVm;
             activityIndicator.SetBinding(IsVisibleProperty, nameof(_notificationsVm.IsBusy));
@@ -83,11 +83,11 @@ namespace Dash.Forms.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            if (NotificationSetting.CancellationToken != null)
+            if (NotificationSetting.EditSettingsCts != null)
             {
-                NotificationSetting.CancellationToken.Cancel();
-                NotificationSetting.CancellationToken.Dispose();
-                NotificationSetting.CancellationToken = null;
+                NotificationSetting.EditSettingsCts.Cancel();
+                NotificationSetting.EditSettingsCts.Dispose();
+                NotificationSetting.EditSettingsCts = null;
             }
             _notificationsVm?.OnDisappearing();
         }

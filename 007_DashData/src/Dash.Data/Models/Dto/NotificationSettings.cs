@@ -11,7 +11,7 @@ namespace Dash.Data.Models.Dto
     {
         protected override async Task<bool> EditSettingAsync()
         {
-            return await DataLayer.Instance.EditPushNotificationSettings(this, CancellationToken.Token);
+            return await DataLayer.Instance.EditPushNotificationSettings(this, EditSettingsCts.Token);
         }
     }
     
@@ -19,7 +19,7 @@ namespace Dash.Data.Models.Dto
     {
         protected override async Task<bool> EditSettingAsync()
         {
-            return await DataLayer.Instance.EditEmailNotificationSettings(this, CancellationToken.Token);
+            return await DataLayer.Instance.EditEmailNotificationSettings(this, EditSettingsCts.Token);
         }
     }
 
@@ -29,7 +29,7 @@ namespace Dash.Data.Models.Dto
         private bool _isUpdating;
 
         [JsonIgnore]
-        public static CancellationTokenSource CancellationToken;
+        public static CancellationTokenSource EditSettingsCts;
         
         #region Real Fields
 
@@ -48,7 +48,7 @@ namespace Dash.Data.Models.Dto
             {
                 _isUpdating = true;
 
-                if (CancellationToken.IsCancellationRequested)
+                if (EditSettingsCts.IsCancellationRequested)
                 {
                     SetProperty(ref _enabled, oldValue, nameof(Enabled));
                     _isUpdating = false;
