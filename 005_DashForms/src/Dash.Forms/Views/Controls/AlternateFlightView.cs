@@ -17,7 +17,7 @@ namespace Dash.Forms.Views.Controls
 
         public AlternateFlightView(object bindingContext = null, ISegment segment = null){
 
-            var mainStackLayout = new Grid
+            var mainGrid = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -43,7 +43,7 @@ namespace Dash.Forms.Views.Controls
                 Style = Styles.WhiteLightMediumStyle
             };
 
-            var startLbl = new CachedImage
+            var startTimeBackground = new CachedImage
             {
                 VerticalOptions = LayoutOptions.Center,
                 Source = "im_timelabelbg.png"
@@ -55,7 +55,7 @@ namespace Dash.Forms.Views.Controls
                 VerticalOptions = LayoutOptions.Center
             };
 
-            startLblBox.Children.Add(startLbl, 0,0);
+            startLblBox.Children.Add(startTimeBackground, 0,0);
             startLblBox.Children.Add(StartTimeLbl, 0,0);
 
 
@@ -113,7 +113,7 @@ namespace Dash.Forms.Views.Controls
                 Style = Styles.WhiteLightMediumStyle
             };
 
-            var endLbl = new CachedImage
+            var endTimeBackground = new CachedImage
             {
                 VerticalOptions = LayoutOptions.Center,
                 Source = "im_timelabelbg2.png"
@@ -125,16 +125,16 @@ namespace Dash.Forms.Views.Controls
                 HorizontalOptions = LayoutOptions.End
             };
 
-            endLblBox.Children.Add(endLbl, 0,0);
+            endLblBox.Children.Add(endTimeBackground, 0,0);
             endLblBox.Children.Add(EndTimeLbl, 0,0);
 
-            mainStackLayout.Children.Add(startLblBox,0,0);
-            mainStackLayout.Children.Add(FlightStopsLbl,1,0);
-            mainStackLayout.Children.Add(connectLineLeft,1,0);
-            mainStackLayout.Children.Add(connectLineMid,1,0);
-            mainStackLayout.Children.Add(connectLineRight,1,0);
-            mainStackLayout.Children.Add(FlightDurationLbl,1,0);
-            mainStackLayout.Children.Add(endLblBox,2,0);
+            mainGrid.Children.Add(startLblBox,0,0);
+            mainGrid.Children.Add(FlightStopsLbl,1,0);
+            mainGrid.Children.Add(connectLineLeft,1,0);
+            mainGrid.Children.Add(connectLineMid,1,0);
+            mainGrid.Children.Add(connectLineRight,1,0);
+            mainGrid.Children.Add(FlightDurationLbl,1,0);
+            mainGrid.Children.Add(endLblBox,2,0);
 
 
             FlightDetailLbl = new Label
@@ -144,10 +144,10 @@ namespace Dash.Forms.Views.Controls
                 HorizontalTextAlignment = TextAlignment.Center
             };
 
-            mainStackLayout.Children.Add(FlightDetailLbl,0,1);
+            mainGrid.Children.Add(FlightDetailLbl,0,1);
             Grid.SetColumnSpan(FlightDetailLbl, 3);
 
-            Content = mainStackLayout;
+            Content = mainGrid;
 
             VerticalOptions = LayoutOptions.Center;
             Margin = new Thickness(0,-25);
