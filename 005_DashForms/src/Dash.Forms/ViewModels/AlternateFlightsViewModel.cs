@@ -442,7 +442,7 @@ namespace Dash.Forms.ViewModels
 
                 if (DepartureTimeUpperValue <= DepartureTimeMaximumValue || DepartureTimeLowerValue >= DepartureTimeMinimumValue)
                 {
-                    var ftemp = new List<FlightCollection>();
+                    var filteredFlights = new List<FlightCollection>();
                     foreach (var f in flights)
                     {
                         var firstFlight = f.Flights?.FirstOrDefault();
@@ -451,12 +451,12 @@ namespace Dash.Forms.ViewModels
                             var val = dt.TotalMinutesPassedForDate();
                             if (val >= DepartureTimeLowerValue && val <= DepartureTimeUpperValue)
                             {
-                                ftemp.Add(f);
+                                filteredFlights.Add(f);
                             }
                         }
                     }
 
-                    flights = ftemp.ToArray();
+                    flights = filteredFlights.ToArray();
                 }
             }
 
