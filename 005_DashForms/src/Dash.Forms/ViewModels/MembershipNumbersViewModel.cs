@@ -189,9 +189,9 @@ namespace Dash.Forms.ViewModels
                 {
                     if (grouped.All(g => g.Key != groupName))
                     {
-                        IMembershipNumber[] assembled = { new AirlineMembership() };
+                        IMembershipNumber[] placeholder = { new AirlineMembership() };
                         int insertIndex = Array.IndexOf(groupHeadingsOrder, groupName);
-                        ObservableGrouping<string, IMembershipNumber> newGroup = new ObservableGrouping<string, IMembershipNumber>(groupName, assembled);
+                        ObservableGrouping<string, IMembershipNumber> newGroup = new ObservableGrouping<string, IMembershipNumber>(groupName, placeholder);
                         if (insertIndex > -1)
                         {
                             grouped.Insert(insertIndex, newGroup);
