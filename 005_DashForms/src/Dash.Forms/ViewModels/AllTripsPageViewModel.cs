@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using NavigationRootPageIndex = Dash.Forms.Navigator.TabIndex;
 
 namespace Dash.Forms.ViewModels
 {
@@ -153,7 +152,7 @@ namespace Dash.Forms.ViewModels
 
             AllTripsPageIsBusy = true;
 
-            await Navigator.PushPageAsync(_navigation, new TripDetailPage(LocalizedStrings.TripDetails, NavigationRootPageIndex.AllTrips, (ITrip) sender));
+            await Navigator.PushPageAsync(_navigation, new TripDetailPage(LocalizedStrings.TripDetails, Navigator.TabIndex.AllTrips, (ITrip) sender));
         }
 
         async void ExecuteNavigateToPreviousTripsPageAsync(object sender)
@@ -164,7 +163,7 @@ namespace Dash.Forms.ViewModels
 
             await Navigator.PushPageAsync(
                 _navigation,
-                new PreviousTripsPage(LocalizedStrings.PreviousTrips, NavigationRootPageIndex.AllTrips, otherUserId));
+                new PreviousTripsPage(LocalizedStrings.PreviousTrips, Navigator.TabIndex.AllTrips, otherUserId));
         }
 
         async void ExecuteOpenViewableUsersPickerPageAsync(object obj)
@@ -179,7 +178,7 @@ namespace Dash.Forms.ViewModels
 
                 PickerPage<ObservableGrouping<string, UserSummary>> pickerPage = new PickerPage<ObservableGrouping<string, UserSummary>>(
                     LocalizedStrings.ViewMyTravelers,
-                    NavigationRootPageIndex.AllTrips,
+                    Navigator.TabIndex.AllTrips,
                     GroupedViewableUsers,
                     "{0} {1}",
                     new[] { nameof(User.FirstName),
