@@ -12,14 +12,13 @@ using Dash.Util;
 using Xamarin.Essentials;
 using HttpWebRequest = System.Net.HttpWebRequest;
 using HttpWebResponse = System.Net.HttpWebResponse;
-using WebClient = Android.Webkit.WebViewClient;
 using WebRequest = System.Net.WebRequest;
 using static Dash.Common.Localization.Resources.LocalizedStrings;
 using static System.Net.HttpStatusCode;
 
 namespace Dash.Droid.CustomRenderers
 {
-    public class CustomWebClient : WebClient
+    public class CustomWebClient : WebViewClient
     {
         private readonly string _javascriptCode;
         private readonly IDictionary<string, string> _requestHeaders;
