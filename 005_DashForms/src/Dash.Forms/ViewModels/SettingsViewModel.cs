@@ -8,7 +8,6 @@ using Dash.Util.Helpers;
 using Xamarin.Forms;
 using LocalizedStrings = Dash.Common.Localization.Resources.LocalizedStrings;
 using Command = Xamarin.Forms.Command;
-using TabbedPage = Xamarin.Forms.TabbedPage;
 
 namespace Dash.Forms.ViewModels
 {
@@ -98,8 +97,8 @@ namespace Dash.Forms.ViewModels
             }
 
             App.TabbedPage = new Views.Navigation.IosTabbedPage();
-            ((TabbedPage) App.TabbedPage).CurrentPage = ((TabbedPage) App.TabbedPage).Children[0];
-            Application.Current.MainPage = (Xamarin.Forms.Page) App.TabbedPage;
+            App.TabbedPage.CurrentPage = App.TabbedPage.Children[0];
+            Application.Current.MainPage = App.TabbedPage;
         }
     }
 }
