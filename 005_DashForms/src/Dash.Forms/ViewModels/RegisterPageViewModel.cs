@@ -208,7 +208,7 @@ namespace Dash.Forms.ViewModels
 				var defaultCountryValue = $"{LocalizedStrings.Default}: {(defaultCountry?.DisplayName ?? clientSummary.DefaultCountryCode)}";
 				countries.Insert(0, new Country(clientSummary.DefaultCountryCode, defaultCountryValue));
 			}
-			var pickerPage = new PickerPage<Country>(LocalizedStrings.CountryOfEmployment, 4, countries, "{0}", new[] { nameof(Country.DisplayName) }, onSelectedCommand);
+			var pickerPage = new PickerPage<Country>(LocalizedStrings.CountryOfEmployment, Navigator.TabIndex.More, countries, "{0}", new[] { nameof(Country.DisplayName) }, onSelectedCommand);
 			HeadsUpDisplay.Instance.Hide();
 			await Navigator.PushPageAsync(_navigation, pickerPage);
 		}

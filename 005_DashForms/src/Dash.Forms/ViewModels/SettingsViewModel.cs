@@ -50,7 +50,7 @@ namespace Dash.Forms.ViewModels
         private async void ExecuteOpenLanguageSelectionPage()
         {
             var languagesPage =
-                new Views.PickerPage<SupportedLocalization>(LocalizedStrings.LanguageAndCulture, 4,
+                new Views.PickerPage<SupportedLocalization>(LocalizedStrings.LanguageAndCulture, Navigator.TabIndex.More,
                     _supportedLocalizations,
                             "{0}",
                     new[] { nameof(SupportedLocalization.DisplayName) },
@@ -61,15 +61,15 @@ namespace Dash.Forms.ViewModels
 
         private async void ExecuteOpenEmailNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.EmailNotificationsPage(LocalizedStrings.EmailNotifications, 4));
+                new Views.EmailNotificationsPage(LocalizedStrings.EmailNotifications, Navigator.TabIndex.More));
 
         private async void ExecuteOpenPushNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.NotificationsPage(LocalizedStrings.PushNotifications, 4));
+                new Views.NotificationsPage(LocalizedStrings.PushNotifications, Navigator.TabIndex.More));
 
         private async void ExecuteOpenCalendarSubscriptions() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.CalendarSubscriptionPage(LocalizedStrings.SharedCalendars, 4));
+                new Views.CalendarSubscriptionPage(LocalizedStrings.SharedCalendars, Navigator.TabIndex.More));
 
         private void ExecuteSetLocalization(object parameter)
         {
@@ -90,14 +90,14 @@ namespace Dash.Forms.ViewModels
         {
             if (Device.RuntimePlatform == "Android")
             {
-                var page = new Views.Navigation.MainPage(0);
+                var page = new Views.Navigation.MainPage(Navigator.TabIndex.MyTrip);
                 var navPage = new NavigationPage(page);
                 Application.Current.MainPage = navPage;
                 return;
             }
 
             App.TabbedPage = new Views.Navigation.IosTabbedPage();
-            App.TabbedPage.CurrentPage = App.TabbedPage.Children[0];
+            App.TabbedPage.CurrentPage = App.TabbedPage.Children[Navigator.TabIndex.MyTrip];
             Application.Current.MainPage = App.TabbedPage;
         }
     }
