@@ -44,16 +44,16 @@ namespace Dash.Forms.Views.Navigation
                 Spacing = 0,
                 Children =
                 {
-                    (View)NavigationBar,
+                    NavigationBar,
                     (View)MyTripView,
                     (View)AllTripsView,
                     (View)AlertsView,
                     (View)NewsView,
                     (View)MoreSettingsView,
-                    (View)BottomNavigationBar
+                    BottomNavigationBar
                 }
             };
-            Content = (View)verticalStackLayout;
+            Content = verticalStackLayout;
            ((verticalStackLayout).Children.ElementAtOrDefault(selectedIndex + 1) as IFragmentPage ?? MyTripView).OnAppearing();
         }
 
