@@ -19,7 +19,7 @@ namespace Dash.Droid.DependencyServices
     {
         private const string AnyType = "*/*";
 
-        private static Context Context => (Context)CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
+        private static Context Context => CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
 
         /// <summary>
         /// Opens the file at <paramref name="filePath"/>; false when it is missing or no app on the phone opens it.

@@ -13,7 +13,7 @@ namespace Dash.Droid.DependencyServices
     /// </summary>
     public class DroidEmailComposer : IEmailComposer
     {
-        private static Context Context => (Context)CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
+        private static Context Context => CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
 
         /// <summary>
         /// Whether the phone has an app that sends e-mail.

@@ -17,7 +17,7 @@ namespace Dash.Droid.DependencyServices
         private const string PlayStoreAppUrl = "market://details?id=";
         private const string PlayStoreWebUrl = "https://play.google.com/store/apps/details?id=";
 
-        private static Context Context => (Context)CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
+        private static Context Context => CrossCurrentActivity.Current.Activity ?? Android.App.Application.Context;
 
         /// <summary>
         /// Starts the installed app with the package name <paramref name="appUrl"/>; false when it is not installed.
