@@ -197,7 +197,6 @@ namespace Dash.Util
 
         public static void WriteToDebugLog(Exception ex)
         {
-            var ax = ex.InnerException;
             var aex = ex as AggregateException;
 
             if (aex != null)

@@ -129,8 +129,7 @@ namespace Dash.Forms.Helpers
                 exception.Data.Add(nameof(timezone), timezone);
                 ExceptionHandler.Instance.SendInBackground(exception);
             }
-            var centralTimeZone = _centralTimeZone;
-            return timeZoneInfo ?? centralTimeZone;
+            return timeZoneInfo ?? _centralTimeZone;
         }
 
         internal async Task CallAdvisorAsync()

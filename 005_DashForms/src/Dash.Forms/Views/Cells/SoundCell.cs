@@ -124,8 +124,7 @@ namespace Dash.Forms.Views.Cells
                     try
                     {
                         // get Phrase object from BindingContext
-                        var obj1 = BindingContext;
-                        Phrase phrase = obj1 as Phrase;
+                        Phrase phrase = BindingContext as Phrase;
 
                         // play voice
                         if (phrase == null || SoundManager == null)
