@@ -115,7 +115,7 @@ namespace Dash.Forms
             {
                 if (Device.RuntimePlatform == "Android")
                 {
-                    var navigationPage = new NavigationPage(new MainPage(0));
+                    var navigationPage = new NavigationPage(new MainPage(Navigator.TabIndex.MyTrip));
                     AppNavigation = navigationPage.Navigation;
                     MainPage = navigationPage;
                 }
@@ -262,7 +262,7 @@ namespace Dash.Forms
                     HeadsUpDisplay.Instance.ShowLoadingMessage();
                     await DataSyncManager.UpdateUser(loadToken);
                     HeadsUpDisplay.Instance.Hide();
-                    Views.Navigation.MainPage.Instance.ChangeTab(2);
+                    Views.Navigation.MainPage.Instance.ChangeTab(Navigator.TabIndex.Alerts);
                 }
             });
         }

@@ -60,7 +60,7 @@ namespace Dash.Forms.ViewModels
 
         private async void OpenAddSharedCalendarSubscriptions(object parameter)
         {
-            Page page = new AddCalendarSubscriptionPage(LocalizedStrings.CalendarSubscription_Add_PageTitle, 4);
+            Page page = new AddCalendarSubscriptionPage(LocalizedStrings.CalendarSubscription_Add_PageTitle, Navigator.TabIndex.More);
             await Navigator.PushPageAsync(_navigation, page);
         }
 

@@ -43,7 +43,7 @@ namespace Dash.Forms.ViewModels
 
         public async void OpenCultureNoteDetail(CultureNote cultureNote)
         {
-            await Navigator.PushPageAsync(_navigation, new CultureNotesDetailPage(cultureNote.Name, 4, cultureNote));
+            await Navigator.PushPageAsync(_navigation, new CultureNotesDetailPage(cultureNote.Name, Navigator.TabIndex.More, cultureNote));
         }
 
         internal void OnDisappearing()

@@ -114,7 +114,7 @@ namespace Dash.Forms.ViewModels
             if (launchable is ITools tools && tools.Tools?.Any() == true)
             {
                 await Navigator.PushPageAsync(navigation,
-                                              new InfoToolsPage(launchable.LocalizedTitle, 4,
+                                              new InfoToolsPage(launchable.LocalizedTitle, Navigator.TabIndex.More,
                                                                 tools.Tools.ToArray()));
             }
             else if (launchable is OnlineBookingTool btool) await Navigator.NavigateToBookingTool(navigation, btool);

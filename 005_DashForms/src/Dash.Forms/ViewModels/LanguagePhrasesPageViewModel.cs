@@ -87,7 +87,7 @@ namespace Dash.Forms.ViewModels
         public async void OpenLanguagePhrasesDetail(Language language)
         {
             await Navigator.PushPageAsync(_navigation,
-                                          new LanguagePhrasesDetailPage(language.Name, 4, language));
+                                          new LanguagePhrasesDetailPage(language.Name, Navigator.TabIndex.More, language));
         }
 
         private void Dispose(bool disposing)

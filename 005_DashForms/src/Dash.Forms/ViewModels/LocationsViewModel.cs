@@ -101,7 +101,7 @@ namespace Dash.Forms.ViewModels
 
             if (location.HasChildren())
             {
-                await Navigator.PushPageAsync(_navigation, new LocationsPage(location.Name, 4, location.Locations));
+                await Navigator.PushPageAsync(_navigation, new LocationsPage(location.Name, Navigator.TabIndex.More, location.Locations));
             }
             else
             {

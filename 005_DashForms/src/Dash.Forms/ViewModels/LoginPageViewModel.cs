@@ -88,7 +88,7 @@ namespace Dash.Forms.ViewModels
                     if (Device.RuntimePlatform == Device.Android)
                     {
                         await Navigator.NavigationDelayAsync(150);
-                        mainPage = new NavigationPage(new MainPage(0));
+                        mainPage = new NavigationPage(new MainPage(Navigator.TabIndex.MyTrip));
                     }
                     else
                     {

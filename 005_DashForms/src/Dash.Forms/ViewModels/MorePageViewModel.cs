@@ -351,7 +351,7 @@ namespace Dash.Forms.ViewModels
 
         private async void OpenDeveloperPageAsync()
         {
-            await OpenPageAsync(new DeveloperPage("Developer", 4));
+            await OpenPageAsync(new DeveloperPage("Developer", Navigator.TabIndex.More));
         }
 
         private PageLink GetPageLink(InfoTools tool)
@@ -380,7 +380,7 @@ namespace Dash.Forms.ViewModels
             {
                 action = async () =>
                 {
-                    await OpenPageAsync(new LocationsPage(Resources.CompanyLocations, 4));
+                    await OpenPageAsync(new LocationsPage(Resources.CompanyLocations, Navigator.TabIndex.More));
                 };
             }
 
@@ -422,32 +422,32 @@ namespace Dash.Forms.ViewModels
 
         private async void OpenToolsAsync()
         {
-            await OpenPageAsync(new ToolsPage(Resources.Tools, 4));
+            await OpenPageAsync(new ToolsPage(Resources.Tools, Navigator.TabIndex.More));
         }
 
         private async void OpenShareTripsAsync()
         {
-            await OpenPageAsync(new TripSharingPage(Resources.ShareMyTrips, 4));
+            await OpenPageAsync(new TripSharingPage(Resources.ShareMyTrips, Navigator.TabIndex.More));
         }
 
         private async void OpenContactPageAsync()
         {
-            await OpenPageAsync(new ContactPage(Resources.ContactUs, 4));
+            await OpenPageAsync(new ContactPage(Resources.ContactUs, Navigator.TabIndex.More));
         }
 
         private async void OpenMembershipNumbersPageAsync()
         {
-            await OpenPageAsync(new MembershipNumbersPage(Resources.MembershipNumbers, 4));
+            await OpenPageAsync(new MembershipNumbersPage(Resources.MembershipNumbers, Navigator.TabIndex.More));
         }
 
         private async void OpenInvoicesPageAsync()
         {
-            await OpenPageAsync(new InvoicesPage(Resources.Invoices, 4));
+            await OpenPageAsync(new InvoicesPage(Resources.Invoices, Navigator.TabIndex.More));
         }
 
         private async void OpenSettingsPageAsync()
         {
-            await OpenPageAsync(new SettingsPage(Resources.Settings, 4));
+            await OpenPageAsync(new SettingsPage(Resources.Settings, Navigator.TabIndex.More));
         }
 
         private static async void SignOutAsync()

@@ -455,23 +455,23 @@ namespace Dash.Forms.ViewModels
                     switch (segment.SegmentType)
                     {
                         case "rail":
-                            await Navigator.PushPageAsync(_navigation, new TrainDetailPage(LocalizedStrings.TrainDetails, 0, segment));
+                            await Navigator.PushPageAsync(_navigation, new TrainDetailPage(LocalizedStrings.TrainDetails, Navigator.TabIndex.MyTrip, segment));
                             break;
 
                         case "hotel":
-                            await Navigator.PushPageAsync(_navigation, new HotelDetailPage(LocalizedStrings.HotelDetails, 0, segment));
+                            await Navigator.PushPageAsync(_navigation, new HotelDetailPage(LocalizedStrings.HotelDetails, Navigator.TabIndex.MyTrip, segment));
                             break;
 
                         case "flight":
-                            await Navigator.PushPageAsync(_navigation, new FlightDetailsPage(LocalizedStrings.FlightDetails, 0, segment));
+                            await Navigator.PushPageAsync(_navigation, new FlightDetailsPage(LocalizedStrings.FlightDetails, Navigator.TabIndex.MyTrip, segment));
                             break;
 
                         case "car_rental":
-                            await Navigator.PushPageAsync(_navigation, new CarRentalDetailPage(LocalizedStrings.CarRentalDetails, 0, segment));
+                            await Navigator.PushPageAsync(_navigation, new CarRentalDetailPage(LocalizedStrings.CarRentalDetails, Navigator.TabIndex.MyTrip, segment));
                             break;
 
                         case "limo":
-                            await Navigator.PushPageAsync(_navigation, new CarRentalDetailPage(LocalizedStrings.LimoDetails, 0, segment));
+                            await Navigator.PushPageAsync(_navigation, new CarRentalDetailPage(LocalizedStrings.LimoDetails, Navigator.TabIndex.MyTrip, segment));
                             break;
                     }
                     break;

@@ -332,19 +332,19 @@ namespace Dash.Forms.ViewModels
 			switch (segment.SegmentType)
 			{
 				case "rail":
-					page = new TrainDetailPage(LocalizedStrings.TrainDetails, 1, segment);
+					page = new TrainDetailPage(LocalizedStrings.TrainDetails, Navigator.TabIndex.AllTrips, segment);
 					break;
 				case "hotel":
-					page = new HotelDetailPage(LocalizedStrings.HotelDetails, 1, segment);
+					page = new HotelDetailPage(LocalizedStrings.HotelDetails, Navigator.TabIndex.AllTrips, segment);
 					break;
 				case "flight":
-					page = new FlightDetailsPage(LocalizedStrings.FlightDetails, 1, segment);
+					page = new FlightDetailsPage(LocalizedStrings.FlightDetails, Navigator.TabIndex.AllTrips, segment);
 					break;
 				case "car_rental":
-					page = new CarRentalDetailPage(LocalizedStrings.CarRentalDetails, 1, segment);
+					page = new CarRentalDetailPage(LocalizedStrings.CarRentalDetails, Navigator.TabIndex.AllTrips, segment);
 					break;
 				case "limo":
-					page = new CarRentalDetailPage(LocalizedStrings.LimoDetails, 1, segment);
+					page = new CarRentalDetailPage(LocalizedStrings.LimoDetails, Navigator.TabIndex.AllTrips, segment);
 					break;
 			}
 			if (page == null)

@@ -223,7 +223,7 @@ namespace Dash.Forms.Views
                     this.Navigation,
                     new AlternateFlightsDetailPage(
                         LocalizedStrings.FlightDetails,
-                        1,
+                        Navigator.TabIndex.AllTrips,
                         alternateFlight,
                         _alternateFlightsVm.BannerImage,
                         _alternateFlightsVm.HeroIcon));

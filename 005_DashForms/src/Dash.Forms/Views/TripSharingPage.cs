@@ -85,7 +85,7 @@ namespace Dash.Forms.Views
 
             //Adding a new trip share.
             shareBtn.Clicked += async (sender, e) =>
-                await Navigator.PushPageAsync(Navigation, new ShareMyTripsPage(Resources.ShareMyTrips, 4));
+                await Navigator.PushPageAsync(Navigation, new ShareMyTripsPage(Resources.ShareMyTrips, Navigator.TabIndex.More));
 
             listView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, nameof(ViewModels.TripSharingPageViewModel.ShareGrouping), BindingMode.TwoWay);
             listView.SetBinding(ListView.IsRefreshingProperty, nameof(ViewModels.TripSharingPageViewModel.IsBusy), BindingMode.OneWay);
@@ -97,7 +97,7 @@ namespace Dash.Forms.Views
         {
             if (e.Item is SharedTrip share && share.IsEditable)
             {
-                await Navigator.PushPageAsync(Navigation, new ShareMyTripsPage(share, Resources.ShareMyTrips, 4));
+                await Navigator.PushPageAsync(Navigation, new ShareMyTripsPage(share, Resources.ShareMyTrips, Navigator.TabIndex.More));
             }
 
             //Get rid of the selection highlight

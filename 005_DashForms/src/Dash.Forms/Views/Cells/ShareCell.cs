@@ -100,7 +100,7 @@ namespace Dash.Forms.Views.Cells
 
         private async void ExecuteEdit(ITripShare sharedTrip)
         {
-            await Navigator.PushPageAsync(_navigation, new ShareMyTripsPage(sharedTrip, LocalizedStrings.ShareMyTrips, 4));
+            await Navigator.PushPageAsync(_navigation, new ShareMyTripsPage(sharedTrip, LocalizedStrings.ShareMyTrips, Navigator.TabIndex.More));
         }
 
         private static bool CanExecuteEdit(ITripShare sharedTrip)
