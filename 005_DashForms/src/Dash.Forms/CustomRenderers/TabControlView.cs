@@ -51,23 +51,23 @@ namespace Dash.Forms.CustomRenderers
 													   switch (itemClicked)
 													   {
 														   // my trip
-														   case 0:
+														   case Navigator.TabIndex.MyTrip:
 															   MainPage.MyTripView.OnAppearing();
 															   break;
 														   // all trips
-														   case 1:
+														   case Navigator.TabIndex.AllTrips:
 															   MainPage.AllTripsView?.OnAppearing();
 															   break;
 														   // alerts
-														   case 2:
+														   case Navigator.TabIndex.Alerts:
 															   MainPage.AlertsView?.OnAppearing();
 															   break;
 														   // news
-														   case 3:
+														   case Navigator.TabIndex.News:
 															   MainPage.NewsView?.OnAppearing();
 															   break;
 														   // more
-														   case 4:
+														   case Navigator.TabIndex.More:
 															   MainPage.MoreSettingsView?.OnAppearing();
 															   break;
 													   }
@@ -148,23 +148,23 @@ namespace Dash.Forms.CustomRenderers
 											   {
 												   switch (pageIndex)
 												   {
-													   case 0:
+													   case Navigator.TabIndex.MyTrip:
 														   MainPage.MyTripView.OnAppearing();
 														   OnFragmentPageChange?.Invoke(pageIndex);
 														   break;
-													case 1:
+													case Navigator.TabIndex.AllTrips:
 														   MainPage.AllTripsView?.OnAppearing();
 														   OnFragmentPageChange?.Invoke(pageIndex);
 														   break;
-													case 2:
+													case Navigator.TabIndex.Alerts:
 														   MainPage.AlertsView?.OnAppearing();
 														   OnFragmentPageChange?.Invoke(pageIndex);
 														   break;
-													case 3:
+													case Navigator.TabIndex.News:
 														   MainPage.NewsView.OnAppearing();
 														   OnFragmentPageChange?.Invoke(pageIndex);
 														   break;
-													case 4:
+													case Navigator.TabIndex.More:
 														   MainPage.MoreSettingsView.OnAppearing();
 														   OnFragmentPageChange?.Invoke(pageIndex);
 														   break;

@@ -38,11 +38,11 @@ namespace Dash.Forms.ViewModels
 
         public void OnFragmentPageChange(int indexView)
         {
-            IsMyTripPageVisible = indexView == 0;
-            IsAllTripsPageVisible = 1 == indexView;
-            IsAlertsPageVisible = 2 == indexView;
-            IsNewsPageVisible = 3 == indexView;
-            IsMoreSettingsPageVisible = 4 == indexView;
+            IsMyTripPageVisible = indexView == Navigator.TabIndex.MyTrip;
+            IsAllTripsPageVisible = Navigator.TabIndex.AllTrips == indexView;
+            IsAlertsPageVisible = Navigator.TabIndex.Alerts == indexView;
+            IsNewsPageVisible = Navigator.TabIndex.News == indexView;
+            IsMoreSettingsPageVisible = Navigator.TabIndex.More == indexView;
         }
     }
 }
