@@ -2,6 +2,7 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Dash.Droid.AHBottomNavigation;
+using Dash.Forms;
 using Dash.Forms.CustomRenderers;
 using Dash.Common.Localization.Resources;
 using BottomNavigationView = Dash.Forms.CustomRenderers.BottomNavigationView;
@@ -68,7 +69,7 @@ namespace Dash.Droid.CustomRenderers
                 {
                     // Set the item properties set on the custom element
                     _bottomNavigation
-                        .SetNotification(_customElement.AlertsBadgeNumber, 2);
+                        .SetNotification(_customElement.AlertsBadgeNumber, Navigator.TabIndex.Alerts);
 
                     _bottomNavigation
                         .SetCurrentItem(_customElement.SelectedIndex, true);
@@ -96,13 +97,13 @@ namespace Dash.Droid.CustomRenderers
             {
                 if (_customElement == null) return;
 
-                _bottomNavigation.SetNotification(_customElement.AlertsBadgeNumber, 2);
+                _bottomNavigation.SetNotification(_customElement.AlertsBadgeNumber, Navigator.TabIndex.Alerts);
             }
             if (e.PropertyName == BottomNavigationView.MoreBadgeNumberProperty.PropertyName)
             {
                 if (_customElement == null) return;
 
-                _bottomNavigation.SetNotification(_customElement.MoreBadgeNumber, 4);
+                _bottomNavigation.SetNotification(_customElement.MoreBadgeNumber, Navigator.TabIndex.More);
             }
             if (e.PropertyName == BottomNavigationView.SelectedIndexProperty.PropertyName)
             {
@@ -120,7 +121,7 @@ namespace Dash.Droid.CustomRenderers
             _customElement.TapClicked.Execute(position);
 
             // Reset the alerts count since the user has selected that tab
-            if (position == 2)
+            if (position == Navigator.TabIndex.Alerts)
             {
                 _bottomNavigation.SetNotification(string.Empty, position);
             }

@@ -186,7 +186,7 @@ namespace Dash.Droid.Firebase
                         {
                             if (await AlertAdapter.DisplayConfirmationAsync(message, LocalizedStrings.View, LocalizedStrings.Dismiss))
                             {
-                                App.TabbedPage.CurrentPage = App.TabbedPage.Children[2];
+                                App.TabbedPage.CurrentPage = App.TabbedPage.Children[Navigator.TabIndex.Alerts];
                             }
                         }
                         else
