@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Dash.Data.Models.Enums;
 using Dash.Data.Models.Interfaces;
 using Dash.Util;
 using Dash.Util.Helpers;
@@ -86,17 +87,17 @@ namespace Dash.Data.Models.Dto
             get
             {
                 if (SegmentType != "flight" && SegmentType != "hotel" && SegmentType != "car_rental" && BrothersCount != 1 && Position != 1)
-                    return 0;
+                    return (int) CellTypeEnum.Small;
                 var didFindWeatherData = WeatherData != null && !string.IsNullOrEmpty(WeatherData.Icon);
                 if (HasAlert)
-                    return 2;
+                    return (int) CellTypeEnum.FlightWithAlert;
                 if (didFindWeatherData && (BrothersCount == 1 || Position == 1 || SegmentType == "flight"))
-                    return 1;
-                return !CheckInVisibility && !AlternateFlightsVisibility && !didFindWeatherData ? 0 : 1;
+                    return (int) CellTypeEnum.Big;
+                return !CheckInVisibility && !AlternateFlightsVisibility && !didFindWeatherData ? (int) CellTypeEnum.Small : (int) CellTypeEnum.Big;
             }
         }
 
-        [SQLite.Ignore] public string CellBackground => CellType == 0 ? GetSmallCellType() : CellType == 1 ? GetBigCellType() : GetAlertCellType();
+        [SQLite.Ignore] public string CellBackground => CellType == (int) CellTypeEnum.Small ? GetSmallCellType() : CellType == (int) CellTypeEnum.Big ? GetBigCellType() : GetAlertCellType();
 
         [SQLite.Ignore]
         public string HeroIcon
