@@ -21,13 +21,13 @@ namespace Dash.Forms.Views
             BindingContext = _alternateFlightsDetailViewModel;
 
             var locationInfoDepartLabel = new Label { Text = LocalizedStrings.Depart, HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackBoldLabelStyle, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) };
-            var timeLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLightLabelStyle, FontSize = 30 };
+            var timeLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLightLabelStyle, FontSize = Styles.CustomFontSize.Xl };
             var locationInfoDateLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackSmallLabelStyle, FontAttributes = FontAttributes.Bold };
             var portInfoLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(10, 0), LineBreakMode = LineBreakMode.WordWrap, Style = Styles.BlackSmallLabelStyle, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), WidthRequest = 140 };
             var locationDepartInfoLayout = new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, Children = { locationInfoDepartLabel, timeLabel, locationInfoDateLabel, portInfoLabel } };
 
             var locationInfoArriveLabel = new Label { Text = LocalizedStrings.Arrive, HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackBoldLabelStyle, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) };
-            var timeLabel2 = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLightLabelStyle, FontSize = 30 };
+            var timeLabel2 = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLightLabelStyle, FontSize = Styles.CustomFontSize.Xl };
             var locationInfoDateLabel2 = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackSmallLabelStyle, FontAttributes = FontAttributes.Bold };
             var portInfoLabel2 = new Label { HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(10, 0), LineBreakMode = LineBreakMode.WordWrap, Style = Styles.BlackSmallLabelStyle, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), WidthRequest = 140 };
             var locationArriveInfoLayout = new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, Children = { locationInfoArriveLabel, timeLabel2, locationInfoDateLabel2, portInfoLabel2 } };

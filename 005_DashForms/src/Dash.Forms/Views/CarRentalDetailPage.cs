@@ -45,7 +45,7 @@ namespace Dash.Forms.Views
             {
                 Style = Styles.BlackLightLabelStyle,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontSize = 30d
+                FontSize = Styles.CustomFontSize.Xl
             };
 
             var startFormattedDateLabel = new Label
@@ -72,7 +72,7 @@ namespace Dash.Forms.Views
             {
                 Style = Styles.BlackLightLabelStyle,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontSize = 30d
+                FontSize = Styles.CustomFontSize.Xl
             };
 
             var endFormattedDateLabel = new Label

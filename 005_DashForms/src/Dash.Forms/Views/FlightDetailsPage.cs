@@ -40,7 +40,7 @@ namespace Dash.Forms.Views
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
                     Style = Styles.BlackLightLabelStyle,
-                    FontSize = 30
+                    FontSize = Styles.CustomFontSize.Xl
                 };
                 var depDate = new Label
                 {
@@ -81,7 +81,7 @@ namespace Dash.Forms.Views
                 {
                     HorizontalTextAlignment = TextAlignment.Center,
                     Style = Styles.BlackLightLabelStyle,
-                    FontSize = 30
+                    FontSize = Styles.CustomFontSize.Xl
                 };
                 var arrDate = new Label
                 {

@@ -46,7 +46,7 @@ namespace Dash.Forms.Views
             {
                 Style = Styles.BlackLightLabelStyle,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontSize = 30d
+                FontSize = Styles.CustomFontSize.Xl
             };
 
             var startFormmatedDateLabel = new Label
@@ -73,7 +73,7 @@ namespace Dash.Forms.Views
             {
                 Style = Styles.BlackLightLabelStyle,
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontSize = 30d
+                FontSize = Styles.CustomFontSize.Xl
             };
 
             var endFormmatedDateLabel = new Label
@@ -337,7 +337,7 @@ namespace Dash.Forms.Views
 
         private object CreateAmenityView() {
             var amenityImg =new CachedImage { DownsampleToViewSize=true, HeightRequest = 30, WidthRequest = 30, BackgroundColor=Color.White, HorizontalOptions = LayoutOptions.Center, Source = "ic_amenities_unknown.png" };
-            var amenityLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLabelStyle, FontSize = 8, WidthRequest=40, LineBreakMode=LineBreakMode.WordWrap };
+            var amenityLabel = new Label { HorizontalTextAlignment = TextAlignment.Center, Style = Styles.BlackLabelStyle, FontSize = Styles.CustomFontSize.Xs, WidthRequest=40, LineBreakMode=LineBreakMode.WordWrap };
             var stackLayout = new StackLayout
             {
                 BindingContext = _hotelDetailVm.HotelAmenities,

@@ -79,7 +79,7 @@ namespace Dash.Forms.Views
             Label welcomeLabel = new Label
             {
                 Margin = 10,
-                FontSize = 30,
+                FontSize = Styles.CustomFontSize.Xl,
                 Style = Styles.BlackLightLabelStyle,
                 Text = LocalizedStrings.Welcome,
                 TextColor = Color.White,

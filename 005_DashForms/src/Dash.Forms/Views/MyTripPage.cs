@@ -92,7 +92,7 @@ namespace Dash.Forms.Views
             {
                 Margin = 10,
                 Style = Helpers.Styles.BlackLightLabelStyle,
-                FontSize = 45.0,
+                FontSize = Helpers.Styles.CustomFontSize.Xxl,
                 HorizontalTextAlignment = TextAlignment.Center,
                 TextColor = Color.White
             };

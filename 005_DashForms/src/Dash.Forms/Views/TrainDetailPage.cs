@@ -42,7 +42,7 @@ namespace Dash.Forms.Views
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 Style = Styles.BlackLightLabelStyle,
-                FontSize = 30,
+                FontSize = Styles.CustomFontSize.Xl,
             };
 
             var departDateLabel = new Label
@@ -86,7 +86,7 @@ namespace Dash.Forms.Views
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 Style = Styles.BlackLightLabelStyle,
-                FontSize = 30,
+                FontSize = Styles.CustomFontSize.Xl,
             };
 
             var arriveDateLabel = new Label

@@ -193,7 +193,7 @@ namespace Dash.Forms.Views.Controls
                 Padding = new Thickness(0, 10);
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    textLabel.FontSize = 8;
+                    textLabel.FontSize = Styles.CustomFontSize.Xs;
                 }
 
                 Children.Add(icon);

@@ -43,7 +43,7 @@ namespace Dash.Forms.Views.Controls
 
 			this.Title = new Label
 			{
-				FontSize = 35,
+				FontSize = Styles.CustomFontSize.Title,
 				Style = Styles.TitleImageStyle,
 				HorizontalOptions = LayoutOptions.CenterAndExpand
 			};

@@ -54,7 +54,7 @@ namespace Dash.Forms.Views.Controls
 
             this.FirstTitle = new Label
             {
-                FontSize = 60,
+                FontSize = Styles.CustomFontSize.Xxxl,
                 Style = Styles.TitleImageStyle,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Effects = { new LabelAutoshrinkEffect { MaximumNumberOfLines = 1, MinimumScaleFactor = 0.5, AllowTightening = false } },
@@ -68,7 +68,7 @@ namespace Dash.Forms.Views.Controls
 
             this.SecondTitle = new Label
             {
-                FontSize = 60,
+                FontSize = Styles.CustomFontSize.Xxxl,
                 Style = Styles.TitleImageStyle,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Effects = { new LabelAutoshrinkEffect { MaximumNumberOfLines = 1, MinimumScaleFactor = 0.5, AllowTightening = false } },
