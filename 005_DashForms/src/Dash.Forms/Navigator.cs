@@ -129,7 +129,7 @@ namespace Dash.Forms
 
         internal static int GetSelectedTabIndex(this INavigation navigation)
         {
-            var selectedIndex = 0;
+            var selectedIndex = TabIndex.MyTrip;
 
             if (Peek(navigation) is ITabbedPage tabbedPage)
             {
