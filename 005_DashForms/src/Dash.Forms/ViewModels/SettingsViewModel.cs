@@ -6,9 +6,8 @@ using Dash.Common.Localization;
 using Dash.Forms.Helpers;
 using Dash.Util.Helpers;
 using Xamarin.Forms;
-using RLResources = Dash.Common.Localization.Resources.LocalizedStrings;
+using LocalizedStrings = Dash.Common.Localization.Resources.LocalizedStrings;
 using Command = Xamarin.Forms.Command;
-using TabbedPage = Xamarin.Forms.TabbedPage;
 
 namespace Dash.Forms.ViewModels
 {
@@ -51,7 +50,7 @@ namespace Dash.Forms.ViewModels
         private async void ExecuteOpenLanguageSelectionPage()
         {
             var languagesPage =
-                new Views.PickerPage<SupportedLocalization>(RLResources.LanguageAndCulture, 4,
+                new Views.PickerPage<SupportedLocalization>(LocalizedStrings.LanguageAndCulture, Navigator.TabIndex.More,
                     _supportedLocalizations,
                             "{0}",
                     new[] { nameof(SupportedLocalization.DisplayName) },
@@ -62,15 +61,15 @@ namespace Dash.Forms.ViewModels
 
         private async void ExecuteOpenEmailNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.EmailNotificationsPage(RLResources.EmailNotifications, 4));
+                new Views.EmailNotificationsPage(LocalizedStrings.EmailNotifications, Navigator.TabIndex.More));
 
         private async void ExecuteOpenPushNotifications() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.NotificationsPage(RLResources.PushNotifications, 4));
+                new Views.NotificationsPage(LocalizedStrings.PushNotifications, Navigator.TabIndex.More));
 
         private async void ExecuteOpenCalendarSubscriptions() =>
             await Navigator.PushPageAsync(_navigation,
-                new Views.CalendarSubscriptionPage(RLResources.SharedCalendars, 4));
+                new Views.CalendarSubscriptionPage(LocalizedStrings.SharedCalendars, Navigator.TabIndex.More));
 
         private void ExecuteSetLocalization(object parameter)
         {
@@ -91,15 +90,15 @@ namespace Dash.Forms.ViewModels
         {
             if (Device.RuntimePlatform == "Android")
             {
-                var page = new Views.Navigation.MainPage(0);
+                var page = new Views.Navigation.MainPage(Navigator.TabIndex.MyTrip);
                 var navPage = new NavigationPage(page);
                 Application.Current.MainPage = navPage;
                 return;
             }
 
             App.TabbedPage = new Views.Navigation.IosTabbedPage();
-            ((TabbedPage) App.TabbedPage).CurrentPage = ((TabbedPage) App.TabbedPage).Children[0];
-            Application.Current.MainPage = (Xamarin.Forms.Page) App.TabbedPage;
+            App.TabbedPage.CurrentPage = App.TabbedPage.Children[Navigator.TabIndex.MyTrip];
+            Application.Current.MainPage = App.TabbedPage;
         }
     }
 }
