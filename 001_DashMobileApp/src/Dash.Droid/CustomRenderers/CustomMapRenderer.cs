@@ -146,6 +146,10 @@ namespace Dash.Droid.CustomRenderers
             }
         }
 
+        // The title a pin's marker is drawn with: its label, or the unknown-location text when it has none.
+        private static string MarkerTitle(CustomPin customPin) =>
+            !string.IsNullOrWhiteSpace(customPin.Pin.Label) ? customPin.Pin.Label : LocalizedStrings.UnknownLocation;
+
         private void DrawMap()
         {
             if (NativeMap != null && !_isDrawn)
@@ -169,10 +173,7 @@ namespace Dash.Droid.CustomRenderers
                     var marker = new MarkerOptions();
                     marker.SetPosition(new LatLng(p.Pin.Position.Latitude, p.Pin.Position.Longitude));
 
-                    var markerTitle = !string.IsNullOrWhiteSpace(p.Pin.Label)
-                        ? p.Pin.Label
-                        : LocalizedStrings.UnknownLocation;
-                    marker.SetTitle(markerTitle);
+                    marker.SetTitle(MarkerTitle(p));
 
                     if (!string.IsNullOrWhiteSpace(p.Pin.Address))
                     {
@@ -244,10 +245,7 @@ namespace Dash.Droid.CustomRenderers
                     {
                         if (Math.Abs(marker.Position.Longitude - cp.Pin.Position.Longitude) < 0.05)
                         {
-                            var expectedTitle = !string.IsNullOrWhiteSpace(cp.Pin.Label)
-                                ? cp.Pin.Label
-                                : LocalizedStrings.UnknownLocation;
-                            return (marker.Title == expectedTitle) && (marker.Snippet == cp.Pin.Address);
+                            return (marker.Title == MarkerTitle(cp)) && (marker.Snippet == cp.Pin.Address);
                         }
                     }
                     return false;
