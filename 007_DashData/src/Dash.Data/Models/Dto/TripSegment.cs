@@ -253,15 +253,8 @@ namespace Dash.Data.Models.Dto
             {
                 try
                 {
-                    var index = SegmentStart?.Date?.LastIndexOf('+') ?? 0;
-                    if (SegmentStart?.Date != null && index == -1)
-                    {
-                        index = SegmentStart.Date.LastIndexOf('-');
-                        if (SegmentStart.Date.IndexOf(':') == -1 || index < SegmentStart.Date.IndexOf(':'))
-                            index = SegmentStart.Date.TrimEnd('Z').Length;
-                    }
-                    var date = SegmentStart?.Date?.Substring(0, index);
-                    return !string.IsNullOrEmpty(date) ? Convert.ToDateTime(date) : DateTime.MinValue;
+                    var dateTime = SegmentStart?.Date?.DateTimeWithoutTimeZone();
+                    return dateTime ?? DateTime.MinValue;
                 }
                 catch (Exception e)
                 {
@@ -277,15 +270,8 @@ namespace Dash.Data.Models.Dto
             {
                 try
                 {
-                    var index = SegmentEnd?.Date?.LastIndexOf('+') ?? 0;
-                    if (SegmentEnd?.Date != null && index == -1)
-                    {
-                        index = SegmentEnd.Date.LastIndexOf('-');
-                        if (SegmentEnd.Date.IndexOf(':') == -1 || index < SegmentEnd.Date.IndexOf(':'))
-                            index = SegmentEnd.Date.TrimEnd('Z').Length;
-                    }
-                    var date = SegmentEnd?.Date?.Substring(0, index);
-                    return !string.IsNullOrEmpty(date) ? Convert.ToDateTime(date) : DateTime.MinValue;
+                    var dateTime = SegmentEnd?.Date?.DateTimeWithoutTimeZone();
+                    return dateTime ?? DateTime.MinValue;
                 }
                 catch (Exception e)
                 {
