@@ -74,12 +74,13 @@ namespace Dash.Forms
                 }
 
                 MessagingCenter.Send("Updated", "OnDataRefresh");
-
-                Instance.StartSyncDataTask();
             }
             catch (Exception ex)
             {
                 HandleException(ex);
+            }
+            finally
+            {
                 Instance.StartSyncDataTask();
             }
         }
@@ -93,16 +94,16 @@ namespace Dash.Forms
                 var sharedSummaries = GetSharedUserSummariesAsync(token, options);
                 var arrangedSummaries = GetArrangedUserSummariesAsync(token, options);
                 await Task.WhenAll(sharedSummaries, arrangedSummaries);
-                var summaries = GetSummariesTripsAsync(token, options);
-                await Task.WhenAll(sharedSummaries, arrangedSummaries, summaries);
+                await GetSummariesTripsAsync(token, options);
 
                 MessagingCenter.Send("Updated", "OnDataRefresh");
-
-                Instance.StartSyncDataTask();
             }
             catch (Exception ex)
             {
                 HandleException(ex);
+            }
+            finally
+            {
                 Instance.StartSyncDataTask();
             }
         }
@@ -116,12 +117,13 @@ namespace Dash.Forms
                 await GetTripsUpdatedAsync(token, options);
 
                 MessagingCenter.Send("Updated", "OnDataRefresh");
-
-                Instance.StartSyncDataTask();
             }
             catch (Exception ex)
             {
                 HandleException(ex);
+            }
+            finally
+            {
                 Instance.StartSyncDataTask();
             }
         }
