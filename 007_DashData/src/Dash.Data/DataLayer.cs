@@ -265,18 +265,12 @@ namespace Dash.Data
                 {
                     var result = await WebApi.Instance.GetInvoices(page, token);
 
-                    if (result == null)
+                    if (result == null || token.IsCancellationRequested)
                         return cachedInvoiceResults;
 
-                    if (token.IsCancellationRequested)
-                        return cachedInvoiceResults;
+                    lastPage = result.Last;
 
-                    if (result != null)
-                    {
-                        lastPage = result.Last;
-
-                        invoiceResults.AddRange(result.Invoices);
-                    }
+                    invoiceResults.AddRange(result.Invoices);
 
                     page += 1;
 
