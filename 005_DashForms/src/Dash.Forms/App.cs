@@ -357,11 +357,10 @@ namespace Dash.Forms
             {
                 try
                 {
-                    LoadingTask = tcs.Task;
-
                     var tokenSource = new CancellationTokenSource();
 
-                    var tLoadCachedData = Task.Run(async () => await LoadData(DataSourceOptions.Cached, true).ConfigureAwait(false), tokenSource.Token).ConfigureAwait(false);
+                    var tLoadCachedData = Task.Run(async () => await LoadData(DataSourceOptions.Cached, true).ConfigureAwait(false), tokenSource.Token);
+                    LoadingTask = tLoadCachedData;
 
                     _ = Task.Run(async () =>
                       {

@@ -104,6 +104,8 @@ namespace Dash.Forms.ViewModels
             }
             catch (Exception e)
             {
+                HeadsUpDisplay.Instance.Hide();
+                IsBusy = false;
                 ExceptionHandler.Instance.SendInBackground(e);
             }
             finally
